@@ -1,4 +1,3 @@
-using Definitions;
 
 /// <summary>
 /// Each switch lists its types explicitly; any type not listed returns false, so new enum members

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Resources;
 using UnityEngine;
 using UnityEngine.Serialization;
-using Protocol;
 
 namespace Pelrania
 {

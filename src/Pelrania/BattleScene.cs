@@ -1,8 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Constants;
-using Text;
-using TutorialAnim;
 
 namespace Pelrania
 {

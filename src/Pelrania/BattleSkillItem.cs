@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Text;
 
-using solritor = PluginGfl;
 
 namespace Pelrania {
 	public class BattleSkillItem : BattlePartsBase {

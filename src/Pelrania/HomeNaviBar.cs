@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
-using TextMng;
-using BazaarData;
+using static Pelrania.TextMng;
 
 namespace Pelrania
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using solritor;
-using gfl;
 
 namespace Pelrania
 {

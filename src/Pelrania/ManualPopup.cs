@@ -1,6 +1,5 @@
 namespace Pelrania
 {
-	using solritor.Script;
 	using UnityEngine;
 	using UnityEngine.UI;
 

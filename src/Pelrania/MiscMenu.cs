@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using solritor;
-using Asset;
 
 namespace Pelrania
 {

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using solritor;
-using SmartPhone.Plugins.ThirdParty;
-using SmartPhone.Plugins.Device;
-using SmartPhone.Plugins.ThirdParty.TCPConnector.MessageData.PlayerInfo;
 
 
 namespace Pelrania

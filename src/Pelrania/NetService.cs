@@ -699,7 +699,7 @@ namespace Pelrania
 		}
 	}
 
-	public class TrustAllCertificatePolicy : System.Net.ICertificatePolicy
+	public class TrustAllCertificatePolicy
 	{
 		public bool CheckValidationResult(
 			System.Net.ServicePoint sp,

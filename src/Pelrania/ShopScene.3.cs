@@ -1,11 +1,5 @@
 using System;
 using System.Linq;
-using SampleClassLibrary.Protocol;
-using SampleClassLibrary.Protocol.Action;
-using SampleClassLibrary.Protocol.App;
-using SampleClassLibrary.ProtocolCore;
-using SampleClassLibrary.ProtocolData;
-using SampleClassLibrary.ProtocolData.App;
 using UnityEngine;
 using UnityEngine.UI;
 

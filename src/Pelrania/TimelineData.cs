@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using solritor.Proto;
-using ProtoBuf;
 using Debug = solritor.Debug;
-using XString = solritor.XString;
 
 namespace Pelrania
 {

@@ -1,4 +1,3 @@
-using gframework;
 using solritor;
 using System;
 using UnityEngine;
