@@ -67,7 +67,7 @@ public class AvatarConfirmScene
 			this.model_.SetFaceData( this.player_.FaceData );
 		}
 		this.model_.StartAnim( AvatarModel.AnimType.Wait );
-		this.dlgWin_ = DialogWindowMng.GetInstance().CreateDialogWindow( DialogBoard.PresetType.First, string.Empty );
+		this.dlgWin_ = DialogWindowMng.GetInstance().CreateDialogWindow( 0, string.Empty );
 		solritor.Debug.Assert( this.dlgWin_ != null );
 		ChangeStep( Step.None );
 		SetDisp( false );

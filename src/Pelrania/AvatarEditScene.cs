@@ -313,7 +313,7 @@ namespace Pelrania
         //-----------------------------------------------------------------------
         public void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
         {
-            if (id == HomeNaviBar.BTN_ID.BACK)
+            if (id == HomeNaviBar.BTN_ID.RETURN)
             {
                 // Assumes the current sequence is an AvatarEditSeqObj; the cast throws if it is
                 // not. BACK leaves the editor when re-editing, and otherwise returns to the
@@ -384,7 +384,7 @@ namespace Pelrania
                 {
                 } 
                 // プレイヤーが男性
-                else if (player_.Gender == GlobalDefine.Gender.Male)
+                else if (player_.Gender == PlayerGender.Male)
                 {
                     // A missing (-1) or out-of-range preset index falls back to a random preset
                     // for the gender. Random.Range with int bounds excludes the upper bound, so it

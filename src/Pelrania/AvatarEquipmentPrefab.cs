@@ -4,6 +4,7 @@ using System.Text;
 
 using UnityEngine;
 using solritor;
+using Debug = solritor.Debug;
 
 namespace Pelrania
 {

@@ -3,7 +3,7 @@ using UnityEngine;
 namespace Pelrania
 {
 	// ダメージ（またはHeal）メッセージを表示する
-	public class BattleDamage : Pelrania.BattlePartsBase
+	public class BattleDamage : BattlePartsBase
 	{
 		/// <summary>
 		/// Popup lifecycle: None is idle; Enter waits, Ascend rises, Descend falls and bounces,

@@ -388,7 +388,7 @@ namespace Pelrania
 						targetMarkers_[i].SetPos(pos);
 						targetMarkers_[i].SetScale(new Vector3(0.625f, 0.625f, 1.0f));
 						if (isChanged) {
-							targetMarkers_[i].StartAnim(matchedPartyIndex == 0 ? BattleTargetMarker.AnimType.Avatar : BattleTargetMarker.AnimType.Enemy);
+							targetMarkers_[i].StartAnim(matchedPartyIndex == 0 ? BattleTargetMarker.AnimType.Right : BattleTargetMarker.AnimType.Left);
 						}
 					}
 					targetMarkers_[i].Update();
@@ -549,7 +549,7 @@ namespace Pelrania
         {
 			DestroyEyecatch();
 			BattleBgType bgType = DebugConfigService.GetConfig().BattleBgType;
-			if (bgType == BattleBgType.Undefined) {
+			if (bgType == BattleBgType.None) {
 				bgType = BattleDataHelper.SearchBattleBgInfoByDungeonID(dungeonID_).bgType;
 			}
 			eyecatch_ = new BattleEyecatch(BattleEyecatch.Mode.Battle, bgType);

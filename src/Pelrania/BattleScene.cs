@@ -421,7 +421,7 @@ namespace Pelrania
 
 		public void DoHomeNaviBarButtonCommand( HomeNaviBar.BTN_ID id )
 		{
-			if( id == HomeNaviBar.BTN_ID.BACK )
+			if( id == HomeNaviBar.BTN_ID.RETURN )
 			{
 				// BACK only closes the item display, and only on the result screen.
 				if( state_ == State.Result )
@@ -600,7 +600,7 @@ namespace Pelrania
 			// A debug config value other than Default overrides the dungeon's background.
 			BattleBgType bgType = DebugConfigService.GetConfig().BattleBgType;
 
-			if( bgType == BattleBgType.Default )
+			if( bgType == BattleBgType.None )
 			{
 				// コードから指定されたBG以外
 				BattleDataHelper.BattleBgInfo info = BattleDataHelper.SearchBattleBgInfoByDungeonID( dungeonID_ );

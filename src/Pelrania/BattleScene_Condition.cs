@@ -43,23 +43,23 @@ namespace Pelrania
             switch(skillData.Element){
             case SkillElement.Fire:
                 PlaySound("fire01");
-                eid = isForAll ? EffectID.FireAll : EffectID.FirePoint;
+                eid = isForAll ? EffectID.effect_FireAll : EffectID.effect_FireSingle;
                 break;
             case SkillElement.Ice:
                 PlaySound("SD_ICE01");
-                eid = isForAll ? EffectID.IceAll : EffectID.IcePoint;
+                eid = isForAll ? EffectID.effect_IceAll : EffectID.effect_IceSingle;
                 break;
             case SkillElement.Lightning:
                 PlaySound("SD_TBDR01");
-                eid = isForAll ? EffectID.LightningAll : EffectID.LightningPoint;
+                eid = isForAll ? EffectID.effect_ThunderAll : EffectID.effect_ThunderSingle;
                 break;
             case SkillElement.Poison:
                 PlaySound("SD_POISON01");
-                eid = isForAll ? EffectID.PoisonAll : EffectID.PoisonPoint;
+                eid = isForAll ? EffectID.effect_PoisonAll : EffectID.effect_PoisonSingle;
                 break;
             case SkillElement.Mental:
                 PlaySound("SD_MENTAL01");
-                eid = isForAll ? EffectID.MentalAll : EffectID.MentalPoint;
+                eid = isForAll ? EffectID.effect_MindAll : EffectID.effect_MindSingle;
                 break;
             case SkillElement.None:
             default:

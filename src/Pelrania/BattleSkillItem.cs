@@ -624,7 +624,7 @@ namespace Pelrania {
 			if ( restTurnNum_ <= 0 ) {
 				// Only the focused, ready button shows the "_on" icon. A not-ready item always
 				// shows "_off", whatever the focus.
-				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UIControl )winCtrl_ ) {
+				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UICtrl )winCtrl_ ) {
 					icoCtrl.SetAnimNo( g_iconAnimNameList[categoryNo][1] );
 				}
 				else {
@@ -682,7 +682,7 @@ namespace Pelrania {
 			);
 
 			// ready / focus
-			if ( restTurnNum_ <= 0 && winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UIControl )winCtrl_ ) {
+			if ( restTurnNum_ <= 0 && winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UICtrl )winCtrl_ ) {
 				Vector2 iconDispSize = GetIconSuitableDispSize();
 				// When ready and focused, the bar shifts 2 icon-resource pixels right and down,
 				// scaled to the icon. For a base height of 112 this is 2*112/56 = 4 units. The
@@ -768,7 +768,7 @@ namespace Pelrania {
 			// ready
 			if ( restTurnNum_ <= 0 ) {
 				// focus
-				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UIControl )winCtrl_ ) {
+				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UICtrl )winCtrl_ ) {
 					Vector2 iconDispSize = GetIconSuitableDispSize();
 					msgDispPos.x += 2f * iconDispSize.x / ICON_RES_SIZE_X;
 					msgDispPos.y += -2f * iconDispSize.y / ICON_RES_SIZE_Y;
@@ -902,7 +902,7 @@ namespace Pelrania {
 			// ready
 			if ( restTurnNum_ <= 0 ) {
 				// focus
-				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UIControl )winCtrl_ ) {
+				if ( winCtrl_ != null && UIMng.GetInstance().GetFocusControl() == ( UICtrl )winCtrl_ ) {
 					Vector2 iconDispSize = GetIconSuitableDispSize();
 					msgDispPos.x += 2f * iconDispSize.x / ICON_RES_SIZE_X;
 					msgDispPos.y += -2f * iconDispSize.y / ICON_RES_SIZE_Y;

@@ -782,13 +782,13 @@ public class BattleSkillWindow : BattlePartsBase {
 						// template.
 						parser_.SetPresetText(0, player.Name);
 						parser_.SetPresetText(1, 
-							solritor.TextMng.GetTextObj("MES_Job_" + player.Job.ToString()).GetDispText(0));
+							TextMng.GetTextObj("MES_Job_" + player.Job.ToString()).GetDispText(0));
 						parser_.SetPresetText(2, player.GetCurrentJobLevel().ToString());
 						wholeStr.Append(parser_.ParseText(
-							solritor.TextMng.GetTextObj("MES_Dialog_Town_PlayerTitle").GetDispText(0)));
+							TextMng.GetTextObj("MES_Dialog_Town_PlayerTitle").GetDispText(0)));
 						break;
 					case MSG_ID.MANUAL:
-						wholeStr.Append(solritor.TextMng.GetTextObj("MES_Battle_SkillWin_Manual").GetDispText(0));
+						wholeStr.Append(TextMng.GetTextObj("MES_Battle_SkillWin_Manual").GetDispText(0));
 						break;
 					}
 					wholeStr2 = wholeStr.ToString();

@@ -99,7 +99,7 @@ public class BattleTargetMarker : BattlePartsBase {
         isDisp_ = false;
 
         // スプライト.
-        spr_ = new solritor.Sprite(SpriteType.General);
+        spr_ = new solritor.Sprite(0);
         solritor.Debug.Assert(spr_ != null);
         spr_.Load("battle/target_icon/target_icon.uss", string.Empty);
 

@@ -19,7 +19,7 @@ namespace Pelrania
 		[SerializeField]
 		private List<string> _Recipe = null;	// 調合レシピ
 		[SerializeField]
-		private SkillTarget _Target = null;		// 使用対象
+		private SkillTarget _Target = 0;		// 使用対象
 
 		//-------------------------------------------
 		// プロパティ

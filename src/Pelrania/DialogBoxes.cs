@@ -26,7 +26,7 @@ namespace Pelrania
         public bool isNoOperateInvalid;
 
         //新規作成時にはYesNoの表記だけ必須
-        public DialogYesNoParam( string _yesText, string _noText )
+        public DialogYesNoParam( string _yesText, string _noText = null )
         {
             yesText = _yesText;
             noText  = _noText;
@@ -123,6 +123,19 @@ namespace Pelrania
             // All flags start false, meaning another selectable player not in the party.
             isCostOver    = false;
         }
+    };
+
+    ///-------------------------------------------------------------------------
+    /// <summary>
+    /// 街ダンジョン帰還確認用パラメタ構造体
+    /// </summary>
+    ///-------------------------------------------------------------------------
+    public struct DialogTownReturnDungeonParam
+    {
+        public bool isTravel;   // 旅の途中か
+        public bool isFinish;   // ダンジョン終了か
+        public bool isWin;      // 勝利か
+        public string townID;   // 帰還先の街ID
     };
 
 };  // namespace Pelrania

@@ -3155,7 +3155,7 @@ public enum EnterType
           skillItems_[i].SetDispColor( dispColor_ );
           skillItems_[i].SetSkillID( dialogInfo_.skillPrims[i].skillID );
           skillItems_[i].SetRestTurnNum( dialogInfo_.skillPrims[i].restTurnNum );
-          skillItems_[i].SetMode( (dialogInfo_.skillPrims[i].isSimpleDisp)?(BattleSkillItem.Mode.SIMPLE):(BattleSkillItem.Mode.DETAIL) );
+          skillItems_[i].SetMode( (dialogInfo_.skillPrims[i].isSimpleDisp)?(BattleSkillItem.Mode.Simple):(BattleSkillItem.Mode.Normal) );
         }
 
         skillItems_[i].SetDisp(

@@ -57,7 +57,7 @@ public class EnemyEncycScene
       break;
     case State.EnemyDetail :
       switch (id) {
-      case HomeNaviBar.BTN_ID.PREV :
+      case HomeNaviBar.BTN_ID.RETURN :
         // 戻るを選択.
         ChangeState(State.EnemyList);
 

@@ -26,7 +26,7 @@ public class EnemyEncycSeqObj : SequenceObj {
   public override void Update() {
     // HOMEナビバーのモードを設定.
     HomeNaviBar.Mode mode = (scene_.IsEnemyDetailViewing() ? 
-      HomeNaviBar.Mode.ModeEnemyEncyc1 : HomeNaviBar.Mode.ModeEnemyEncyc0);
+      HomeNaviBar.Mode.EnemyEncycEnemyDetail : HomeNaviBar.Mode.EnemyEncyc);
     // The navigation mode follows the scene state of the previous frame, since scene_ updates
     // last.
     homeScene_.GetHomeNaviBar().SetMode(mode);

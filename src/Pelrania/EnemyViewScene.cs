@@ -159,7 +159,7 @@ public class EnemyViewScene {
 				if(newAnim < 0){
 					// Stepping back from the first type wraps to Attack and stepping forward wraps
 					// to Wait, so the range the user cycles through depends on the AnimType order.
-					newAnim = (int)(EnemyModel.AnimType.Attack);
+					newAnim = (int)(EnemyModel.AnimType.Status);
 				}
 			}
 		}else if(diff > 0)
@@ -167,7 +167,7 @@ public class EnemyViewScene {
 			for( int i = 0; i < diff; i++)
 			{
 				newAnim++;
-				if(newAnim >= (int)EnemyModel.AnimType.Max){
+				if(newAnim >= (int)EnemyModel.AnimType.Num){
 					newAnim = (int)EnemyModel.AnimType.Wait;
 				}
 			}

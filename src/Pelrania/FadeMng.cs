@@ -125,6 +125,14 @@ namespace Pelrania
 			fadeCountMax_ = fadeTime;
 		}
 
+		public enum FilterType { RGBFilter }
+
+		// The filter fades the colour like the frame-count fade, over the usual 16 frames.
+		public void StartFade(float fadeRatio, FilterType filterType)
+		{
+			StartFade(fadeRatio, 16);
+		}
+
 		public bool IsFading()
 		{
 			return (fadeCount_ > 0);

@@ -767,7 +767,7 @@ namespace Pelrania
 		/// <param name="id"></param>
 		public void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
 		{
-			if (id == HomeNaviBar.BTN_ID.BACK) {
+			if (id == HomeNaviBar.BTN_ID.RETURN) {
 				// While a follow registration is in progress, back only cancels a waiting dialog
 				// and returns to idle; during purchase or slot execution it does nothing, and no
 				// other back handling runs.
@@ -1623,7 +1623,7 @@ namespace Pelrania
 						int k = tList.GetResultItemIndex();
 						// ENTERED entries open the stamp flow rather than a sub-list, so they get
 						// no highlight.
-						if (tData.EventType != solritor.TimelineType.ENTERED) {
+						if (tData.EventType != TimelineEventType.None) {
 							tList.SetHighlightItemIndex(k);
 						}
 						
@@ -1650,7 +1650,7 @@ namespace Pelrania
 									// With no local event, a lone ENTERED sub-event is taken to
 									// mean the sub-events were not yet fetched; the blocking
 									// request fills them in and rebuilds the completed timelines.
-									if (tData.SubEventNum == 1 && tData.SubEvents[0].EventType == solritor.TimelineType.ENTERED) {
+									if (tData.SubEventNum == 1 && tData.SubEvents[0].EventType == TimelineEventType.None) {
 										NetRequest req = NetRequestFactory.BuildGetSubEventsRequest(GetCurrentContext().GetPlayerID(), tData.Key, true);
 										req.Block = true;
 										req.Callback += delegate(IDictionary<string, object> response) {
@@ -1789,7 +1789,7 @@ namespace Pelrania
 				for (int i = 0; i < (int)FollowSearch.BTN_ID.NUM; ++i) {
 					if (search_.IsButtonDecide((FollowSearch.BTN_ID)i)) {
 						search_.ResetAllButton();
-						if (i == (int)FollowSearch.BTN_ID.SEARCH) {
+						if (i == (int)FollowSearch.BTN_ID.FORM) {
 							SoundManager.Play("KET02");
 							FollowStockContext context = GetCurrentContext();
 							// The keyboard opens only when no search is in flight and none is
@@ -2579,7 +2579,7 @@ namespace Pelrania
 					SoundManager.Play("KET02");
 					TimelineData tData = tList.GetResultItemTimeline();
 					// Stamps can be sent only from an ENTERED entry.
-					if (tData != null && tData.EventType == solritor.TimelineType.ENTERED) {
+					if (tData != null && tData.EventType == TimelineEventType.None) {
 						stampList_.ResetHighlightItemIndex();
 						ChangeStep(STEP_TIMELINE_SELECT_STAMP);
 					}

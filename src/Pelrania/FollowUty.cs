@@ -20,7 +20,7 @@ namespace Pelrania
 			// 課金パッケージ情報を取得
 			List<string> productList = BillingServiceLocator.GetService().GetProductList();
 			// 購入ボタンの表示テキストを取得
-			TextObject txtChoice = TextMng.GetTextObj("MES_Inventory_Item_BuyGold");
+			TextObj txtChoice = TextMng.GetTextObj("MES_Inventory_Item_BuyGold");
 			// The button template is read once and reused; the parser's preset slots 0 and 1 are
 			// overwritten on every pass, so each button gets only its own product's name and
 			// price.
@@ -50,7 +50,7 @@ namespace Pelrania
 			string titleTextKey = "MES_Inventory_Confirm_BuyGold";			// ジェム購入確認
             // Layer and width are set before StartDialog, while the remaining display settings
             // follow it.
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
 			// Position, tail and enter settings are applied after StartDialog, the same order
 			// every dialog in this class uses.
@@ -103,7 +103,7 @@ namespace Pelrania
 			param.yesButtonType = GameConst.CommonButtonType.Important;
             DialogWindow.DlgType dlgType = DialogWindow.DlgType.YesNo;
 			string titleTextKey = "MES_Follow_Confirm_AddSlot";
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
             dlgWin.StartDialog(dlgType, titleTextKey, param);
 			dlgWin.SetPos(new Vector3(0, -400, 0));
@@ -127,7 +127,7 @@ namespace Pelrania
 			dlgWin.SetPresetText(0, FollowData.Follow.MaxFollowingSlots.ToString());	// 増加後フォロワー登録上限
 			DialogWindow.DlgType dlgType = DialogWindow.DlgType.OK;
 			string titleTextKey = "MES_Follow_Notify_AddSlot";
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
             dlgWin.StartDialog(dlgType, titleTextKey);
 			dlgWin.SetPos(new Vector3(0, -400, 0));
@@ -150,7 +150,7 @@ namespace Pelrania
 			// held before.
 			if (player != null)
 				dlgWin.SetPresetText(0, player.Name);
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
 			dlgWin.StartDialog(DialogWindow.DlgType.YesNo, "MES_Follow_Confirm_Follow");
 			dlgWin.SetPos(new Vector3(0, -400, 0));
@@ -171,7 +171,7 @@ namespace Pelrania
 
 			if (player != null)
 				dlgWin.SetPresetText(0, player.Name);
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
 			dlgWin.StartDialog(DialogWindow.DlgType.YesNo, "MES_Follow_Confirm_Unfollow");
 			dlgWin.SetPos(new Vector3(0, -400, 0));
@@ -192,7 +192,7 @@ namespace Pelrania
 
 			if (player != null)
 				dlgWin.SetPresetText(0, player.Name);
-            dlgWin.SetLayer(WindowMask.WindowLayer.System);
+            dlgWin.SetLayer(0);
             dlgWin.SetFullWidth(true);
 			dlgWin.StartDialog(DialogWindow.DlgType.YesNo, "MES_Follow_Confirm_SendStamp");
 			dlgWin.SetPos(new Vector3(0, -400, 0));
@@ -236,7 +236,7 @@ namespace Pelrania
 					titleTextKey = "MES_Title_Notify_InvitedToDungeon";
 			}
 
-			dlgWin.SetLayer(WindowMask.WindowLayer.System);
+			dlgWin.SetLayer(0);
 			// Unlike the follow dialogs, the notices after joining a dungeon and before returning
 			// to the title appear centered, not full width, and with no enter motion.
 			dlgWin.SetFullWidth(false);
@@ -260,7 +260,7 @@ namespace Pelrania
 			DialogWindow.DlgType dlgType = DialogWindow.DlgType.OK;
 			string titleTextKey = "MES_Town_Notify_ReturnToTitle";
 
-			dlgWin.SetLayer(WindowMask.WindowLayer.System);
+			dlgWin.SetLayer(0);
 			dlgWin.SetFullWidth(false);
 			dlgWin.StartDialog(dlgType, titleTextKey);
 			dlgWin.SetPos(Vector3.zero);

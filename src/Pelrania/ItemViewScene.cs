@@ -59,7 +59,7 @@ public class ItemViewScene
             break;
 
         case State.ItemDetail:
-            if(id == HomeNaviBar.BTN_ID.SHOP_BACK) {
+            if(id == HomeNaviBar.BTN_ID.RETURN) {
                 ChangeState(State.ItemList);
             }
             break;
@@ -283,12 +283,12 @@ public class ItemViewSeqObj : SequenceObj
             spec_quit = true;
         }
 
-        for(int i = 0; i < (int)HomeNaviBar.BTN_ID.MAX; ++i) {
+        for(int i = 0; i < (int)HomeNaviBar.BTN_ID.NUM; ++i) {
             bool decide
                 = homeScene_.GetHomeNaviBar().IsButtonDecide((HomeNaviBar.BTN_ID)i);
 
             // for ESC key.
-            if(i == (int)HomeNaviBar.BTN_ID.SHOP_BACK) {
+            if(i == (int)HomeNaviBar.BTN_ID.RETURN) {
                 decide |= spec_quit;
             }
 

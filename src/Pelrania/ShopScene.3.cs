@@ -103,12 +103,12 @@ namespace Pelrania {
 				case Step.Make_Processing: {
 					// Only Alchemy gets its own processing mode; every other synthesis type,
 					// including Strengthen and Downgrade, shows the Synthesis processing list.
-					stockList_.SetupMode(selectSynthType_ == SynthesisType.Alchemy ? ShopStockList.Mode.Alchemy_Processing : ShopStockList.Mode.Synthesis_Processing, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_);
+					stockList_.SetupMode(selectSynthType_ == SynthesisType.Alchemy ? ShopStockList.Mode.Make_ProgressAlchemy : ShopStockList.Mode.Make_Progress, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_);
 					subMenu_.SetupShopInfo(townType_, spotType_, selectSynthType_, selectSlotIndex_, SynthesisState.Processing);
 				}
 				break;
 				case Step.Make_Processed: {
-					stockList_.SetupMode(selectSynthType_ == SynthesisType.Alchemy ? ShopStockList.Mode.Alchemy_Processing : ShopStockList.Mode.Synthesis_Processing, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_);
+					stockList_.SetupMode(selectSynthType_ == SynthesisType.Alchemy ? ShopStockList.Mode.Make_ProgressAlchemy : ShopStockList.Mode.Make_Progress, townType_, spotType_, selectItemID_, selectItemKey_, selectItemEquip_, selectItemID2_, selectItemKey2_, selectItemEquip2_, selectItemQuantity_);
 					subMenu_.SetupShopInfo(townType_, spotType_, selectSynthType_, selectSlotIndex_, SynthesisState.Processed);
 				}
 				break;

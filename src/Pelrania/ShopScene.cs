@@ -570,7 +570,7 @@ namespace Pelrania
         public void DoHomeNaviBarButtonCommand( HomeNaviBar.BTN_ID id )
         {
             // 戻るボタン
-            if( id == HomeNaviBar.BTN_ID.EXIT )
+            if( id == HomeNaviBar.BTN_ID.RETURN )
             {
                 // Back returns each step to its parent. Where a list is reopened, scrollInfo_ is
                 // cleared first and then given the position saved for that list.

@@ -65,6 +65,8 @@ namespace Pelrania
 
 			Timeline,
 			Note,
+			SmallBasePrice,
+			QuestReward,
 
 			Num
 		}

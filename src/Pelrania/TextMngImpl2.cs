@@ -46,7 +46,7 @@ namespace Pelrania{
 				TextObj textObj = new TextObj();			
 				textObj.InitFromList( ((IList)jsonMessages[k]).Cast<string>());
                 // A key already loaded from an earlier asset is replaced rather than merged.
-                messages.Put(k.ToString(), textObj);		
+                messages[k.ToString()] = textObj;		
 			}
 		}
 

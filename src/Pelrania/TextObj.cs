@@ -21,7 +21,7 @@ namespace Pelrania{
 		}
 		
 		// 文字列を取得
-		public string GetDispText( int pageNo)
+		public string GetDispText( int pageNo = 0)
 		{
 			// A page number out of range, including a negative one, returns an empty string.
 			if ( pageNo >= 0 && pageNo < textList_.Count) {

@@ -127,6 +127,9 @@ namespace Pelrania {
 			return null;
 		}
 
+		// プリセット番号（$0〜$2）
+		public static class PresetText { public const int One = 0, Two = 1, Three = 2; }
+
 		private static readonly int PRESET_TEXT_MAX = 10;
 		private string[] presetTextList_;
 	}	// class TextTagParser

@@ -682,7 +682,7 @@ namespace Pelrania
 				for (int i = 0; i < num; ++i)
 				{
 					TimelineData tdata = extTimelines_.GetTimeline(i);
-					if (tdata != null && tdata.EventType != TimelineData.EventData.Invalid)
+					if (tdata != null && tdata.EventType != TimelineEventType.None)
 					{
 						// フォロー時の不具合回避.
 						workTimelines_.Add(tdata);
@@ -770,7 +770,7 @@ namespace Pelrania
 							break;
 						}
 						if (tdata.SubEvents[i] != null &&
-								tdata.SubEvents[i].EventType != TimelineData.EventData.Invalid)
+								tdata.SubEvents[i].EventType != TimelineEventType.None)
 						{
 							// フォロー時の不具合回避.
 							workTimelines_.Add(tdata.SubEvents[i]);
@@ -799,7 +799,7 @@ namespace Pelrania
 					// フォロー時の不具合回避.
 					if (timelines.GetTimeline(i) != null &&
 							timelines.GetTimeline(i).EventType !=
-							TimelineData.EventData.Invalid)
+							TimelineEventType.None)
 					{
 						workTimelines_.Add(timelines.GetTimeline(i));
 					}
@@ -1024,7 +1024,7 @@ namespace Pelrania
 
 						// ボタンの制御はイベントタイプの判定に依存しないように.
 						if (dispData != null &&
-								dispData.EventType == TimelineData.EventData.Invalid)
+								dispData.EventType == TimelineEventType.None)
 						{
 							items_[i].SetButtonUse(true);
 							items_[i].SetButtonOperate(isSendable);

@@ -255,7 +255,7 @@ namespace Pelrania
 
 		public void DoHomeNaviBarButtonCommand(HomeNaviBar.BTN_ID id)
 		{
-			if (id == HomeNaviBar.BTN_ID.BACK) {
+			if (id == HomeNaviBar.BTN_ID.RETURN) {
 				// 追加フォローの進行中の場合
 				if (followStep_ != STEP_FOLLOW_IDLE) {
 					// 一部のステップで戻る操作に対応する
@@ -419,7 +419,7 @@ namespace Pelrania
 								} else {
 									// 関連イベントを要求する
 									if (tlData.SubEventNum == 1 &&
-										tlData.SubEvents[0].EventType == EventData.Type.LINK)
+										tlData.SubEvents[0].EventType == TimelineEventType.None)
 									{
 										NetRequest requestSubEvent = NetRequestFactory.BuildGetSubEventsRequest(
 											GameSave.PlayerID,

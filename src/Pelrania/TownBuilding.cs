@@ -108,7 +108,7 @@ namespace Pelrania
 		private void CreateSprite(string resPath,string animName,TownBuilding shareBuilding)
 		{
 			//スプライトオブジェクトの生成
-			spr_							= new solritor.Sprite(solritor.RENDERQUEUE.TOWN);
+			spr_							= new solritor.Sprite(8);
 			solritor.Debug.Assert(spr_ != null);
 			if (shareBuilding != null)
 			{

@@ -299,7 +299,7 @@ public class TownScene {
 			return;
 		}
 		
-		if (id == HomeNaviBar.BTN_ID.BACK) {
+		if (id == HomeNaviBar.BTN_ID.RETURN) {
 			
 			// SnapshotView関係
 			if (townScene.IsSnapshotViewing()) {

@@ -161,7 +161,7 @@ namespace Pelrania
 			var currentSequence = (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
 			var townSubScene    = currentSequence.GetTownSubScene();
 
-			if (id == HomeNaviBar.BTN_ID.BACK)
+			if (id == HomeNaviBar.BTN_ID.RETURN)
 			{
 				if (townSubScene.IsPartyListViewing())
 				{
@@ -1044,7 +1044,7 @@ namespace Pelrania
 			BattleBgType bgType = BattleBgType.Canah_SandDunes;
 			if (IsInDungeon())
 			{
-				BattleBgInfo info = BattleDataHelper.SearchBattleBgInfoByDungeonID(selectDungeonID_);
+				BattleDataHelper.BattleBgInfo info = BattleDataHelper.SearchBattleBgInfoByDungeonID(selectDungeonID_);
 				bgType = info.bgType;
 			}
 			eyecatch_ = new BattleEyecatch(BattleEyecatch.Mode.WorldMap, bgType);

@@ -1454,12 +1454,12 @@ namespace solritor {
 			int cchStrLen	= -1;
 			int inputStrLen	= inputStr.Length;
 			// 変換後サイズの取得
-			String.ConvertUnicodeToSjis(null, ref cchStrLen, inputStr, ref inputStrLen);
+			StringSjis.ConvertUnicodeToSjis(null, ref cchStrLen, inputStr, ref inputStrLen);
 			// The first call only measures. One extra byte holds the 0 terminator that stops the
 			// drawing loop.
 			byte[] sjisText	= new byte[cchStrLen+1];
 			// sjis変換
-			String.ConvertUnicodeToSjis(sjisText, ref cchStrLen, inputStr, ref inputStrLen);
+			StringSjis.ConvertUnicodeToSjis(sjisText, ref cchStrLen, inputStr, ref inputStrLen);
 			sjisText[cchStrLen] = 0;
 			return sjisText;
 		}

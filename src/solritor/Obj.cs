@@ -98,8 +98,8 @@ namespace solritor
 			// The texture is loaded only for a non-shared object; a shared one reuses the other
 			// object's material and texture.
 			if (ofs != -1 && shareObj == null) {
-				NNS_NCE_LINK_HEADER lnkHeader = new NNS_NCE_LINK_HEADER(asset_.bytes, ofs);
-				ofs += NNS_NCE_LINK_HEADER.SizeOf;
+				NNS_NCG_LINK_HEADER lnkHeader = new NNS_NCG_LINK_HEADER(asset_.bytes, ofs);
+				ofs += NNS_NCG_LINK_HEADER.SizeOf;
 				string name = Converter.GetString(asset_.bytes, ofs);
 				// The stored name drops any .png extension and is joined to the sprite's folder,
 				// because Resources.Load takes extension-less paths.

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+namespace Pelrania{
+	// 文言管理
+	public abstract class TextMng {
+		// 文言セット
+		public enum TextSetID {
+			Game,
+		}
+
+		// The first use builds the JSON-backed manager unless one was set beforehand.
+		private static TextMng instance_;
+		public static TextMng Instance {
+			get { return instance_ ?? (instance_ = new TextMngImpl2()); }
+			set { instance_ = value; }
+		}
+
+		// 文言を取得
+		public static TextObj GetTextObj(string id, TextSetID textSetID = TextSetID.Game){
+			return Instance.GetTextObjImpl(id, textSetID);
+		}
+
+		// 解放
+		public virtual void PreDestroy(){
+		}
+
+		// 文言アセットを追加読み込み
+		public virtual void LoadTextAsset(TextAsset asset, bool checkLocale = false){
+		}
+
+		public abstract TextObj GetTextObjImpl(string id, TextSetID textSetID);
+	}	// class TextMng
+
+}	// namespace
