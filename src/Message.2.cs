@@ -9,6 +9,7 @@ public partial class Message
   private MeshBuf meshBuf_;
   private TRSBuf trsBuf_;
   private solritor.Font font_;
+  private string text_;
 
   /**
 	 * 各種パラメータの初期化
@@ -28,6 +29,12 @@ public partial class Message
   public solritor.Font GetFont()
   {
     return this.font_;
+  }
+
+  /** 最後に表示開始した文字列 */
+  public string GetText()
+  {
+    return this.text_;
   }
 
   /**

@@ -214,6 +214,14 @@ public class MessageMng
 		return num;
 	}
 
+	/** 指定メッセージを取得 */
+	public Message GetMessage(int index)
+	{
+		if (index < 0 || index >= MESSAGE_MAX) return null;
+
+		return messageList_[index];
+	}
+
 	/**
 	 * 指定メッセージの表示開始
 	 */

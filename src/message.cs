@@ -118,6 +118,7 @@ public partial class Message
     }
 
     isDisp_ = true;
+    text_ = inputStr;
   }
 
   /**

@@ -4,7 +4,7 @@ using System.Text;
 
 using UnityEngine;
 using solritor;
-using Debug = solritor.Debug;
+using Debug = UnityEngine.Debug;
 
 namespace Pelrania
 {

@@ -162,7 +162,7 @@ public class AvatarModel {
 	// メソッド
 
 	// コンストラクタ
-	public AvatarModel(PlayerData player, AvatarModel shareAvatar, int layer = 0) {
+	public AvatarModel(PlayerData player, AvatarModel shareAvatar = null, int layer = 0) {
 		Init(player, shareAvatar, layer);
 	}
 

@@ -26,6 +26,13 @@ namespace Pelrania
 			Num		// 数
 		}
 
+		// 行動選択フェーズのステップ: BattleScene's phase step while in Select (ProcSelectPhase)
+		public enum PhaseActiveStep : int
+		{
+			Start = 0,		// AI行動の設定、または選択の準備
+			Init,			// 選択待ち (SKIP/AIボタンはここでだけ表示)
+		}
+
 		private static BattleMng instance_;
 		
 		private int turn_;

@@ -10,7 +10,7 @@ namespace Pelrania
     {
         //================================================================
         // ダメージ/回復
-        private void ApplyDamageOrHeal(IBattleActor actor, int value, bool isHeal, bool isConceal = false)
+        private void ApplyDamageOrHeal(IBattleActor actor, int value, bool isHeal = false, bool isConceal = false)
         {
             int hpBefore = actor.GetBattlePower().Hp;
             // Only the upper end is clamped, so HP can fall below zero. With Hp 30 and MaxHp 50, a

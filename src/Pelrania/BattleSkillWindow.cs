@@ -880,6 +880,8 @@ public class BattleSkillWindow : BattlePartsBase {
 			skillInfo_.msgPrims[i].Clear();
 		}
 		skillInfo_.wholeLineNum = 0f;
+		skillTitleItems_ = new BattleSkillTitleItem[TITLE_ITEM_NUM];
+		for(int i = 0; i < TITLE_ITEM_NUM; i++) skillTitleItems_[i] = new BattleSkillTitleItem();
 		skillItems_ = new BattleSkillItem[ITEM_NUM];
 		Debug.Assert(skillItems_ != null);
 		for(int i = 0; i < ITEM_NUM; i++) {

@@ -329,7 +329,7 @@ namespace Pelrania
 		/// Stamina spent is treated as minutes already elapsed. Example: floorTime 10, floor 3,
 		/// stamina 5 gives 25 minutes after start.
 		/// </summary>
-		public DateTime GetEndDateTime( bool isWithinAutoPilot )
+		public DateTime GetEndDateTime( bool isWithinAutoPilot = false )
 		{
 			DateTime startTime = GetStartDateTime();
 			float floorTime = GetFloorTime();

@@ -74,7 +74,7 @@ namespace Pelrania
 		//---------------------------------------------------------
 		//!	@brief	コンストラクタ.
 		//---------------------------------------------------------
-		public EnemyModel( EnemyData enemy, EnemyModel shareEnemy, int layer = 0 )
+		public EnemyModel( EnemyData enemy, EnemyModel shareEnemy = null, int layer = 0 )
 		{
 			// Construction loads the sprite and shadow at once; the hit area and item icon are
 			// only made later through AddAtari and AddItemIcon.

@@ -157,6 +157,18 @@ namespace Pelrania
 			}
 		}
 
+		protected override void SetupStatusDispImpl( bool badStatus, bool goodStatus, ref Vector3 iconBaseOfs, ref Vector3 cursorBad, ref Vector3 cursorGood, ref Vector3 cursorMove, ref bool separate )
+		{
+			// The skill lines fill the box from its top, so the icons run rightward in a row just
+			// above it; with both kinds present the good ones take the row above the bad ones.
+			float sizeX = STICON_DISP_SIZE_X * iconScale_;
+			float sizeY = STICON_DISP_SIZE_Y * iconScale_;
+			iconBaseOfs = new Vector3( ( sizeX - baseDispSize_.x ) * 0.5f, ( sizeY + baseDispSize_.y ) * 0.5f, STICON_OFS_RATIO_Z );
+			cursorMove = new Vector3( sizeX, 0.0f, 0.0f );
+			separate = badStatus && goodStatus;
+			cursorGood = separate ? new Vector3( 0.0f, sizeY, 0.0f ) : Vector3.zero;
+		}
+
 		protected override void SetupMessageStatusDispImpl( Font font, float scaleRatio )
 		{
 			foreach( StatusInfo msgStatusInfo in statusInfoes_ )

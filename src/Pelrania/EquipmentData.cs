@@ -12,6 +12,9 @@ namespace Pelrania
     // 武装データ
     public class EquipmentData
     {
+        // 抵抗属性の最大数: one per element other than SkillElement.None
+        public const int DATA_MAX_RESISTANCE = 5;
+
         // フィールド
         private EquipmentItemData       equipmentItemData_;
         private string                  equipmentKey_;

@@ -232,7 +232,7 @@ namespace Pelrania
 			mw_ = null;
 		}
 		// Any previous window is destroyed first so only one message window exists per scenario.
-		mw_ = MessageWindow.Create(myAttendant_, EventUty.mwOffsetAttendant);
+		mw_ = MessageWindow.Create(myAttendant_, EventUty.mwOffsetAttendant, string.Empty);
 		myAttendant_.speedMax = 250f;
 	}
 

@@ -256,7 +256,7 @@ public class PlayerDataHelper {
 	/// Body always gets the job's starter armor. With isEmptyHanded, both hands get an
 	/// EquipmentData with an empty ID. New items are created with an empty equipment key.
 	/// </summary>
-	public static void SetupInitialEquipmentByJob(PlayerData player, bool isEmptyHanded) {
+	public static void SetupInitialEquipmentByJob(PlayerData player, bool isEmptyHanded = false) {
 		if (player != null) {
 			player.SetEquip(PlayerEquipSlot.Body,
 			                new EquipmentData(PlayerDataHelper.GetInitialEquipmentIDByJob(player.Job, PlayerEquipSlot.Body),

@@ -39,7 +39,7 @@ namespace Pelrania
             // every frame after the scene has ended.
             if (!scene_.IsBusy())
             {
-                SequenceMng.GetInstance().JumpSequence(SequenceMng.GetInstance().GetCurrentSequence(), SEQID.TOWN);
+                SequenceMng.GetInstance().JumpSequence(SequenceMng.GetInstance().GetCurrentSequence(), SEQID.TOWN, 0);
             }
         }
 

@@ -704,7 +704,7 @@ namespace Pelrania{
 
             TimelineData log = log_.GetLogTimelineData();
             log.PlayerID = GameSave.PlayerID; // プレイヤー
-            if(actionType == GoodsShopActionType.BUY) {
+            if(actionType == GoodsShopActionType.Buy) {
                 log.EventType = TimelineEventType.BuyItem; // アイテム購入
             } else {
                 log.EventType = TimelineEventType.SellItem; // アイテム売却
@@ -729,7 +729,7 @@ namespace Pelrania{
 
             TimelineData log = log_.GetLogTimelineData();
             log.PlayerID = GameSave.PlayerID; // プレイヤー
-            if(actionType == BazaarActionType.BID) {
+            if(actionType == BazaarActionType.Bid) {
                 // A bazaar bid is logged the same way as a shop purchase.
                 log.EventType = TimelineEventType.BuyItem; // アイテム購入
             } else {

@@ -34,6 +34,12 @@ namespace Pelrania
 			Num,
 		}
 
+		private enum LeaveSubStep
+		{
+			WaitTransitionFadeOut = 0,
+			WaitBgmStop,
+		}
+
 		////////////////////////////////////////////////
 
 		private void ProcLeave()

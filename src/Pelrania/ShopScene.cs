@@ -16,76 +16,6 @@ namespace Pelrania
         // 定数
         //------------------------------
 
-        // ステート
-        private enum State
-        {
-            None,
-            Enter,
-            Main,
-            Leave,
-            Error,
-        };
-
-        private enum Step
-        {
-            None = 0,
-            TopMenu = 100,
-            Bank_GoldQuantity = 200,
-            Bank_GoldConfirm = 210,
-            Bank_GoldBuyConfirm = 215,
-            Bank_GoldEnd = 220,
-            Guild_QuestSelect = 300,
-            Make_ItemSelect = 400,
-            Make_ItemQuantity = 410,
-            Make_ItemRecipe = 420,
-            Make_ItemConfirm = 430,
-            Make_Processing = 440,
-            Make_Processed = 450,
-            Synthesis_ItemRecipe = 500,
-            Synthesis_ItemSelect = 510,
-            Synthesis_ItemPreview = 520,
-            Synthesis_ItemConfirm = 530,
-            Synthesis_Processing = 540,
-            Synthesis_Processed = 550,
-            Synthesis_ProcessFailed = 560,
-            GoodsShop_ItemBuySelect = 600,
-            GoodsShop_ItemBuyConfirm = 610,
-            GoodsShop_ItemSellSelect = 630,
-            GoodsShop_ItemSellQuantity = 640,
-            GoodsShop_ItemSellConfirm = 650,
-            Bazaar_ItemBidSelect = 700,
-            Bazaar_ItemBidConfirm = 710,
-            Bazaar_ItemBidSortOrder = 730,
-            Bazaar_ItemBidSortOrder_EquipLevel = 740,
-            Bazaar_ItemBidFilter = 750,
-            Bazaar_ItemBidFilter_Range = 760,
-            Bazaar_ItemBidFilter_EquipItemType = 770,
-            Bazaar_ItemBidFilter_Essence = 780,
-            Bazaar_ItemBidFilter_Skill = 790,
-            Bazaar_ItemBidFilter_EquipLevel = 800,
-            Bazaar_ItemBidFilter_EquipLevel_Range = 810,
-            Bazaar_ItemBidFilter_Resist = 820,
-            Bazaar_ItemBidFilter_Resist_SkillElement = 830,
-            Bazaar_ItemOfferList = 900,
-            Bazaar_ItemOfferSelect = 910,
-            Bazaar_ItemOfferProperty = 920,
-            Bazaar_ItemOfferConfirm = 930,
-            Bazaar_ItemBidFilter_TopMenu = 940,
-            Bazaar_ItemBidSearch = 950,
-            Bazaar_ItemBidSearch_KeySelect = 960,
-            Bazaar_ItemBidSearch_KeyInput = 970,
-            Church_JobSelect = 1000,
-            Church_JobChangeConfirm = 1010,
-            Common_AlertDirtyState = 8000,
-            Common_AddInventorySlot = 8100,
-            Common_AddInventorySlotByButton = 8150,
-            Common_AddOfferSlotByButton = 8200,
-            Common_Snapshot = 8300,
-            Common_ItemDetail = 8400,
-            Common_QuestDetail = 8500,
-            Common_ReduceTimeByButton = 8600,
-        }
-
         // サブステップ
         // ※値は各ステップで個別であり、意味を持たない
         private enum SubStep
@@ -95,22 +25,6 @@ namespace Pelrania
             Display,
             End,
             Error,
-        };
-
-        private enum GoodsShopActionType
-        {
-            Top,
-            Buy,
-            Sell,
-        };
-
-        private enum BazaarActionType
-        {
-            None,
-            Top,
-            Bid,
-            BackToOffer,
-            Offer,
         };
 
         //------------------------------

@@ -276,7 +276,7 @@ namespace Pelrania {
     /// Builds the fusion requirement texts for two items. With no recipe stone, hasItem is set and
     /// the gold and stock checks are skipped, so isLack stays false.
     /// </summary>
-    public void SetupSynthesizeRequirementInfo(string itemID, string itemKey, string itemID2, string itemKey2, bool isForAfter, bool isForConfirm) {
+    public void SetupSynthesizeRequirementInfo(string itemID, string itemKey, string itemID2, string itemKey2, bool isForAfter=false, bool isForConfirm=false) {
       mode_ = isForAfter ? Mode.Synthesis_Requirement_After : Mode.Synthesis_Requirement_Before;
       synthType_ = SynthesisType.Fusion;
       synthState_ = SynthesisState.None;

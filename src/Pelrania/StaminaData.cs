@@ -132,6 +132,41 @@ namespace Pelrania
             return 0;
         }
 
+        /// <summary>
+        /// Stamina comes back one point a minute (the rate DungeonMng counts spent stamina in)
+        /// from the reference date, or from the deferment date while one is set, up to the
+        /// maximum. timeLeft is the time until full. False, with 0 and zero, before the reference
+        /// is known.
+        /// </summary>
+        public static bool GetCurrentStaminaAndTimeLeft( out int currentStamina, out TimeSpan timeLeft )
+        {
+            currentStamina = 0;
+            timeLeft       = TimeSpan.Zero;
+            if (!IsValid())
+            {
+                return false;
+            }
+
+            DateTime now   = DateTime.Now;
+            DateTime start = instance_.referenceDate_;
+            if (IsRecoverDefermentValid() && instance_.recoverDeferDate_ > start)
+            {
+                start = instance_.recoverDeferDate_;
+            }
+            long minutes   = (now > start) ? (long)(now - start).TotalMinutes : 0;
+            long stamina   = instance_.referenceStamina_ + minutes;
+            if (instance_.referenceStamina_ >= instance_.maxStamina_ || stamina >= instance_.maxStamina_)
+            {
+                currentStamina = Math.Max( instance_.referenceStamina_, instance_.maxStamina_ );
+                return true;
+            }
+
+            currentStamina = (int)stamina;
+            DateTime full  = start.AddMinutes( instance_.maxStamina_ - instance_.referenceStamina_ );
+            timeLeft       = (now > start) ? full - now : full - start;
+            return true;
+        }
+
         //---経験値---
 
         public static int GetExp()

@@ -8,12 +8,8 @@ namespace Pelrania{
 			Game,
 		}
 
-		// The first use builds the JSON-backed manager unless one was set beforehand.
-		private static TextMng instance_;
-		public static TextMng Instance {
-			get { return instance_ ?? (instance_ = new TextMngImpl2()); }
-			set { instance_ = value; }
-		}
+		// GameMain sets it at start-up.
+		public static TextMng Instance { get; set; }
 
 		// 文言を取得
 		public static TextObj GetTextObj(string id, TextSetID textSetID = TextSetID.Game){

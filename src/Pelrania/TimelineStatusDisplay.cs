@@ -28,6 +28,16 @@ namespace Pelrania
 		{
 		}
 
+		protected override void SetupStatusDispImpl( bool badStatus, bool goodStatus, ref Vector3 iconBaseOfs, ref Vector3 cursorBad, ref Vector3 cursorGood, ref Vector3 cursorMove, ref bool separate )
+		{
+			// No text here: one row of icons from the left edge, centred vertically, bad and good
+			// mixed in list order.
+			float sizeX = STICON_DISP_SIZE_X * iconScale_;
+			iconBaseOfs = new Vector3( ( sizeX - baseDispSize_.x ) * 0.5f, 0.0f, STICON_OFS_RATIO_Z );
+			cursorMove = new Vector3( sizeX, 0.0f, 0.0f );
+			separate = false;
+		}
+
 		protected override void SetupMessageStatusDispImpl( Font font, float scaleRatio )
 		{
 			// 効果塔用

@@ -168,6 +168,12 @@ namespace Pelrania
 			}
 		}
 	
+		//! コントロールリスト取得
+		public List<UICtrl> GetControlList()
+		{
+			return ctrlList_;
+		}
+
 		//! リセット
 		public void Reset()
 		{

@@ -61,7 +61,7 @@ namespace Pelrania
 		private bool isByShare_ ;				// 共有表示フラグ.
 		private DispObject dispObj_ ;		// メッシュ表示用.
 		
-		public WorldMapPeephole( BattleBgType bgType, WorldMapPeephole sharePeephole )
+		public WorldMapPeephole( BattleBgType bgType, WorldMapPeephole sharePeephole = null )
 		{
 			Init( bgType, sharePeephole );
 		}

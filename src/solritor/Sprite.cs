@@ -26,6 +26,12 @@ namespace solritor
 
     public delegate void CallbackDelegate( Sprite spr );
 
+    /// <summary>
+    /// 表示モード: MAT_ADD_REVERSE draws the nodes without a colour key through the additive
+    /// shader instead of the plain one (status icons over battle characters).
+    /// </summary>
+    public enum DISP_MODE { MAT_NORMAL, MAT_ADD_REVERSE }
+
     #endregion
     #region == Private 定数 =============================================
     private const System.UInt16  BYTE_ORDER_MARK  = 0xFEFF;   ///< バイト順確認子
@@ -38,6 +44,7 @@ namespace solritor
     #region == Private フィールド ========================================
     private int                 layer_;       ///< 属するレイヤー
     private bool                isByShare_;   ///< マテリアル共有
+    private DISP_MODE           dispMode_;    ///< 表示モード
 
     private UnityEngine.TextAsset asset_;     ///< アセット
     private int                 assetDataSize_;///<アセットのデータ長
@@ -81,6 +88,10 @@ namespace solritor
     public Sprite( int layer = 0 )
     {
       Init( layer );
+    }
+    public Sprite( DISP_MODE dispMode ) : this( 0 )
+    {
+      dispMode_ = dispMode;
     }
 
     /// <summary>
@@ -503,7 +514,7 @@ namespace solritor
     /// <summary>
     /// 読み込み（共有）
     /// </summary>
-    public void LoadShare( string path, Sprite shareSpr, string prefabPath = "" )
+    public void LoadShare( string path, Sprite shareSpr = null, string prefabPath = "" )
     {
       // Unload runs first so a reused sprite releases its previous nodes and materials. InitParam
       // then resets position, scale, flip and display.
@@ -696,7 +707,7 @@ namespace solritor
     /// <summary>
     /// アニメカウンタを進める
     /// </summary>
-    public void TickAnim( float frame, bool isWithoutIntp = false )
+    public void TickAnim( float frame = 1, bool isWithoutIntp = false )
     {
       if( animNo_ >= 0 && animNo_ < GetAnimNum() ){
         animCurFrames_[animNo_] += frame;
@@ -1570,7 +1581,7 @@ namespace solritor
           }else{
             UnityEngine.Material mat;
             if( i == 0 ){
-              mat = new UnityEngine.Material( UnityEngine.Shader.Find("Custom/TransTex_VtxColor") );
+              mat = new UnityEngine.Material( UnityEngine.Shader.Find(dispMode_ == DISP_MODE.MAT_ADD_REVERSE ? "Custom/TransTex_VtxColor_Add" : "Custom/TransTex_VtxColor") );
             }else{
               // Slot i uses blend type i-1. Any type without its own case falls back to the Mix
               // shader.

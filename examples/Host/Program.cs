@@ -1,0 +1,209 @@
+// The engine's part of a run: the scene objects, GameMain with its start sequence, the frame loop
+// at 30 fps and typed input from standard input, one command a line:
+//   tap X Y | tap NAME     press at a screen pixel (or a UI control's centre), release 4 frames later
+//   press X Y | release X Y
+//   key escape|return      (Escape is the Android back key; both also end the open text entry)
+//   text STRING            typed text (to the open keyboard or input field, else Input.inputString)
+//   wait N                 run N frames
+//   screen                 print the texts shown and the UI controls
+//   quit                   (also at the end of the input)
+// Every input command is followed by STEP frames. Save data go to $PELRANIA_PERSISTENT_DATA or ./save.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Pelrania;
+using solritor;
+using UnityEngine;
+
+static class Program
+{
+	const float FrameTime = 1f / 30f;
+	const int Step = 4;
+
+	static int Main(string[] args)
+	{
+		SEQID start = args.Length > 0 ? Enum.Parse<SEQID>(args[0], true) : SEQID.TITLE;
+		Application.persistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("PELRANIA_PERSISTENT_DATA") ?? "save");
+
+		// The scene.
+		Camera main = MakeCamera("Main Camera");
+		main.gameObject.tag = "MainCamera";
+		MakeCamera("World Camera");
+		new GameObject("World");
+		GameObject game = new GameObject("GameMain");
+		game.SetActive(false);
+		GameMain gameMain = game.AddComponent<GameMain>();
+		typeof(GameMain).GetField("startSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameMain, start);
+		game.SetActive(true);
+		Frames(30);
+
+		string line;
+		while (!Application.isQuitRequested && (line = Console.ReadLine()) != null)
+		{
+			string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+			if (w.Length == 0 || w[0].StartsWith("#")) continue;
+			string arg = w.Length > 1 ? w[1] : "";
+			try
+			{
+				if (w[0] == "quit") break;
+				else if (w[0] == "screen") PrintScreen();
+				else if (w[0] == "wait") Frames(int.Parse(arg));
+				else if (w[0] == "tap")
+				{
+					Vector3 p = Point(arg);
+					Input.SetMouse(p, true);
+					Frames(4);
+					Input.SetMouse(p, false);
+					Frames(Step);
+				}
+				else if (w[0] == "press" || w[0] == "release") { Input.SetMouse(Point(arg), w[0] == "press"); Frames(Step); }
+				else if (w[0] == "key") { Key(arg); Frames(Step); }
+				else if (w[0] == "text") { Text(arg); Frames(Step); }
+				else Console.WriteLine("? " + line);
+			}
+			catch (Exception e) when (e is FormatException || e is ArgumentException || e is KeyNotFoundException)
+			{
+				Console.WriteLine("? " + line + " (" + e.Message + ")");
+			}
+		}
+		Engine.Broadcast("OnApplicationQuit");
+		Engine.Reset();
+		return 0;
+	}
+
+	static Camera MakeCamera(string name)
+	{
+		GameObject go = new GameObject(name);
+		go.transform.position = new Vector3(0, 0, GameConst.CAM_POS_Z);
+		Camera cam = go.AddComponent<Camera>();
+		cam.orthographic = true;
+		cam.orthographicSize = GameConst.CAM_SIZE_STD;
+		return cam;
+	}
+
+	static void Frames(int n)
+	{
+		for (int i = 0; i < n && !Application.isQuitRequested; i++) Engine.Step(FrameTime);
+	}
+
+	/// <summary>"X Y" in screen pixels (origin bottom-left), or the name of a UI control (its centre).</summary>
+	static Vector3 Point(string arg)
+	{
+		string[] xy = arg.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+		float x, y;
+		if (xy.Length == 2 && float.TryParse(xy[0], out x) && float.TryParse(xy[1], out y)) return new Vector3(x, y, 0);
+		UICtrl ctrl = Controls().FirstOrDefault(c => c.GetName() == arg && c.IsDisp());
+		Rect? r = ctrl == null ? null : ScreenRect(ctrl);
+		if (r == null) throw new KeyNotFoundException("no control shown named " + arg);
+		return new Vector3(r.Value.center.x, r.Value.center.y, 0);
+	}
+
+	static void Key(string name)
+	{
+		KeyCode key = name == "escape" ? KeyCode.Escape : name == "return" ? KeyCode.Return : throw new ArgumentException("key escape|return");
+		Input.PressKey(key);
+		TouchScreenKeyboard kb = OpenKeyboard();
+		UnityEngine.UI.InputField field = OpenInputField();
+		if (kb != null) kb.Submit(kb.text, key == KeyCode.Escape);
+		else if (field != null) field.Submit(field.text, key == KeyCode.Escape);
+	}
+
+	static void Text(string s)
+	{
+		TouchScreenKeyboard kb = OpenKeyboard();
+		UnityEngine.UI.InputField field = OpenInputField();
+		if (kb != null) kb.text = s;
+		else if (field != null) field.text = s;
+		else Input.SetInputString(s);
+	}
+
+	static TouchScreenKeyboard OpenKeyboard()
+	{
+		TouchScreenKeyboard kb = TouchScreenKeyboard.current;
+		return kb != null && kb.active && !kb.done ? kb : null;
+	}
+
+	static UnityEngine.UI.InputField OpenInputField()
+	{
+		GameObject go = GameObject.Find("Canvas(Clone)/InputField");
+		UnityEngine.UI.InputField field = go ? go.GetComponent<UnityEngine.UI.InputField>() : null;
+		return field && field.isFocused ? field : null;
+	}
+
+	static IEnumerable<UICtrl> Controls()
+	{
+		UIMng mng = UIMng.GetInstance();
+		return mng == null ? Enumerable.Empty<UICtrl>() : mng.GetControlList().Where(c => c != null).ToList();
+	}
+
+	static void PrintScreen()
+	{
+		SequenceMng seq = SequenceMng.GetInstance();
+		SequenceObj cur = seq == null ? null : seq.GetCurrentSequence();
+		Console.WriteLine("frame " + Time.frameCount + "  sequence " + (cur == null ? "-" : cur.GetSequenceID().ToString()));
+		Console.WriteLine("texts:");
+		MessageMng msgs = MessageMng.GetInstance();
+		for (int i = 0; msgs != null && i < MessageMng.MESSAGE_MAX; i++)
+		{
+			Message m = msgs.GetMessage(i);
+			solritor.Font font = m == null ? null : m.GetFont();
+			if (font == null || !font.IsDisp() || string.IsNullOrEmpty(m.GetText())) continue;
+			GameObject go = font.GetGameObject();
+			Console.WriteLine("  \"" + m.GetText().Replace("\n", "\\n") + "\"" + (go ? " at " + Fmt(ToScreen(go, go.transform.position)) : ""));
+		}
+		Console.WriteLine("controls (name type rect state):");
+		foreach (UICtrl c in Controls())
+		{
+			Rect? r = ScreenRect(c);
+			string rect = r == null ? "-" : Fmt(r.Value.position) + "-" + Fmt(r.Value.position + r.Value.size);
+			Console.WriteLine("  " + c.GetName() + "  " + c.GetControlType() + "  " + rect
+				+ (c.IsEnable() ? "" : " disabled") + (c.IsDisp() ? "" : " hidden") + (c.IsInput() ? "" : " no-input"));
+		}
+	}
+
+	static string Fmt(Vector2 v) { return "(" + Math.Round(v.x) + "," + Math.Round(v.y) + ")"; }
+
+	static Vector2 ToScreen(GameObject go, Vector3 world)
+	{
+		Camera cam = GameConst.GetCamera(go.layer);
+		return cam ? (Vector2)cam.WorldToScreenPoint(world) : Vector2.zero;
+	}
+
+	/// <summary>The screen rectangle of a control's colliders (what a tap hits), else the point where its display object is.</summary>
+	static Rect? ScreenRect(UICtrl c)
+	{
+		var points = new List<Vector2>();
+		var places = new List<Vector2>();
+		for (Type t = c.GetType(); t != null && t != typeof(object); t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				object v = f.GetValue(c);
+				var colliders = new List<Collider>();
+				GameObject go = null;
+				if (v is DispObject d) { go = d.GetGameObject(); colliders.Add(d.GetBoxCollider()); colliders.Add(d.GetMeshCollider()); }
+				else if (v is Obj o) { go = o.GetGameObject(); colliders.Add(o.GetCollider()); }
+				else if (v is solritor.Sprite s && s.GetColliderList() != null) colliders.AddRange(s.GetColliderList());
+				else if (v is Message m && m.GetFont() != null) go = m.GetFont().GetGameObject();
+				foreach (Collider col in colliders.Where(x => x))
+					foreach (Vector3 p in Corners(col)) points.Add(ToScreen(col.gameObject, col.transform.TransformPoint(p)));
+				if (go) places.Add(ToScreen(go, go.transform.position));
+			}
+		if (points.Count == 0) points = places;
+		if (points.Count == 0) return null;
+		return Rect.MinMaxRect(points.Min(p => p.x), points.Min(p => p.y), points.Max(p => p.x), points.Max(p => p.y));
+	}
+
+	static IEnumerable<Vector3> Corners(Collider col)
+	{
+		if (col is BoxCollider b)
+		{
+			Vector3 h = b.size * 0.5f;
+			for (int i = 0; i < 8; i++)
+				yield return b.center + new Vector3((i & 1) == 0 ? -h.x : h.x, (i & 2) == 0 ? -h.y : h.y, (i & 4) == 0 ? -h.z : h.z);
+		}
+		else if (col is MeshCollider mc && mc.sharedMesh)
+			foreach (Vector3 v in mc.sharedMesh.vertices) yield return v;
+	}
+}
