@@ -17,7 +17,7 @@ using Pelrania;
 using solritor;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
 	const float FrameTime = 1f / 30f;
 	const int Step = 4;
@@ -27,16 +27,7 @@ static class Program
 		SEQID start = args.Length > 0 ? Enum.Parse<SEQID>(args[0], true) : SEQID.TITLE;
 		Application.persistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("PELRANIA_PERSISTENT_DATA") ?? "save");
 
-		// The scene.
-		Camera main = MakeCamera("Main Camera");
-		main.gameObject.tag = "MainCamera";
-		MakeCamera("World Camera");
-		new GameObject("World");
-		GameObject game = new GameObject("GameMain");
-		game.SetActive(false);
-		GameMain gameMain = game.AddComponent<GameMain>();
-		typeof(GameMain).GetField("startSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameMain, start);
-		game.SetActive(true);
+		BuildScene(start);
 		Frames(30);
 
 		string line;
@@ -50,14 +41,7 @@ static class Program
 				if (w[0] == "quit") break;
 				else if (w[0] == "screen") PrintScreen();
 				else if (w[0] == "wait") Frames(int.Parse(arg));
-				else if (w[0] == "tap")
-				{
-					Vector3 p = Point(arg);
-					Input.SetMouse(p, true);
-					Frames(4);
-					Input.SetMouse(p, false);
-					Frames(Step);
-				}
+				else if (w[0] == "tap") Tap(arg);
 				else if (w[0] == "press" || w[0] == "release") { Input.SetMouse(Point(arg), w[0] == "press"); Frames(Step); }
 				else if (w[0] == "key") { Key(arg); Frames(Step); }
 				else if (w[0] == "text") { Text(arg); Frames(Step); }
@@ -73,6 +57,32 @@ static class Program
 		return 0;
 	}
 
+	/// <summary>The objects a scene would hold, and GameMain with its start sequence set as the scene sets it.</summary>
+	public static GameMain BuildScene(SEQID start)
+	{
+		Camera main = MakeCamera("Main Camera");
+		main.gameObject.tag = "MainCamera";
+		MakeCamera("World Camera");
+		new GameObject("World");
+		new GameObject("EffectManager").AddComponent<EffectManager>();
+		GameObject game = new GameObject("GameMain");
+		game.SetActive(false);
+		GameMain gameMain = game.AddComponent<GameMain>();
+		typeof(GameMain).GetField("startSequence", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameMain, start);
+		game.SetActive(true);
+		return gameMain;
+	}
+
+	/// <summary>Press at "X Y" or a control's name, release 4 frames later.</summary>
+	public static void Tap(string arg)
+	{
+		Vector3 p = Point(arg);
+		Input.SetMouse(p, true);
+		Frames(4);
+		Input.SetMouse(p, false);
+		Frames(Step);
+	}
+
 	static Camera MakeCamera(string name)
 	{
 		GameObject go = new GameObject(name);
@@ -83,7 +93,7 @@ static class Program
 		return cam;
 	}
 
-	static void Frames(int n)
+	public static void Frames(int n)
 	{
 		for (int i = 0; i < n && !Application.isQuitRequested; i++) Engine.Step(FrameTime);
 	}
@@ -132,7 +142,7 @@ static class Program
 		return field && field.isFocused ? field : null;
 	}
 
-	static IEnumerable<UICtrl> Controls()
+	public static IEnumerable<UICtrl> Controls()
 	{
 		UIMng mng = UIMng.GetInstance();
 		return mng == null ? Enumerable.Empty<UICtrl>() : mng.GetControlList().Where(c => c != null).ToList();
