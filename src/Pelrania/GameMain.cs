@@ -107,8 +107,8 @@ namespace Pelrania
 			PlayerMng.Destroy();
 			DialogWindowMng.Destroy();
 			FadeMng.Destroy();
+			UIMng.Destroy();		// its message controls give their messages back to MessageMng
 			MessageMng.Destroy();
-			UIMng.Destroy();
 			if (TextMng.Instance != null) {
 				TextMng.Instance.PreDestroy();
 				TextMng.Instance = null;

@@ -32,7 +32,8 @@ public class MainSeqObj : SequenceObj
 		string text = txobj.GetDispText( 0 );	// ※日本語
 
 		// メッセージを出力
-		MessageMng.GetInstance().StartMessage(0, text, new Vector3(-0.5f,0.5f,-0.01f), Vector2.one, true ); 
+		// A message of its own: slot 0 belongs to whichever control created a message first.
+		MessageMng.GetInstance().CreateMessage().StartMessage(text, new Vector3(-0.5f,0.5f,-0.01f), Vector2.one, true ); 
 	}
 
 	public override void OnTerm( bool isAbort )

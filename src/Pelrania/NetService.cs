@@ -622,6 +622,9 @@ namespace Pelrania
                     TrustAllCertificatePolicy.ServerCertificateValidation);
 
             UrlBase = "https://" + "1.20".Replace(".", "-") + "-dot-game-api.example/";
+            // The setting "settings/ServerUrl" points the client at another server.
+            TextAsset serverUrl = Resources.Load<TextAsset>("settings/ServerUrl");
+            if (serverUrl != null) UrlBase = serverUrl.text.Trim();
         }
 
 		/// <summary>
