@@ -27,6 +27,7 @@ public static class Program
 		SEQID start = args.Length > 0 ? Enum.Parse<SEQID>(args[0], true) : SEQID.TITLE;
 		Application.persistentDataPath = Path.GetFullPath(Environment.GetEnvironmentVariable("PELRANIA_PERSISTENT_DATA") ?? "save");
 
+		RealTime = true;
 		BuildScene(start);
 		Frames(30);
 
@@ -93,9 +94,17 @@ public static class Program
 		return cam;
 	}
 
+	/// <summary>When set (a run by hand), frames keep to the clock, so the network has the time it takes.</summary>
+	public static bool RealTime;
+
 	public static void Frames(int n)
 	{
-		for (int i = 0; i < n && !Application.isQuitRequested; i++) Engine.Step(FrameTime);
+		for (int i = 0; i < n && !Application.isQuitRequested; i++)
+		{
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			Engine.Step(FrameTime);
+			if (RealTime && clock.Elapsed.TotalSeconds < FrameTime) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(FrameTime) - clock.Elapsed);
+		}
 	}
 
 	/// <summary>"X Y" in screen pixels (origin bottom-left), or the name of a UI control (its centre).</summary>

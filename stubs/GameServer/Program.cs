@@ -53,6 +53,7 @@ namespace GameServer
 	{
 		public static readonly Dictionary<string, Func<Req, JsonObject>> Routes = new Dictionary<string, Func<Req, JsonObject>>();
 		public static string DataDir;
+		static string ResourcesDir;
 
 		static int Main(string[] args)
 		{
@@ -61,7 +62,8 @@ namespace GameServer
 				if (args[i] == "--port") port = int.Parse(args[i + 1]);
 			}
 			DataDir = Path.GetFullPath(Environment.GetEnvironmentVariable("PELRANIA_SERVER_DATA") ?? "server-data");
-			Master.Load(FindResources());
+			ResourcesDir = FindResources();
+			Master.Load(ResourcesDir);
 			Store.Load(DataDir);
 			RoutesPlayer.Register();
 			RoutesWorld.Register();
@@ -142,17 +144,23 @@ namespace GameServer
 			}
 		}
 
-		// assets/android/<locale>/<name>: served from <data>/assets/<name> when such a file exists.
+		// assets/android/<locale>/<name>.unity3d: the bundle of the client's Resources folder <name>, as a zip of its
+		// files (the form the engine stand-in reads as an AssetBundle); a name with no folder is a bundle with no assets.
 		static void ServeAsset(HttpListenerContext ctx, string path)
 		{
-			var file = Path.Combine(DataDir, "assets", Path.GetFileName(path));
-			ctx.Response.StatusCode = File.Exists(file) ? 200 : 404;
-			if (File.Exists(file)) {
-				var bytes = File.ReadAllBytes(file);
-				ctx.Response.ContentType = "application/octet-stream";
-				ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			var name = Path.GetFileNameWithoutExtension(path);
+			var dir = ResourcesDir == null ? null : Path.Combine(ResourcesDir, name);
+			var ms = new MemoryStream();
+			using (var zip = new System.IO.Compression.ZipArchive(ms, System.IO.Compression.ZipArchiveMode.Create, true)) {
+				if (dir != null && Directory.Exists(dir)) {
+					foreach (var f in Directory.GetFiles(dir, "*", SearchOption.AllDirectories))
+						using (var e = zip.CreateEntry(Path.GetRelativePath(dir, f).Replace('\\', '/')).Open()) e.Write(File.ReadAllBytes(f));
+				}
 			}
-			Console.WriteLine("GET " + path + " -> " + ctx.Response.StatusCode);
+			var bytes = ms.ToArray();
+			ctx.Response.ContentType = "application/octet-stream";
+			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+			Console.WriteLine("GET " + path + " -> " + bytes.Length + " bytes");
 		}
 
 		public static string Now() => Time(DateTime.UtcNow);
