@@ -172,13 +172,13 @@ public static class Program
 			GameObject go = font.GetGameObject();
 			Console.WriteLine("  \"" + m.GetText().Replace("\n", "\\n") + "\"" + (go ? " at " + Fmt(ToScreen(go, go.transform.position)) : ""));
 		}
-		Console.WriteLine("controls (name type rect state):");
-		foreach (UICtrl c in Controls())
+		Console.WriteLine("controls shown (name type rect state):");
+		foreach (UICtrl c in Controls().Where(c => c.IsDisp()))
 		{
 			Rect? r = ScreenRect(c);
 			string rect = r == null ? "-" : Fmt(r.Value.position) + "-" + Fmt(r.Value.position + r.Value.size);
 			Console.WriteLine("  " + c.GetName() + "  " + c.GetControlType() + "  " + rect
-				+ (c.IsEnable() ? "" : " disabled") + (c.IsDisp() ? "" : " hidden") + (c.IsInput() ? "" : " no-input"));
+				+ (c.IsEnable() ? "" : " disabled") + (c.IsInput() ? "" : " no-input"));
 		}
 	}
 

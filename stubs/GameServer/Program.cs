@@ -49,9 +49,9 @@ namespace GameServer
 		public bool Bool(string k) => string.Equals(Str(k), "true", StringComparison.OrdinalIgnoreCase);
 	}
 
-	static class Program
+	public static class Program
 	{
-		public static readonly Dictionary<string, Func<Req, JsonObject>> Routes = new Dictionary<string, Func<Req, JsonObject>>();
+		internal static readonly Dictionary<string, Func<Req, JsonObject>> Routes = new Dictionary<string, Func<Req, JsonObject>>();
 		public static string DataDir;
 		static string ResourcesDir;
 
@@ -61,7 +61,15 @@ namespace GameServer
 			for (int i = 0; i + 1 < args.Length; i++) {
 				if (args[i] == "--port") port = int.Parse(args[i + 1]);
 			}
-			DataDir = Path.GetFullPath(Environment.GetEnvironmentVariable("PELRANIA_SERVER_DATA") ?? "server-data");
+			Start(port, Environment.GetEnvironmentVariable("PELRANIA_SERVER_DATA") ?? "server-data");
+			System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
+			return 0;
+		}
+
+		/// <summary>Loads the data and answers requests on a background thread until the process ends.</summary>
+		public static void Start(int port, string dataDir)
+		{
+			DataDir = Path.GetFullPath(dataDir);
 			ResourcesDir = FindResources();
 			Master.Load(ResourcesDir);
 			Store.Load(DataDir);
@@ -74,11 +82,13 @@ namespace GameServer
 			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 			listener.Start();
 			Console.WriteLine("GameServer listening on http://127.0.0.1:" + port + "/ (data " + DataDir + ")");
-			while (true) {
-				var ctx = listener.GetContext();
-				try { Handle(ctx); } catch (Exception e) { Console.WriteLine("! " + e); }
-				finally { try { ctx.Response.Close(); } catch (Exception) {} }
-			}
+			new System.Threading.Thread(() => {
+				while (true) {
+					var ctx = listener.GetContext();
+					try { Handle(ctx); } catch (Exception e) { Console.WriteLine("! " + e); }
+					finally { try { ctx.Response.Close(); } catch (Exception) {} }
+				}
+			}) { IsBackground = true }.Start();
 		}
 
 		static string FindResources()
