@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -13,9 +14,28 @@ public abstract class EngineTest : IDisposable
 	protected EngineTest()
 	{
 		Engine.Reset();
+		RenewServiceLocators();
 		UnityEngine.Debug.enabled = false;
 		Resources.RootPath = DefaultResources;
 		Application.persistentDataPath = Path.Combine(TempDir, "save");
+	}
+
+	/// <summary>
+	/// The service locators make their host object once, in a static initialiser, as for one scene that lives as long
+	/// as the app. Each test's engine reset destroys it, so a new one is made as that initialiser would.
+	/// </summary>
+	static void RenewServiceLocators()
+	{
+		const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+		foreach (Type t in typeof(GameMain).Assembly.GetTypes().Where(t => t.Name.EndsWith("ServiceLocator")))
+		{
+			FieldInfo host = t.GetField("gameObject", Static), nullService = t.GetField("NullService", Static), service = t.GetField("Service", Static);
+			if (host?.GetValue(null) is not GameObject old || nullService?.GetValue(null) is not Component oldNull) continue;
+			var go = new GameObject(old.name);
+			host.SetValue(null, go);
+			nullService.SetValue(null, go.AddComponent(oldNull.GetType()));
+			service.SetValue(null, null);
+		}
 	}
 
 	/// <summary>Points Resources at a folder of the test's own and writes one file there.</summary>
