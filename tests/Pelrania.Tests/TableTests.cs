@@ -100,5 +100,8 @@ public class BinWriter
 	public void Str(string s) { U16((ushort)s.Length); Ascii(s); }
 	public void Align() { while (ms.Length % 4 != 0) ms.WriteByte(0); }
 	public long Length => ms.Length;
+	/// <summary>Writes a placeholder word and returns its position, for Patch.</summary>
+	public long Hole() { long at = ms.Length; U32(0); return at; }
+	public void Patch(long at, long value) { long end = ms.Length; ms.Position = at; U32((uint)value); ms.Position = end; }
 	public byte[] ToArray() => ms.ToArray();
 }
