@@ -66,6 +66,9 @@ public static class Program
 		MakeCamera("World Camera");
 		new GameObject("World");
 		new GameObject("EffectManager").AddComponent<EffectManager>();
+		GameObject counter = new GameObject("DebugFpsCounter");	// a debug scene's counter, shown
+		counter.AddComponent<GUIText>();
+		counter.AddComponent<DebugFpsCounter>().SetEnable(true);
 		GameObject game = new GameObject("GameMain");
 		game.SetActive(false);
 		GameMain gameMain = game.AddComponent<GameMain>();
@@ -168,10 +171,13 @@ public static class Program
 		{
 			Message m = msgs.GetMessage(i);
 			solritor.Font font = m == null ? null : m.GetFont();
-			if (font == null || !font.IsDisp() || string.IsNullOrEmpty(m.GetText())) continue;
+			string text = font == null || !font.IsDisp() ? null : ShownText(m);
+			if (string.IsNullOrEmpty(text)) continue;
 			GameObject go = font.GetGameObject();
-			Console.WriteLine("  \"" + m.GetText().Replace("\n", "\\n") + "\"" + (go ? " at " + Fmt(ToScreen(go, go.transform.position)) : ""));
+			Console.WriteLine("  \"" + text.Replace("\n", "\\n") + "\"" + (go ? " at " + Fmt(ToScreen(go, go.transform.position)) : ""));
 		}
+		GUIText fps = DebugFpsCounter.GetInstance() ? DebugFpsCounter.GetInstance().guiText : null;
+		if (fps && fps.enabled && fps.gameObject.activeInHierarchy && fps.text != "") Console.WriteLine("  \"" + fps.text.Replace("\n", "\\n") + "\" (GUI text)");
 		Console.WriteLine("controls shown (name type rect state):");
 		foreach (UICtrl c in Controls().Where(c => c.IsDisp()))
 		{
@@ -180,6 +186,39 @@ public static class Program
 			Console.WriteLine("  " + c.GetName() + "  " + c.GetControlType() + "  " + rect
 				+ (c.IsEnable() ? "" : " disabled") + (c.IsInput() ? "" : " no-input"));
 		}
+	}
+
+	/// <summary>
+	/// A message's text: as set, else (parts draw strings straight to its font) read back from the glyphs drawn, by their
+	/// cells in the font's table; a gap between glyphs reads as a space, a lower line as a line break.
+	/// </summary>
+	public static string ShownText(Message m)
+	{
+		if (!string.IsNullOrEmpty(m.GetText())) return m.GetText();
+		const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
+		solritor.Font font = m.GetFont();
+		object buf = typeof(solritor.Font).GetField("meshBuf_", Private).GetValue(font);
+		Array chars = (Array)buf.GetType().GetField("charInfoes").GetValue(buf);
+		int n = (int)buf.GetType().GetField("charNum").GetValue(buf);
+		FONT_CHAR_PRIM cells = (FONT_CHAR_PRIM)typeof(solritor.Font).GetField("pfcp_", Private).GetValue(font);
+		int records = (int)typeof(solritor.Font).GetField("assetDataSize_", Private).GetValue(font) / 10;
+		var codes = new Dictionary<Vector2, int>();
+		for (int i = 0; i < records; i++) { cells.Seek(10 * i); codes[new Vector2(cells.posX, cells.posY)] = cells.charCode; }
+		var bytes = new List<byte>();
+		Vector2 end = Vector2.zero;
+		for (int i = 0; i < n && chars != null; i++)
+		{
+			object c = chars.GetValue(i);
+			Vector2 dst = (Vector2)c.GetType().GetField("dstPos").GetValue(c), size = (Vector2)c.GetType().GetField("dstSize").GetValue(c);
+			int code;
+			if (!codes.TryGetValue((Vector2)c.GetType().GetField("srcPos").GetValue(c), out code)) continue;
+			if (i > 0 && dst.y > end.y + 1) bytes.Add((byte)'\n');
+			else if (i > 0 && Math.Abs(dst.x - end.x) > 1) bytes.Add((byte)' ');
+			if (code > 0xFF) bytes.Add((byte)(code >> 8));
+			bytes.Add((byte)code);
+			end = new Vector2(dst.x + size.x, dst.y);
+		}
+		return StringSjis.Sjis.GetString(bytes.ToArray());
 	}
 
 	static string Fmt(Vector2 v) { return "(" + Math.Round(v.x) + "," + Math.Round(v.y) + ")"; }

@@ -69,7 +69,7 @@ namespace Pelrania
 			b.rect = new Rect( x, y, w, h );
 			// Every button shares the texture of the first one of its part.
 			string share = ( editBtns_.Count > 0 )? editBtns_[ 0 ].btnInfo.name_ : null;
-			b.btnInfo = new UIWindowButtonBuildInfo( name, Vector3.zero, Vector2.zero, uvs, true, 0, 1, 0, BTN_RES, share );
+			b.btnInfo = new UIWindowButtonBuildInfo( name, Vector3.zero, Vector2.zero, uvs, true, 0, ( uvs.Length > 8 )? 1 : 0, 0, BTN_RES, share );
 			UIMng.GetInstance().AddWindowButton( b.btnInfo );
 			b.btnCtrl = UIMng.GetInstance().SearchControlByName( name ) as UIWindowButtonCtrl;
 			if( msgLabel != null )

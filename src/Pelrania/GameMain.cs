@@ -65,6 +65,8 @@ namespace Pelrania
 
 		void Update()
 		{
+			System.Diagnostics.Stopwatch cpuClock = System.Diagnostics.Stopwatch.StartNew();
+
 			// While the soft keyboard is up the screen size it reports is not taken over.
 			if (!fixScreenInfo_) {
 				GameConst.SetupResolution();
@@ -79,6 +81,9 @@ namespace Pelrania
 			if (seqObj != null && !seqObj.IsPause()) {
 				seqObj.Update();
 			}
+			// A floor the running dungeon has left is reported to the server (player/exitfloor) from here,
+			// wherever the battles run (the battle scene or the auto exploration in the background).
+			DungeonMng.GetInstance().UpdateExitFloor();
 			DialogWindowMng.GetInstance().Update();
 			MessageMng.GetInstance().Update();
 			FadeMng.GetInstance().Update();
@@ -88,8 +93,15 @@ namespace Pelrania
 				requestUnloadUnusedAssets = false;
 			}
 
-			if (DebugFpsCounter.GetInstance() != null) {
-				DebugFpsCounter.GetInstance().ManualUpdate();
+			// The counter (held by a debug scene) shows this frame's time in the game's own work and the
+			// screen figures; a screen that reports no dpi gets -1, as the counter asks.
+			DebugFpsCounter fps = DebugFpsCounter.GetInstance();
+			if (fps != null) {
+				fps.SetCpuTime((float)cpuClock.Elapsed.TotalSeconds);
+				fps.SetResolution(GameConst.GetResolution());
+				fps.SetDpi(Screen.dpi > 0.0f ? Screen.dpi : -1.0f);
+				fps.SetUsedMemorySize((int)System.Math.Min(System.GC.GetTotalMemory(false), int.MaxValue));
+				fps.ManualUpdate();
 			}
 		}
 

@@ -396,7 +396,7 @@ namespace Pelrania
 			// ShopBazaarBidSelect,					// "ショップ　バザール入札　選択"
 			new ModeInfo(	(uint)(	BTN_FLAG.BAR
 									|	BTN_FLAG.RETURN
-									|	BTN_FLAG.SORT)),
+									|	BTN_FLAG.SORT|BTN_FLAG.FILTER)),
 
 			// ShopBazaarBidSelectFiltered,			// "ショップ　バザール入札　選択(ふきん設定有)"
 			new ModeInfo(	(uint)(	BTN_FLAG.BAR

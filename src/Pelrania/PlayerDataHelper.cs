@@ -1042,7 +1042,7 @@ public class PlayerDataHelper {
 		int result = 0;
 		if (player != null) {
 			result = player.GetDungeonHighestFloor(dungeonID);
-			if (TownData.Town.Dungeons.ContainsKey(dungeonID)) {
+			if (dungeonID != null && TownData.Town.Dungeons.ContainsKey(dungeonID)) {
 				if ((player.GetDungeonClearTimes(dungeonID) > 0) && TownData.Town.Dungeons.ContainsKey(dungeonID)) {
 					result = TownData.Town.Dungeons[dungeonID].NumFloors;
 				}

@@ -1076,7 +1076,7 @@ namespace Pelrania
 
                             // equipments
                             {
-                                Dictionary <string, List<string>> categorizedData = ShopData.GetCategorizedData(shopID, false, true, false);
+                                Dictionary <string, List<string>> categorizedData = ShopData.GetCategorizedData(shopID, false, true, false, false);
                                 this.AddItemAndTitleInfo(
                                     EquipmentItemData.GetCategoryName(),
                                     categorizedData);
@@ -1084,7 +1084,7 @@ namespace Pelrania
 
                             // consumables
                             {
-                                Dictionary <string, List<string>> categorizedData = ShopData.GetCategorizedData(shopID, false, false, true);
+                                Dictionary <string, List<string>> categorizedData = ShopData.GetCategorizedData(shopID, false, false, true, false);
                                 this.AddItemAndTitleInfo(
                                     ConsumableItemData.GetCategoryName(),
                                     categorizedData);

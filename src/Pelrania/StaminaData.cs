@@ -147,7 +147,7 @@ namespace Pelrania
                 return false;
             }
 
-            DateTime now   = DateTime.Now;
+            DateTime now   = DateTimeManager.GetNowDateTime();
             DateTime start = instance_.referenceDate_;
             if (IsRecoverDefermentValid() && instance_.recoverDeferDate_ > start)
             {

@@ -1023,12 +1023,12 @@ namespace Pelrania {
 						}
 					}
 
-					// Each battle record is nested as cycles, then action lists, then actions.
+					// Each battle record is nested as turns, then actions.
 					// Every action is copied as it is. Its parameters dictionary is turned into a
 					// list of type and value entries, and parameters that are not in dictionary
 					// form are dropped.
-					foreach(IList cycle in (battle as IList)) {
-						foreach(IList actionList in cycle) {
+					foreach(IList actionList in (battle as IList)) {
+						{
 							foreach(IDictionary actionEvent in actionList) {
 								IDictionary battleSubEvent = new Dictionary<string, object>();
 								battleSubEvents.Add(battleSubEvent);

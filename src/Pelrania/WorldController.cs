@@ -9,10 +9,18 @@ namespace Pelrania
 	public static class WorldController
 	{
 		private static ScrollBg scrollBg_ = null;
+		private static GameObject world_ = null;
 
+		/// <summary>
+		/// The root is kept once found: the scenes hide the world by deactivating it, and Find sees
+		/// only active objects.
+		/// </summary>
 		public static GameObject GetGameObject()
 		{
-			return GameObject.Find("World");
+			if (!world_) {
+				world_ = GameObject.Find("World");
+			}
+			return world_;
 		}
 
 		public static ScrollBg GetScrollBg()

@@ -26,6 +26,7 @@ namespace GameServer
 	class Req
 	{
 		public Dictionary<string, string> P = new Dictionary<string, string>();
+		public string Base, Route;	// the address the client signs: http://host:port/ and the route
 
 		// Values added through AddParam(string,object) arrive as MiniJSON text, so a quoted value is decoded.
 		public string Str(string k, string def = null)
@@ -106,7 +107,7 @@ namespace GameServer
 		{
 			var path = ctx.Request.Url.AbsolutePath.Trim('/');
 			if (path.StartsWith("assets/")) { ServeAsset(ctx, path); return; }
-			var req = new Req();
+			var req = new Req { Base = "http://" + ctx.Request.Url.Authority + "/", Route = path };
 			var raw = ctx.Request.RawUrl ?? "";
 			if (raw.Contains('?')) ParseForm(raw.Substring(raw.IndexOf('?') + 1), req.P);
 			if (ctx.Request.HasEntityBody) {
@@ -119,16 +120,18 @@ namespace GameServer
 				answer = Error(404, "error_UnknownError", path);
 			} else {
 				try {
+					Session.Check(req);
 					var data = route(req) ?? new JsonObject();
 					answer = new JsonObject { ["status"] = 200 };
 					foreach (var kv in data.ToList()) { data.Remove(kv.Key); answer[kv.Key] = kv.Value; }
+					Store.SaveDirty();
 				}
-				catch (ApiError e) { answer = Error(e.Status, e.MsgID, e.Args); }
+				catch (ApiError e) { answer = Error(e.Status, e.MsgID, e.Args); Store.SaveDirty(); }
 				catch (Exception e) {
+					// A fault of the server itself (or a change it could not save) is status 500, which the client retries.
 					Console.WriteLine("! " + path + ": " + e);
-					answer = Error(400, "error_UnknownError", e.Message);
+					answer = Error(500, "error_UnknownError", e.Message);
 				}
-				Store.SaveDirty();
 			}
 			var text = answer.ToJsonString();
 			Console.WriteLine(ctx.Request.HttpMethod + " " + path + " -> " + (text.Length > 200 ? text.Substring(0, 200) + "..." : text));

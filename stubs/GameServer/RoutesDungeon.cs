@@ -156,14 +156,16 @@ namespace GameServer
 						sub.Add(Sub("StartBattle", date, new JsonObject { ["EnemyName"] = opps.FirstOrDefault()?["id"]?.ToString() ?? "", ["Num"] = opps.Count },
 							new JsonArray(recs.Select(x => (JsonNode)AsEvent(x, date)).ToArray())));
 						foreach (var rec in recs) {
-							if (rec["type"]?.ToString() != "AllyCollect") continue;
-							var item = rec["parameters"]?["ItemName"]?.ToString();
-							if (item != null && Master.Item(item) != null) items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1;
-						}
-						if (!won) continue;
-						foreach (var opp in floorPlan[b].AsArray().OfType<JsonObject>()) {
-							var mid = opp["id"].ToString();
-							exp += Master.I(Master.Monsters.TryGetValue(mid, out var m) ? m : null, "Experience");
+							string type = rec["type"]?.ToString();
+							if (type == "AllyCollect") {
+								var item = rec["parameters"]?["ItemName"]?.ToString();
+								if (item != null && Master.Item(item) != null) items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1;
+							}
+							// As the client counts: a monster's experience when it is knocked out, and again when a
+							// collect skill finishes it off while down (the Finished flag of its defeat record).
+							if (type != "EnemyDefeat" || rec["parameters"]?["ActorId"]?.ToString() is not string mid) continue;
+							bool finished = string.Equals(rec["parameters"]?["Finished"]?.ToString(), "true", StringComparison.OrdinalIgnoreCase);
+							exp += Master.I(Master.Monsters.TryGetValue(mid, out var m) ? m : null, "Experience") * (finished ? 2 : 1);
 							p.DefeatedEnemies[mid] = (p.DefeatedEnemies.TryGetValue(mid, out var k) ? k : 0) + 1;
 							p.PartySizes[mid] = Math.Min(p.PartySizes.TryGetValue(mid, out var s) ? s : partySize, partySize);
 						}
@@ -220,7 +222,7 @@ namespace GameServer
 			r["player/addinventoryslots"] = q => {
 				var p = Store.Get(q.Need("id"));
 				int n = Math.Max(1, q.Int("numslots", 5));
-				p.SpendGold(20 * ((n + 4) / 5));
+				p.SpendGold(20 * n);	// 100 gold for the 5 slots the client offers
 				p.Slots += n;
 				return new JsonObject { ["gold"] = p.Gold, ["size"] = p.Slots };
 			};

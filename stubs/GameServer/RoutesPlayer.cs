@@ -16,19 +16,25 @@ namespace GameServer
 			["Priest"] = "armor_MonksArmor  weapon_BronzeStaff", ["Thief"] = "armor_DashingCloak  weapon_BronzeKnife",
 		};
 
-		static JsonObject Token() => new JsonObject {
-			["tokenString"] = Guid.NewGuid().ToString("N"), ["expiration"] = Program.Time(DateTime.UtcNow.AddHours(24)),
-		};
+		/// <summary>A setting of the server: the text of that file in its data folder, or the default.</summary>
+		static string Setting(string file, string def)
+		{
+			var path = System.IO.Path.Combine(Program.DataDir, file);
+			return System.IO.File.Exists(path) ? System.IO.File.ReadAllText(path).Trim() : def;
+		}
 
 		public static void Register()
 		{
 			var r = Program.Routes;
 			r["session/checkconnection"] = q => {
-				bool ok = q.Str("version") == "1.20";
-				return new JsonObject { ["canLogin"] = ok, ["assetHashes"] = "{}", ["token"] = Token() };
+				// version.txt: the client version let in; message.txt: a notice shown at the title (e.g. maintenance).
+				bool ok = q.Str("version") == Setting("version.txt", "1.20");
+				var o = new JsonObject { ["canLogin"] = ok, ["assetHashes"] = "{}", ["token"] = Session.Issue() };
+				if (Setting("message.txt", "") is var msg && msg.Length > 0) o["message"] = msg;
+				return o;
 			};
 			r["session/gettime"] = q => new JsonObject { ["time"] = Program.Now() };
-			r["session/refreshtoken"] = q => { Store.Get(q.Need("id")); return new JsonObject { ["token"] = Token() }; };
+			r["session/refreshtoken"] = q => { Store.Get(q.Need("id")); return new JsonObject { ["token"] = Session.Renew(q) }; };
 
 			r["player/createplayer"] = q => {
 				var np = q.Json("newPlayerRequest") as JsonObject ?? throw new ApiError("error_InsufficientPlayerData");
@@ -56,6 +62,7 @@ namespace GameServer
 				var dev = q.Str("deviceid") ?? "";
 				if (p.LoggedIn && p.DeviceId.Length > 0 && p.DeviceId != dev) return new JsonObject { ["success"] = false, ["deviceID"] = p.DeviceId };
 				p.DeviceId = dev; p.LoggedIn = true;
+				Session.Bind(q, p);
 				var day = DateTime.UtcNow.ToString("yyyy-MM-dd");
 				if (p.LastLoginDay != day) { p.LastLoginDay = day; p.LoginDays++; }
 				p.UpdateQuests();
@@ -138,7 +145,7 @@ namespace GameServer
 				var p = Store.Players.Values.FirstOrDefault(x => x.FacebookId == fb) ?? throw new ApiError("error_PlayerDataNotFound", fb);
 				Store.Touch(p);
 				p.DeviceId = q.Str("deviceID") ?? p.DeviceId;
-				return new JsonObject { ["token"] = Token(), ["playerData"] = new JsonObject { ["id"] = p.Id } };
+				return new JsonObject { ["token"] = Session.Issue(), ["playerData"] = new JsonObject { ["id"] = p.Id } };
 			};
 
 			r["notifications/android/registerpush"] = q => { Store.Get(q.Need("id")).PushId = q.Need("pushid"); return null; };

@@ -1,6 +1,6 @@
 // Stand-in for the game's server (not the real server rebuilt): shops, crafting, the bazaar, the guild and the church
 // (world/getshop, player/additems, removeitems, synthesizeitems, getsynthesisresult, getfusionpreview,
-// reducesynthesistime, world/*exchange*, player/addexchangeslots, claimquestreward, changejob, getinventory).
+// reducesynthesistime, world/*exchange*, player/addexchangeslots, claimquestreward, changejob, setequippeditems, getinventory).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,6 +31,16 @@ namespace GameServer
 		};
 		static Equip Owned(Player p, string id, string key) =>
 			!string.IsNullOrEmpty(key) && p.Equipment.TryGetValue(key, out var e) && (string.IsNullOrEmpty(id) || e.Id == id) ? e : throw new ApiError("error_EquipmentNotOwned", id);
+		/// <summary>Stores the equipped set the client sends ({bodyID, bodyKey, leftHandID, ...}); each piece must be owned.</summary>
+		static void SetEquipped(Player p, JsonNode n)
+		{
+			var eq = Keys(n);
+			foreach (var s in new[] { "body", "leftHand", "rightHand" }) {
+				string id = eq.GetValueOrDefault(s + "ID", ""), key = eq.GetValueOrDefault(s + "Key", "");
+				if (key.Length > 0) Owned(p, id, key);
+			}
+			foreach (var kv in eq) p.Equipped[kv.Key] = kv.Value;
+		}
 		static int EquipPrice(Equip e) => (int)e.ToJson()["price"];
 		static string Category(string id) => id.Split('_')[0];
 
@@ -367,18 +377,14 @@ namespace GameServer
 				var p = Store.Get(q.Need("id"));
 				var job = q.Need("job");
 				if (!Master.Jobs.Contains(job)) throw new ApiError("error_UnknownType", job);
-				var eq = Keys(q.Json("equipment"));
-				foreach (var s in new[] { "body", "leftHand", "rightHand" }) {
-					string id = eq.GetValueOrDefault(s + "ID", ""), key = eq.GetValueOrDefault(s + "Key", "");
-					if (key.Length > 0) Owned(p, id, key);
-				}
-				foreach (var kv in eq) p.Equipped[kv.Key] = kv.Value;
+				SetEquipped(p, q.Json("equipment"));
 				var o = new JsonObject();
 				bool changed = p.Job != job;
 				p.Job = job;
 				if (changed) o["event"] = p.AddEvent("ChangeJob", new JsonObject { ["JobName"] = job });
 				return o;
 			};
+			r["player/setequippeditems"] = q => { SetEquipped(Store.Get(q.Need("id")), q.Json("equipment")); return null; };
 		}
 	}
 }

@@ -9,15 +9,15 @@ namespace GameServer
 {
 	static class RoutesWorld
 	{
-		/// <summary>{id: {avatar, snapshot[, timeline]}} for the players that exist.</summary>
-		public static JsonObject Players(IEnumerable<string> ids, bool withTimeline = false)
+		/// <summary>{id: {avatar, snapshot[, timeline (the latest event; sub-events only when full)]}} for the players that exist.</summary>
+		public static JsonObject Players(IEnumerable<string> ids, bool withTimeline = false, bool full = true)
 		{
 			var o = new JsonObject();
 			foreach (var id in ids.Distinct()) {
 				var p = Store.Find(id);
 				if (p == null) continue;
 				var e = new JsonObject { ["avatar"] = p.Avatar.DeepClone(), ["snapshot"] = p.Snapshot().DeepClone() };
-				if (withTimeline) e["timeline"] = new JsonArray(p.Timeline.Take(1).Select(x => x.DeepClone()).ToArray());
+				if (withTimeline) e["timeline"] = new JsonArray(p.Timeline.Take(1).Select(x => (JsonNode)Strip(x, full)).ToArray());
 				o[id] = e;
 				Store.Touch(p);
 			}
@@ -88,17 +88,17 @@ namespace GameServer
 			r["player/getfollowinglist"] = q => {
 				Store.Get(q.Need("id"));
 				var who = Store.Get(q.Str("followid") ?? q.Need("id"));
-				return new JsonObject { ["following"] = Players(who.Following, q.Bool("full")) };
+				return new JsonObject { ["following"] = Players(who.Following, true, q.Bool("full")) };
 			};
 			r["player/getfollowerlist"] = q => {
 				Store.Get(q.Need("id"));
 				var who = Store.Get(q.Str("followid") ?? q.Need("id"));
-				return new JsonObject { ["followers"] = Players(Store.Players.Values.Where(x => x.Following.Contains(who.Id)).Select(x => x.Id), q.Bool("full")) };
+				return new JsonObject { ["followers"] = Players(Store.Players.Values.Where(x => x.Following.Contains(who.Id)).Select(x => x.Id), true, q.Bool("full")) };
 			};
 			r["player/addfollowslots"] = q => {
 				var p = Store.Get(q.Need("id"));
 				int n = Math.Max(1, q.Int("numslots", 5));
-				p.SpendGold(20 * ((n + 4) / 5));
+				p.SpendGold(20 * n);	// GameConst.FOLLOW_SLOT_PRICE a slot, as the client shows
 				p.FollowSlots += n;
 				return new JsonObject { ["gold"] = p.Gold, ["size"] = p.FollowSlots };
 			};
@@ -108,7 +108,7 @@ namespace GameServer
 				if (name.Trim().Length == 0) throw new ApiError("error_MissingOtherParameter", "name");
 				var found = Store.Players.Values.Where(x => x.Id != p.Id && x.Name.IndexOf(name.Trim(), StringComparison.OrdinalIgnoreCase) >= 0)
 					.OrderBy(x => x.Name.Length).Take(Math.Max(1, q.Int("num", 20))).Select(x => x.Id);
-				return new JsonObject { ["playerList"] = Players(found) };
+				return new JsonObject { ["playerList"] = Players(found, true, false) };
 			};
 			r["player/sendstamp"] = q => {
 				var p = Store.Get(q.Need("id"));

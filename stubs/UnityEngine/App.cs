@@ -28,8 +28,6 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get; set; } = OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 
 		/// <summary>Stand-in only: the address given to the last OpenURL.</summary>
 		public static string lastOpenedURL { get; private set; }
@@ -57,15 +55,8 @@ namespace UnityEngine
 			}
 		}
 
-		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static string GetString(string key, string defaultValue = "") { JsonElement e; return Prefs.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue; }
-		public static int GetInt(string key, int defaultValue = 0) { JsonElement e; return Prefs.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? e.GetInt32() : defaultValue; }
-		public static float GetFloat(string key, float defaultValue = 0) { JsonElement e; return Prefs.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue; }
 		public static void SetString(string key, string value) { Prefs[key] = JsonSerializer.SerializeToElement(value); }
-		public static void SetInt(string key, int value) { Prefs[key] = JsonSerializer.SerializeToElement(value); }
-		public static void SetFloat(string key, float value) { Prefs[key] = JsonSerializer.SerializeToElement(value); }
-		public static void DeleteKey(string key) { Prefs.Remove(key); }
-		public static void DeleteAll() { Prefs.Clear(); }
 		public static void Save() { File.WriteAllText(File_, JsonSerializer.Serialize(Prefs)); }
 	}
 

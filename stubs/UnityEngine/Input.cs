@@ -22,7 +22,6 @@ namespace UnityEngine
 		public static IMECompositionMode imeCompositionMode { get; set; }
 
 		public static bool GetKeyDown(KeyCode key) { return keys_.Contains(key); }
-		public static bool GetKey(KeyCode key) { return keys_.Contains(key); }
 		public static bool GetMouseButton(int button) { return button == 0 && pressed_; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && down_; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && up_; }
@@ -36,7 +35,6 @@ namespace UnityEngine
 		/// <summary>Stand-in hook: typed text for the next frame only.</summary>
 		public static void SetInputString(string s) { pendingString_ = s ?? ""; }
 		/// <summary>Stand-in hook: IME text being composed (kept until changed).</summary>
-		public static void SetCompositionString(string s) { compositionString = s ?? ""; }
 		/// <summary>Stand-in hook: wheel movement for the next frame only.</summary>
 		public static void SetScrollWheel(float delta) { pendingWheel_ = delta; }
 

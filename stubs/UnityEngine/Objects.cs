@@ -84,7 +84,6 @@ namespace UnityEngine
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return active_; } }
 		public bool activeInHierarchy { get { return this && inScene_ && active_ && (transform_ == null || transform_.parent == null || transform_.parent.gameObject.activeInHierarchy); } }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -363,6 +362,5 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) { return Find(path); }
 	}
 }

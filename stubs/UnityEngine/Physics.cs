@@ -26,30 +26,34 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
 
-		/// <summary>Slab test in the box's local space; the ray parameter stays the world distance because the map is affine.</summary>
+		/// <summary>
+		/// Slab test on the box placed in world space (axes from the rotation, extents from the lossy scale), so a box flat
+		/// on one axis (size or scale 0, as UI colliders often are) is hit as a plane; a ray along a flat axis hits it.
+		/// </summary>
 		internal override bool Hit(Ray ray, out float t, out Vector3 normal)
 		{
-			Vector3 o = transform.InverseTransformPoint(ray.origin);
-			Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
-			float[] oo = { o.x, o.y, o.z }, dd = { d.x, d.y, d.z }, cc = { center.x, center.y, center.z }, hh = { Math.Abs(size.x) / 2, Math.Abs(size.y) / 2, Math.Abs(size.z) / 2 };
+			Quaternion rot = transform.rotation;
+			Vector3 c = transform.TransformPoint(center), s = Vector3.Scale(size, transform.lossyScale), dir = ray.direction.normalized;
+			Vector3[] axes = { rot * new Vector3(1, 0, 0), rot * new Vector3(0, 1, 0), rot * Vector3.forward };
+			float[] hh = { Math.Abs(s.x) / 2, Math.Abs(s.y) / 2, Math.Abs(s.z) / 2 };
 			float tmin = float.NegativeInfinity, tmax = float.PositiveInfinity;
 			int axis = 2;
-			const float eps = 1e-5f;
+			const float eps = 1e-4f;
 			for (int i = 0; i < 3; i++)
 			{
-				float lo = cc[i] - hh[i], hi = cc[i] + hh[i];
-				if (Math.Abs(dd[i]) < 1e-12f)
+				float o = Vector3.Dot(ray.origin - c, axes[i]), d = Vector3.Dot(dir, axes[i]);
+				if (Math.Abs(d) < 1e-9f)
 				{
-					if (oo[i] < lo - eps || oo[i] > hi + eps) { t = 0; normal = Vector3.zero; return false; }
+					if (o < -hh[i] - eps || o > hh[i] + eps) { t = 0; normal = Vector3.zero; return false; }
 					continue;
 				}
-				float t1 = (lo - oo[i]) / dd[i], t2 = (hi - oo[i]) / dd[i];
-				if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
+				float t1 = (-hh[i] - o) / d, t2 = (hh[i] - o) / d;
+				if (t1 > t2) { float x = t1; t1 = t2; t2 = x; }
 				if (t1 > tmin) { tmin = t1; axis = i; }
 				if (t2 < tmax) tmax = t2;
 			}
 			t = tmin;
-			normal = transform.rotation * new Vector3(axis == 0 ? -Math.Sign(dd[0]) : 0, axis == 1 ? -Math.Sign(dd[1]) : 0, axis == 2 ? -Math.Sign(dd[2]) : 0);
+			normal = -Math.Sign(Vector3.Dot(dir, axes[axis])) * axes[axis];
 			return tmax >= tmin - eps && tmin >= 0;
 		}
 	}
@@ -122,6 +126,5 @@ namespace UnityEngine
 	{
 		public float gravityScale { get; set; } = 1f;
 		public bool fixedAngle { get; set; }
-		public bool isKinematic { get; set; }
 	}
 }

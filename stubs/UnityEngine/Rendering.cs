@@ -65,7 +65,6 @@ namespace UnityEngine
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Texture GetTexture(string name) { Texture t; return textures_.TryGetValue(name, out t) ? t : null; }
 		public void SetTexture(string name, Texture t) { textures_[name] = t; }
-		public Vector2 GetTextureOffset(string name) { Vector2 v; return offsets_.TryGetValue(name, out v) ? v : Vector2.zero; }
 		public void SetTextureOffset(string name, Vector2 offset) { offsets_[name] = offset; }
 		internal override Object Clone() { return new Material(this); }
 	}
@@ -88,7 +87,6 @@ namespace UnityEngine
 				triangles_ = (int[])value.Clone();
 			}
 		}
-		public int vertexCount { get { return vertices_.Length; } }
 		public void Clear() { vertices_ = new Vector3[0]; uv_ = new Vector2[0]; colors_ = new Color[0]; triangles_ = new int[0]; }
 		public void MarkDynamic() { }
 		public void Optimize() { }
@@ -153,11 +151,7 @@ namespace UnityEngine
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public float aspect { get { return aspect_ > 0 ? aspect_ : (float)Screen.width / Screen.height; } set { aspect_ = value; } }
-		public void ResetAspect() { aspect_ = -1; }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
 
 		public static Camera main
 		{

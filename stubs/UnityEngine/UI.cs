@@ -11,8 +11,6 @@ namespace UnityEngine.Events
 	{
 		private readonly List<UnityAction<T0>> listeners_ = new List<UnityAction<T0>>();
 		public void AddListener(UnityAction<T0> call) { listeners_.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners_.Remove(call); }
-		public void RemoveAllListeners() { listeners_.Clear(); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> l in listeners_.ToArray()) l(arg0); }
 	}
 }
@@ -47,7 +45,6 @@ namespace UnityEngine.UI
 		}
 
 		public void ActivateInputField() { isFocused = true; wasCanceled = false; }
-		public void DeactivateInputField() { isFocused = false; }
 		public void MoveTextEnd(bool shift) { }
 
 		/// <summary>Stand-in hook: the user types text and ends editing (Return, or Escape when cancel is true).</summary>

@@ -1,0 +1,23 @@
+using System.Collections;
+using UnityEngine;
+
+namespace Pelrania
+{
+	/// <summary>
+	/// Nappar's town event (prefab Resources/event/town_Nappar): on the first visit after the prologue the
+	/// attendant says one welcome message, and closing it sets and uploads the flag "Opening1", so later
+	/// starts go from the title to the town instead of the prologue.
+	/// </summary>
+	public class EventTownNappar : EventTown
+	{
+		override protected void LaunchScenario ()
+		{
+			if (!EventFlag.Get("Opening1"))
+			{
+				InitScenario();
+				// Scenario_Message ends the scenario itself once the message is closed.
+				EventManager.scenario.StartCoroutine(Scenario_Message("MES_Event_Opening1", null, "Opening1"));
+			}
+		}
+	}
+}

@@ -1,0 +1,259 @@
+using System.Reflection;
+using System.Text.Json;
+using UnityEngine;
+using Xunit;
+
+namespace Pelrania.Tests;
+
+/// <summary>Set-up for the dungeon and battle tests: from the town to a running battle, through taps.</summary>
+public abstract class DungeonTest : ServerTest
+{
+	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+	protected static object Field(object o, string name)
+	{
+		for (Type t = o.GetType(); t != null; t = t.BaseType)
+			if (t.GetField(name, Any) is FieldInfo f) return f.GetValue(o);
+		throw new MissingFieldException(o.GetType().Name, name);
+	}
+
+	protected static object Call(object o, string method, params object[] args) => o.GetType().GetMethod(method, Any).Invoke(o, args);
+
+	/// <summary>The shown controls with that name prefix, in the order they were made (the counter suffix; the control list reuses free places).</summary>
+	protected static List<string> ShownNamed(string prefix) =>
+		Program.Controls().Where(c => c.IsDisp() && c.GetName().StartsWith(prefix)).Select(c => c.GetName())
+			.OrderBy(n => int.TryParse(n.Substring(n.LastIndexOf('_') + 1), out int k) ? k : -1).ToList();
+
+	protected static bool Operable(string control) => Program.Controls().Any(c => c.GetName() == control && c.IsDisp() && c.IsInput());
+
+	protected static TownScene Town() => ((TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence()).GetTownScene();
+	protected static BattleScene Battle() => (BattleScene)Field(SequenceMng.GetInstance().GetCurrentSequence(), "battleScene_");
+	protected static string BattleState() => Field(Battle(), "state_").ToString();
+	protected static string TownState() => Field(Town(), "state_").ToString();
+
+	/// <summary>Frames as fast as they run (a battle's animations take thousands), with the server answering in between.</summary>
+	protected static bool Run(Func<bool> done, double seconds = 30)
+	{
+		var clock = System.Diagnostics.Stopwatch.StartNew();
+		for (int i = 0; !done(); i++)
+		{
+			if (clock.Elapsed.TotalSeconds > seconds) return false;
+			Program.Frames(1);
+			if (i % 20 == 0) Thread.Sleep(1);
+		}
+		return true;
+	}
+
+	/// <summary>Taps the first shown control with that prefix once it takes input.</summary>
+	protected static void TapFirst(string prefix, int index = 0)
+	{
+		Assert.True(Run(() => ShownNamed(prefix).Count > index && Operable(ShownNamed(prefix)[index]), 10), "no " + prefix);
+		Program.Tap(ShownNamed(prefix)[index]);
+	}
+
+	/// <summary>Taps a control with that prefix whenever it takes input (dialogs and lists take taps once they have slid in), then gives the tap a second to take effect, until the condition holds.</summary>
+	protected static bool TapUntilDone(string prefix, Func<bool> done, int index = 0, double seconds = 15) =>
+		TapUntilDone(() => ShownNamed(prefix).Skip(index).FirstOrDefault(), done, seconds);
+
+	protected static bool TapUntilDone(Func<string> control, Func<bool> done, double seconds = 15) =>
+		Run(() =>
+		{
+			if (done()) return true;
+			string c = control();
+			if (c != null && Operable(c)) { Program.Tap(c); Run(done, 1); }
+			return false;
+		}, seconds);
+
+	/// <summary>As a restart of the app: the engine and the statics it would lose (the battle manager, the save data, read back from the save folder).</summary>
+	protected static void Restart()
+	{
+		Engine.Reset();
+		BattleMng.Destroy();
+		GameSave.Clear();
+		typeof(EngineTest).GetMethod("RenewServiceLocators", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+	}
+
+	/// <summary>The tap area of a battle character's body (party 0 the avatars, 1 the enemies).</summary>
+	protected static string CharacterControl(int party, int index)
+	{
+		var infos = (Array)Field(Battle(), party == 0 ? "avatarInfoes_" : "enemyInfoes_");
+		object model = Field(infos.GetValue(index), "model");
+		object atari = model is AvatarModel a ? a.GetAtari(AvatarModel.AtariType.Body) : ((EnemyModel)model).GetAtari();
+		return ((UICtrl)Field(atari, "winCtrl_")).GetName();
+	}
+
+	/// <summary>The texts shown in controls of that name prefix (e.g. MsgDlTI_ a dialog's title, MsgDlIt_ its items).</summary>
+	protected static List<string> Texts(string prefix) =>
+		ShownNamed(prefix).Select(n => Program.Controls().First(c => c.GetName() == n)).OfType<UIMessageCtrl>().Select(c => Program.ShownText((Message)Field(c, "msg_"))).ToList();
+
+	static Rect? ScreenRect(string control) =>
+		(Rect?)typeof(Program).GetMethod("ScreenRect", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { Program.Controls().First(c => c.GetName() == control) });
+
+	/// <summary>A point ("X Y") of a control that no shown character's tap area covers, or null.</summary>
+	protected static string FreePoint(string control)
+	{
+		Rect r = ScreenRect(control).Value;
+		var others = ShownNamed("WinAvAt_").Select(ScreenRect).Where(x => x != null).Select(x => x.Value).ToList();
+		for (int i = 1; i < 8; i++)
+			for (int j = 1; j < 8; j++)
+			{
+				var p = new Vector2(r.xMin + r.width * i / 8, r.yMin + r.height * j / 8);
+				if (!others.Any(o => o.Contains(p))) return p.x + " " + p.y;
+			}
+		return null;
+	}
+
+	/// <summary>The tap area of the town's dungeon spot.</summary>
+	protected static string DungeonSpot()
+	{
+		var spot = ((AtariButton[])Field(Field(Town(), "bg_"), "ataris_")).First(a => a != null && a.GetSpotType() == SpotType.Dungeon);
+		return ((UICtrl)Field(spot, "winCtrl_")).GetName();
+	}
+
+	/// <summary>Taps the Seaside Grotto spot of the first town and the floor row, and waits for the confirmation.</summary>
+	protected static void OpenDungeonConfig(int floorRow = 0)
+	{
+		Assert.True(Run(() => TownState() == "Main" && Operable(DungeonSpot()), 20), "town " + TownState());
+		// Players of the town walk about and may stand on the spot: tap a part of it no one covers.
+		Assert.True(Run(() =>
+		{
+			if (((DialogWindow)Field(Town(), "dlgWin_")).GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && ShownNamed("WinDlIt_").Count > 0) return true;
+			if (FreePoint(DungeonSpot()) is string p && Operable(DungeonSpot())) { Program.Tap(p); Run(() => ShownNamed("WinDlIt_").Count > 0, 1); }
+			return false;
+		}, 15));
+		Assert.True(TapUntilDone("WinDlIt_", () => TownState() == "DungeonConfig"), TownState() + " " + Field(Town(), "step_") + " " + string.Join(",", ShownNamed("Win")) + " " + DungeonMng.GetInstance().IsDungeonLoaded);
+		// The rows take taps once the list has slid in.
+		Assert.True(TapUntilDone("WinSSIB_", () => (int)Field(Town(), "step_") > 1, floorRow));
+		Assert.True(Run(() => ShownNamed("WinDlIt_").Count == 2, 10));
+	}
+
+	/// <summary>A new player in town who heads for floor 1 by hand; true once the first turn waits for a choice.</summary>
+	protected static void StartManualBattle()
+	{
+		RegisterPlayer();
+		Assert.True(StartFromTitle(SEQID.TOWN));
+		OpenDungeonConfig();
+		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
+		Assert.True(Run(() => BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1, 30),
+			TownState() + " " + Field(Town(), "step_") + " " + BattleState() + " " + BattleMng.GetInstance()?.GetPhase() + " " + Field(Battle(), "phaseStep_"));
+	}
+
+	/// <summary>The battle manager is a static the engine reset does not reach; a battle left running would block the next one.</summary>
+	public override void Dispose()
+	{
+		base.Dispose();
+		BattleMng.Destroy();
+	}
+
+	protected static JsonElement Server(string route) => Post(route, new() { ["id"] = GameSave.PlayerID });
+
+	protected static List<Dictionary<string, object>> LocalRecords() =>
+		DungeonMng.GetInstance().LocalRecorder.Records.SelectMany(f => f).SelectMany(b => b).SelectMany(t => t).ToList();
+}
+
+/// <summary>Jobs 24-34: dungeon set-up in town, the manual battle, results, stamina, resuming.</summary>
+public class DungeonTests : DungeonTest
+{
+	[Fact]
+	public void ManualTurnUsesTheChosenSkillOnTheChosenEnemy()
+	{
+		StartManualBattle();
+		JsonElement dungeon = Server("player/getcurrentdungeon").GetProperty("dungeon");
+		Assert.Equal("dungeon_Nappar_SeasideGrotto", dungeon.GetProperty("id").GetString());
+		Assert.Equal(0, dungeon.GetProperty("stamina").GetInt32());
+
+		Assert.True(TapUntilDone(() => CharacterControl(0, 0), () => (bool)Call(Battle(), "IsSkillSelecting")));
+		// The skill rows: pick the one that reads "Slash".
+		Assert.True(Run(() => Texts("MsgBtSIN_").Contains("Slash"), 5), string.Join(",", Texts("MsgBtSIN_")));
+		string row = ShownNamed("MsgBtSIN_")[Texts("MsgBtSIN_").IndexOf("Slash")];
+		Assert.True(TapUntilDone("WinBtSI_" + row.Substring("MsgBtSIN_".Length), () => (int)Field(Battle(), "phaseStep_") != 1));
+		int enemies = (int)Field(Battle(), "enemyNum_"), target = enemies - 1;
+		if (enemies > 1)
+			Assert.True(TapUntilDone(() => CharacterControl(1, target), () => (int)Field(Battle(), "phaseStep_") != 3));
+		string enemyId = ((IBattleActor)Field(((Array)Field(Battle(), "enemyInfoes_")).GetValue(target), "actor")).GetActorID();
+		Assert.True(Run(() => LocalRecords().Any(r => (string)r["type"] == "AllySkillActivate"), 30));
+		var used = (Dictionary<string, object>)LocalRecords().First(r => (string)r["type"] == "AllySkillActivate")["parameters"];
+		Assert.Equal("skill_Slash", used["SkillName"]);
+		Assert.Equal(new[] { enemyId }, ((IEnumerable<string>)used["TargetIds"]).ToArray());
+	}
+
+	[Fact]
+	public void GivingUpLosesTheBattleAndLeavesTheDungeon()
+	{
+		StartManualBattle();
+		Assert.True(TapUntilDone("WinNGiv", () => ShownNamed("WinDlIt_").Count == 2));
+		Assert.True(TapUntilDone("WinDlIt_", () => (bool)Field(Battle(), "isGiveUp_")));
+		// The loss is recorded at once; the result then sends the records to the server, which ends the run.
+		Assert.Contains(DungeonMng.GetInstance().Recorder.Records[0][0].SelectMany(t => t), r => (string)r["type"] == "EndBattleLose");
+		Assert.True(Run(() => BattleState() == "Result", 30));
+		Assert.True(Run(() => Server("player/getcurrentdungeon").GetProperty("status").GetInt32() != 200, 10));
+	}
+
+	[Fact]
+	public void WinningTheTargetFloorReportsItAndShowsTheServersExperience()
+	{
+		StartManualBattle();
+		// The AI button plays each turn for the party; floor 1's battles run to its end.
+		Assert.True(Run(() =>
+		{
+			if (BattleState() == "Result") return true;
+			if (BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1 && Operable("WinBMAI")) Program.Tap("WinBMAI");
+			return false;
+		}, 60), BattleState());
+		Assert.Equal(BattleResult.Win, Call(Battle(), "GetBattleResult"));
+		int exp = BattleAcquisitionData.Acquisition.Exp;
+		Assert.True(exp > 0);
+		// The floor's end goes to the server (player/exitfloor), then the run's end (player/exitdungeon).
+		Assert.True(Run(() => Server("player/getcurrentdungeon").GetProperty("status").GetInt32() != 200, 10));
+		JsonElement timeline = Post("timeline/gettimeline", new() { ["id"] = GameSave.PlayerID }).GetProperty("timeline");
+		Assert.Contains(timeline.EnumerateArray(), e => e.GetProperty("type").GetString() == "NextFloor");
+		// The server adds the experience the client counted (its answer sets the player's level and experience).
+		PlayerData me = PlayerMng.GetInstance().MyPlayer;
+		Assert.True(Run(() => me.GetCurrentJobTotalExp() == exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
+	}
+
+	/// <summary>A player who has reached floor 1 and spent all stamina on a run.</summary>
+	static void TiredVeteran()
+	{
+		string id = RegisterPlayer();
+		Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "60" });
+		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
+		Post("player/exitdungeon", new() { ["id"] = id });
+		Assert.True(StartFromTitle(SEQID.TOWN), Current().ToString());
+		Assert.True(StaminaData.GetCurrentStamina() < 60, "stamina " + StaminaData.GetCurrentStamina());
+		// Auto battle up to floor 1, then the stamina shortage dialog.
+		OpenDungeonConfig();
+		Assert.True(TapUntilDone("WinDlIt_", () => (int)Field(Town(), "step_") == 7));
+		Assert.True(Run(() => (int)Field(Town(), "step_") == 7 && ShownNamed("WinDlIt_").Count == 2, 10));
+	}
+
+	[Fact]
+	public void StaminaIsRecoveredWithGold()
+	{
+		TiredVeteran();
+		int gold = InventoryData.Inventory.Gold;
+		Assert.True(TapUntilDone("WinDlIt_", () => StaminaData.GetCurrentStamina() == StaminaData.GetMaxStamina(), 1));
+		Assert.Equal(gold - 50, InventoryData.Inventory.Gold);
+	}
+
+	[Fact]
+	public void StaminaRecoveryWithoutEnoughGoldOffersGoldInstead()
+	{
+		TiredVeteran();
+		InventoryData.Inventory.Gold = 49;
+		Assert.True(TapUntilDone("WinDlIt_", () => (int)Field(Town(), "subStep_") != 1, 1));
+		Assert.True(Run(() => (int)Field(Town(), "subStep_") == 11, 10));
+		Assert.Equal(0, StaminaData.GetCurrentStamina());
+	}
+
+	[Fact]
+	public void InterruptedDungeonResumesAfterARestart()
+	{
+		StartManualBattle();
+		Restart();
+		Assert.True(StartFromTitle(SEQID.TOWN));
+		Assert.True(Run(() => BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select, 30), TownState() + " " + BattleMng.GetInstance()?.GetPhase());
+		Assert.True(DungeonMng.GetInstance().IsDungeonLoaded);
+		Assert.Equal("dungeon_Nappar_SeasideGrotto", DungeonMng.GetInstance().GetDungeonData()["id"]);
+	}
+}
