@@ -93,8 +93,8 @@ public class TownTests : ServerTest
 	[Fact]
 	public void SpotDialogEntersTheShopAndATapElsewhereOpensNothing()
 	{
-		RegisterPlayer();
-		EnterTown();
+		// In a town the other tests' players don't crowd (one standing on the spot would take the tap).
+		EnterTownAt(RegisterPlayer(), "town_Darban");
 		// Open ground right of the start point: no spot, no player.
 		Vector3 ground = OpenGround(ScreenOf(AvatarController.myAvatar.GetPos()) + new Vector3(250, 0, 0));
 		Program.Tap((int)ground.x + " " + (int)ground.y);
@@ -102,7 +102,7 @@ public class TownTests : ServerTest
 		Assert.Null(Find("MsgDlTI_"));
 		Assert.True(Seq().IsInTown());
 
-		// Spot 0 of the first town is the goods shop.
+		// Spot 0 of each town is a shop.
 		Assert.True(TapUntil("WinAtBt_0", () => ItemShown("Enter")));
 		Assert.True(TapItem("Enter", () => Seq().IsInShop()));
 	}
