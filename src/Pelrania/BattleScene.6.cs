@@ -1091,7 +1091,7 @@ namespace Pelrania
                             bool is_knockout = ( target.GetBattlePower().Hp <= -target.GetBattlePower().MaxHp );
                             BattleDropType dropType = target.StealType;
                             bool is_rare = ( dropType == BattleDropType.Rare );
-                            float successRate = CalcMugSuccessRate();
+                            float successRate = CalcMugSuccessRate( is_rare );
                             if ( UnityEngine.Random.Range( 0, STEP_FLEE ) < (int)( successRate * 100.0f ) ) {
                                 actionInfo_.targetCharaCollected.Add( actionInfo_.targetCharaIndex );
 

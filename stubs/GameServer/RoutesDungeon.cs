@@ -92,6 +92,8 @@ namespace GameServer
 			return e;
 		}
 
+		static bool Flag(JsonObject rec, string name) => string.Equals(rec["parameters"]?[name]?.ToString(), "true", StringComparison.OrdinalIgnoreCase);
+
 		static IEnumerable<JsonObject> Records(JsonNode battle) =>
 			(battle as JsonArray ?? new JsonArray()).OfType<JsonArray>().SelectMany(turn => turn.OfType<JsonObject>());
 
@@ -106,9 +108,7 @@ namespace GameServer
 				var p = Store.Get(q.Need("id"));
 				string src = q.Str("source") ?? p.Location, dst = q.Need("dest");
 				if (src != p.Location || !World.TravelExists(src, dst)) throw new ApiError("error_NoDungeonData", dst);
-				var o = Start(p, World.TravelId(src, dst), 0, "travel");
-				p.Dungeon["dest"] = dst;
-				return o;
+				return Start(p, World.TravelId(src, dst), 0, "travel");
 			};
 			r["player/getcurrentdungeon"] = q => {
 				var d = (JsonObject)InDungeon(q).Dungeon.DeepClone();
@@ -155,16 +155,24 @@ namespace GameServer
 						var opps = floorPlan[b].AsArray().OfType<JsonObject>().ToList();
 						sub.Add(Sub("StartBattle", date, new JsonObject { ["EnemyName"] = opps.FirstOrDefault()?["id"]?.ToString() ?? "", ["Num"] = opps.Count },
 							new JsonArray(recs.Select(x => (JsonNode)AsEvent(x, date)).ToArray())));
+						// The drops taken: the client sends no collect records, but marks a defeated enemy Collected (its
+						// drop, overkill or not) and records a steal; the plan says whether that drop is rare.
+						var stolen = recs.Where(x => x["type"]?.ToString() == "Steal").Select(x => Master.I(x["parameters"] as JsonObject, "EnemyIndex")).ToHashSet();
+						var taken = new Dictionary<int, bool>();
+						foreach (var x in recs.Where(x => x["type"]?.ToString() == "EnemyDefeat" && Flag(x, "Collected"))) taken[Master.I(x["parameters"] as JsonObject, "EnemyIndex")] = Flag(x, "Overkill");
+						foreach (int i in stolen) taken.TryAdd(i, false);
+						foreach (var kv in taken) {
+							if (kv.Key < 0 || kv.Key >= opps.Count || !Master.Monsters.TryGetValue(opps[kv.Key]["id"]?.ToString() ?? "", out var mon)) continue;
+							bool rare = opps[kv.Key][stolen.Contains(kv.Key) ? "steal" : "drop"]?.ToString() == "Rare";
+							string item = Master.S(mon, (kv.Value ? "Overkill" : "Regular") + (rare ? "RareDrop" : "CommonDrop"));
+							if (item != null && Master.Item(item) != null) items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1;
+						}
 						foreach (var rec in recs) {
 							string type = rec["type"]?.ToString();
-							if (type == "AllyCollect") {
-								var item = rec["parameters"]?["ItemName"]?.ToString();
-								if (item != null && Master.Item(item) != null) items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1;
-							}
 							// As the client counts: a monster's experience when it is knocked out, and again when a
 							// collect skill finishes it off while down (the Finished flag of its defeat record).
 							if (type != "EnemyDefeat" || rec["parameters"]?["ActorId"]?.ToString() is not string mid) continue;
-							bool finished = string.Equals(rec["parameters"]?["Finished"]?.ToString(), "true", StringComparison.OrdinalIgnoreCase);
+							bool finished = Flag(rec, "Finished");
 							exp += Master.I(Master.Monsters.TryGetValue(mid, out var m) ? m : null, "Experience") * (finished ? 2 : 1);
 							p.DefeatedEnemies[mid] = (p.DefeatedEnemies.TryGetValue(mid, out var k) ? k : 0) + 1;
 							p.PartySizes[mid] = Math.Min(p.PartySizes.TryGetValue(mid, out var s) ? s : partySize, partySize);
@@ -178,7 +186,6 @@ namespace GameServer
 				foreach (var kv in items) p.AddItem(kv.Key, kv.Value);
 				p.HighestFloors[id] = Math.Max(p.HighestFloors.TryGetValue(id, out var h) ? h : 0, floorsDone);
 				if (clear) p.DungeonClears[id] = (p.DungeonClears.TryGetValue(id, out var cl) ? cl : 0) + 1;
-				if (clear && d["dest"] != null) p.Location = d["dest"].ToString();
 				p.AddStaminaExp(floorsDone);
 				var friends = new JsonObject();
 				foreach (var mate in d["party"].AsArray().Select(x => Store.Find(x.ToString())).Where(x => x != null)) {

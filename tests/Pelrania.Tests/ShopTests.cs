@@ -189,7 +189,7 @@ public class ShopTests : ServerTest
 		RegisterPlayer();
 		EnterSpot(SpotType.Bank);
 		Assert.True(TapText("gold_100", () => ShowsText("Buy gold_100?")), Screen());
-		Assert.True(TapChoice("Yes", () => !ShowsText("Buy gold_100?") && ShowsText("Choose a gem pack.")), Screen());
+		Assert.True(TapChoice("Yes", () => !ShowsText("Buy gold_100?") && ShowsText("Choose a gold pack.")), Screen());
 		Assert.Equal(1000, InventoryData.Inventory.Gold);
 	}
 

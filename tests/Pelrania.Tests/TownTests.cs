@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>The town sequence: home tabs, walking, spots, town players, party, follow, world map, stamina, check-in.</summary>
+/// <summary>The town sequence: home tabs, walking, spots, town players, party, follow, stamina, check-in (the world map: TravelTests).</summary>
 public class TownTests : ServerTest
 {
 	static TownSeqObj Seq() => (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
@@ -178,44 +178,6 @@ public class TownTests : ServerTest
 		var tips = ((string[])typeof(BuBuTips).GetField("tips_", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Select(id => TextMng.GetTextObj(id).GetDispText(0)).ToList();
 		Assert.True(RunUntil(() => Drawn("WinTwMAtt")));
 		Assert.True(TapUntil("WinTwMAtt", () => Program.Controls().Any(c => c.IsDisp() && c.GetName().StartsWith("MsgDlTI_") && tips.Contains(((UIMessageCtrl)c).GetMessage().GetText()))));
-	}
-
-	[Fact]
-	public void WorldMapTravelToAnotherTownStartsAndMyAvatarRejoinsIt()
-	{
-		string me = RegisterPlayer();
-		EnterTown();
-		Assert.True(TapUntil("WinNMap", () => Seq().IsInWorldMap()));
-		Assert.True(RunUntil(() => Shown("WinAtBt_1")));
-		// The second town lies low on the map: drag the map up until its spot is clear of the tabs.
-		for (int i = 0; i < 5 && ScreenOfControl("WinAtBt_1") < 200; i++) Drag(new Vector3(640, 300, 0), new Vector3(640, 500, 0));
-		Assert.True(TapUntil("WinAtBt_1", () => ItemShown("Travel")));
-		Assert.True(TapItem("Travel", () => ItemShown("Yes")));
-		Assert.True(TapItem("Yes", () => Shown(Find("BtnBEPH") ?? "-")));
-		var dungeon = Post("player/getcurrentdungeon", new() { ["id"] = me }).GetProperty("dungeon");
-		Assert.Equal("travel_Nappar_Canah", dungeon.GetProperty("id").GetString());
-
-		// The trip runs on the map; a tap on my avatar offers to rejoin it, and that opens its battle.
-		Assert.True(RunUntil(() => {
-			AvatarController ac = AvatarController.FindWithPlayerID(me);
-			if (ac == null || !Seq().IsInWorldMap()) return false;
-			Program.Tap((int)ScreenOf(ac.GetPos()).x + " " + (int)(ScreenOf(ac.GetPos()).y + 40));
-			return ItemShown("Resume the journey");
-		}, 10));
-		Assert.True(TapItem("Resume the journey", () => Seq().IsInBattle()));
-	}
-
-	static float ScreenOfControl(string name)
-	{
-		UICtrl c = Program.Controls().First(x => x.GetName() == name);
-		return ScreenOf(c.GetPos()).y;
-	}
-
-	static void Drag(Vector3 from, Vector3 to)
-	{
-		for (int k = 0; k <= 10; k++) { Input.SetMouse(from + (to - from) * (k / 10f), true); Program.Frames(1); }
-		Input.SetMouse(to, false);
-		Program.Frames(10);
 	}
 
 	[Fact]
