@@ -135,7 +135,7 @@ public class BattleJobTests : DungeonTest
 	{
 		string me = RegisterPlayer("Mage");
 		Post("player/setlocation", new() { ["id"] = me, ["location"] = "town_Darban" });
-		// Without gear (and the skills it brings) the mage cannot win.
+		// Without gear (and the skills it brings).
 		Post("player/setequippeditems", new() { ["id"] = me, ["equipment"] = "{\"bodyID\":\"\",\"bodyKey\":\"\",\"leftHandID\":\"\",\"leftHandKey\":\"\",\"rightHandID\":\"\",\"rightHandKey\":\"\"}" });
 		Assert.True(StartFromTitle(SEQID.TOWN));
 		// Arriving there offers to share it first.
@@ -146,7 +146,13 @@ public class BattleJobTests : DungeonTest
 		Assert.True(Run(() =>
 		{
 			if (BattleState() == "Result") return true;
-			if (BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1 && Operable("WinBMAI")) Program.Tap("WinBMAI");
+			if (BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1 && Operable("WinBMAI"))
+			{
+				// Set-up: a lucky run of misses could still let the mage win; a party that hits for nothing and has 1 HP cannot.
+				foreach (object info in (Array)Field(Battle(), "avatarInfoes_"))
+					if (info != null && Field(info, "actor") is IBattleActor a) { BattlePower b = a.GetBattlePower(); b.Attack = b.Magic = 0; b.Hp = Math.Min(b.Hp, 1); }
+				Program.Tap("WinBMAI");
+			}
 			return false;
 		}, 90), BattleState());
 		Assert.Equal(BattleResult.Lose, Call(Battle(), "GetBattleResult"));
