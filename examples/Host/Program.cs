@@ -189,21 +189,44 @@ public static class Program
 	}
 
 	/// <summary>
-	/// A message's text: as set, else (parts draw strings straight to its font) read back from the glyphs drawn, by their
-	/// cells in the font's table; a gap between glyphs reads as a space, a lower line as a line break.
+	/// A message's text: as set, unless the glyphs drawn say otherwise (parts draw strings straight to its font, and a pooled
+	/// message keeps the text its last owner set). Glyphs are read back by their cells in the font's table; a gap between
+	/// glyphs reads as a space, a lower line as a line break.
 	/// </summary>
 	public static string ShownText(Message m)
 	{
-		if (!string.IsNullOrEmpty(m.GetText())) return m.GetText();
+		string set = m.GetText(), drawn = m.GetFont() == null ? "" : DrawnText(m);
+		return string.IsNullOrEmpty(set) || !InOrder(Bare(drawn), Bare(set)) ? drawn : set;
+	}
+
+	static string Bare(string s) { return System.Text.RegularExpressions.Regex.Replace(s, @"<[^>]*>|\s", "").Normalize(System.Text.NormalizationForm.FormKC); }
+
+	/// <summary>Whether every character of part comes in whole, in order (a glyph the font lacks is not drawn).</summary>
+	static bool InOrder(string part, string whole)
+	{
+		int i = 0;
+		foreach (char c in whole) if (i < part.Length && part[i] == c) i++;
+		return i == part.Length;
+	}
+
+	static readonly Dictionary<FONT_CHAR_PRIM, Dictionary<Vector2, int>> cellCodes = new Dictionary<FONT_CHAR_PRIM, Dictionary<Vector2, int>>();
+
+	static string DrawnText(Message m)
+	{
 		const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
 		solritor.Font font = m.GetFont();
 		object buf = typeof(solritor.Font).GetField("meshBuf_", Private).GetValue(font);
+		if (buf == null) return "";
 		Array chars = (Array)buf.GetType().GetField("charInfoes").GetValue(buf);
 		int n = (int)buf.GetType().GetField("charNum").GetValue(buf);
 		FONT_CHAR_PRIM cells = (FONT_CHAR_PRIM)typeof(solritor.Font).GetField("pfcp_", Private).GetValue(font);
 		int records = (int)typeof(solritor.Font).GetField("assetDataSize_", Private).GetValue(font) / 10;
-		var codes = new Dictionary<Vector2, int>();
-		for (int i = 0; i < records; i++) { cells.Seek(10 * i); codes[new Vector2(cells.posX, cells.posY)] = cells.charCode; }
+		Dictionary<Vector2, int> codes;
+		if (!cellCodes.TryGetValue(cells, out codes))
+		{
+			cellCodes[cells] = codes = new Dictionary<Vector2, int>();
+			for (int i = 0; i < records; i++) { cells.Seek(10 * i); codes[new Vector2(cells.posX, cells.posY)] = cells.charCode; }
+		}
 		var bytes = new List<byte>();
 		Vector2 end = Vector2.zero;
 		for (int i = 0; i < n && chars != null; i++)

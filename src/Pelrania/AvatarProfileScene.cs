@@ -151,6 +151,7 @@ public class AvatarProfileScene
 			this.dlgWin_.SetFullWidth( true );
 			this.dlgWin_.StartDialog( DialogWindow.DlgType.YesNo, "MES_AvatarProfile_Confirm", null, null, null );
 			this.dlgWin_.SetPos( new Vector3( 0.0f, -400.0f, 0.0f ) );
+			this.dlgWin_.SetTailAlign( DialogWindow.TailAlign.Bottom );
 			this.dlgWin_.SetTailDisp( false );
 			this.dlgWin_.SetForefront( true );
 			this.dlgWin_.SetTransparent( false );

@@ -41,7 +41,8 @@ namespace GameServer
 			r["world/getplayersinlocation"] = q => {
 				var p = Store.Get(q.Need("id"));
 				var loc = string.IsNullOrEmpty(q.Str("location")) ? p.Location : q.Str("location");
-				var here = Store.Players.Values.Where(x => x.Id != p.Id && x.Location == loc && x.Dungeon == null)
+				// Followed players first, then the latest to log in, the newest first among a day's.
+				var here = Store.Players.Values.Reverse().Where(x => x.Id != p.Id && x.Location == loc && x.Dungeon == null)
 					.OrderByDescending(x => p.Following.Contains(x.Id)).ThenByDescending(x => x.LastLoginDay).Take(20).Select(x => x.Id);
 				return new JsonObject { ["players"] = Players(here) };
 			};

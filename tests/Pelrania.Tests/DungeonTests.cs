@@ -127,10 +127,17 @@ public abstract class DungeonTest : ServerTest
 		Assert.True(Run(() => ShownNamed("WinDlIt_").Count == 2, 10));
 	}
 
-	/// <summary>A new player in town who heads for floor 1 by hand; true once the first turn waits for a choice.</summary>
-	protected static void StartManualBattle()
+	/// <summary>A new warrior in town (with a followed player of the mate's job in the party) who heads for floor 1 by hand; true once the first turn waits for a choice.</summary>
+	protected static void StartManualBattle(string mate = null)
 	{
-		RegisterPlayer();
+		string friend = mate == null ? null : RegisterPlayer(mate);
+		string me = RegisterPlayer();
+		// The client keeps a party member only if the town lists it; the town lists the followed first.
+		if (friend != null)
+		{
+			Post("player/followplayer", new() { ["id"] = me, ["followid"] = friend });
+			Post("player/setparty", new() { ["id"] = me, ["party"] = "[\"" + friend + "\"]" });
+		}
 		Assert.True(StartFromTitle(SEQID.TOWN));
 		OpenDungeonConfig();
 		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
@@ -178,6 +185,19 @@ public class DungeonTests : DungeonTest
 	}
 
 	[Fact]
+	public void SkippingTheChoiceRunsTheTurnWithoutTheParty()
+	{
+		StartManualBattle();
+		int turn = BattleMng.GetInstance().GetTurn();
+		Assert.True(TapUntilDone("WinBMSk", () => BattleMng.GetInstance().GetPhase() != BattleMng.Phase.Select));
+		// The turn plays out with no action of the party; the enemies act; then the next turn waits for a choice.
+		Assert.True(Run(() => BattleMng.GetInstance().GetTurn() > turn && BattleMng.GetInstance().GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1, 30),
+			BattleMng.GetInstance().GetTurn() + " " + BattleMng.GetInstance().GetPhase());
+		Assert.DoesNotContain(LocalRecords(), r => (string)r["type"] == "AllySkillActivate");
+		Assert.Contains(LocalRecords(), r => (string)r["type"] == "EnemySkillActivate");
+	}
+
+	[Fact]
 	public void GivingUpLosesTheBattleAndLeavesTheDungeon()
 	{
 		StartManualBattle();
@@ -190,26 +210,43 @@ public class DungeonTests : DungeonTest
 	}
 
 	[Fact]
-	public void WinningTheTargetFloorReportsItAndShowsTheServersExperience()
+	public void WinningTheTargetFloorReportsItAndShowsTheServersExperienceAndDrops()
 	{
-		StartManualBattle();
-		// The AI button plays each turn for the party; floor 1's battles run to its end.
+		// A thief in the party brings Collect, which takes a downed enemy's drop.
+		StartManualBattle("Thief");
+		Assert.Equal(2, (int)Field(Battle(), "avatarNum_"));
+		// The AI button plays each turn for the party; floor 1's battles run to its end. Set-up: every enemy has a drop
+		// (the server rolls none for some); a collect then always takes it.
 		Assert.True(Run(() =>
 		{
 			if (BattleState() == "Result") return true;
-			if (BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1 && Operable("WinBMAI")) Program.Tap("WinBMAI");
+			if (BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1 && Operable("WinBMAI"))
+			{
+				foreach (object info in (Array)Field(Battle(), "enemyInfoes_"))
+					if (Field(info, "actor") is IBattleActor foe && foe.DropType == BattleDropType.None) foe.DropType = BattleDropType.Normal;
+				Program.Tap("WinBMAI");
+			}
 			return false;
 		}, 60), BattleState());
 		Assert.Equal(BattleResult.Win, Call(Battle(), "GetBattleResult"));
 		int exp = BattleAcquisitionData.Acquisition.Exp;
+		var drops = BattleAcquisitionData.Acquisition.IngredientItems.ToList();
 		Assert.True(exp > 0);
+		Assert.NotEmpty(drops);
+		// The result screen: past the experience page, the drops found; tapping the last one names it.
+		Assert.True(TapUntilDone("BtnBRDDec", () => (int)Field(Battle(), "terStep_") >= 21, 0, 30));
+		Assert.True(TapUntilDone(() => ShownNamed("WinSSII_").LastOrDefault(), () => (bool)Field(Battle(), "isItemDisplayUse_")));
+		Assert.True(Run(() => Texts("MsgTID_").Any(t => t.StartsWith(IngredientItemData.GetDispName(drops.Last()) + "\n")), 5), string.Join(",", Texts("MsgTID_")));
 		// The floor's end goes to the server (player/exitfloor), then the run's end (player/exitdungeon).
 		Assert.True(Run(() => Server("player/getcurrentdungeon").GetProperty("status").GetInt32() != 200, 10));
 		JsonElement timeline = Post("timeline/gettimeline", new() { ["id"] = GameSave.PlayerID }).GetProperty("timeline");
 		Assert.Contains(timeline.EnumerateArray(), e => e.GetProperty("type").GetString() == "NextFloor");
-		// The server adds the experience the client counted (its answer sets the player's level and experience).
+		// The server adds the experience the client counted (its answer sets the player's level and experience) and the drops taken.
 		PlayerData me = PlayerMng.GetInstance().MyPlayer;
 		Assert.True(Run(() => me.GetCurrentJobTotalExp() == exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
+		JsonElement inv = Post("player/getinventory", new() { ["id"] = GameSave.PlayerID }).GetProperty("inventory");
+		var held = inv.GetProperty("consumables").EnumerateObject().Concat(inv.GetProperty("ingredients").EnumerateObject()).ToDictionary(x => x.Name, x => x.Value.GetInt32());
+		Assert.Equal(drops.GroupBy(d => d).ToDictionary(g => g.Key, g => g.Count()), held);
 	}
 
 	/// <summary>A player who has reached floor 1 and spent all stamina on a run.</summary>
