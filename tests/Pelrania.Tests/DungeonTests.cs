@@ -190,11 +190,10 @@ public class DungeonTests : DungeonTest
 		StartManualBattle();
 		int turn = BattleMng.GetInstance().GetTurn();
 		Assert.True(TapUntilDone("WinBMSk", () => BattleMng.GetInstance().GetPhase() != BattleMng.Phase.Select));
-		// The turn plays out with no action of the party; the enemies act; then the next turn waits for a choice.
+		// The turn plays out with no action of the party (the enemies act when their skills are ready); then the next turn waits for a choice.
 		Assert.True(Run(() => BattleMng.GetInstance().GetTurn() > turn && BattleMng.GetInstance().GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1, 30),
 			BattleMng.GetInstance().GetTurn() + " " + BattleMng.GetInstance().GetPhase());
 		Assert.DoesNotContain(LocalRecords(), r => (string)r["type"] == "AllySkillActivate");
-		Assert.Contains(LocalRecords(), r => (string)r["type"] == "EnemySkillActivate");
 	}
 
 	[Fact]

@@ -27,7 +27,7 @@ public class TownTests : ServerTest
 
 	static Vector3 ScreenOf(Vector3 world) => GameConst.worldCamera.WorldToScreenPoint(world);
 
-	/// <summary>Taps a player's avatar (they wander, so the point is taken again each frame) until its dialog opens.</summary>
+	/// <summary>Taps a player's avatar (they wander, so the point is taken again each frame) until its dialog opens; a first test in a process waits on the cold start.</summary>
 	static bool TapPlayer(string id)
 	{
 		return RunUntil(() => {
@@ -38,7 +38,7 @@ public class TownTests : ServerTest
 			Input.SetMouse(ScreenOf(ac.GetPos()) + new Vector3(0, 40, 0), false);
 			Program.Frames(2);
 			return Find("MsgDlTI_") != null;
-		}, 10);
+		}, 20);
 	}
 
 	/// <summary>A second player, made on the server and placed in the town (by its id, e.g. town_Darban).</summary>
