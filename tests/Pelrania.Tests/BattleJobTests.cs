@@ -6,17 +6,6 @@ namespace Pelrania.Tests;
 /// <summary>Jobs 29-32: auto exploration in the background, inventory overflow after a battle, leaving a battle and coming back, a lost battle and the continue.</summary>
 public class BattleJobTests : DungeonTest
 {
-	/// <summary>A player who has reached floor 1 of the first town's dungeon (full stamina), in town.</summary>
-	static string Veteran()
-	{
-		string id = RegisterPlayer();
-		Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "0" });
-		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
-		Post("player/exitdungeon", new() { ["id"] = id });
-		Assert.True(StartFromTitle(SEQID.TOWN), Current().ToString());
-		return id;
-	}
-
 	/// <summary>Taps the town's peephole on the run at a point no walking character covers (a tap on the attendant starts its tips).</summary>
 	static bool TapPeephole(Func<bool> done) =>
 		Run(() =>
@@ -55,10 +44,6 @@ public class BattleJobTests : DungeonTest
 		PlayerData me = PlayerMng.GetInstance().MyPlayer;
 		Assert.True(Run(() => me.GetCurrentJobTotalExp() == exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
 	}
-
-	/// <summary>The server stand-in's record of a player (it runs in this process): set-up of what no route sets.</summary>
-	static object ServerPlayer(string id) =>
-		typeof(GameServer.Program).Assembly.GetType("GameServer.Store").GetMethod("Get").Invoke(null, new object[] { id });
 
 	/// <summary>A new player whose inventory fills its slots, in a manual battle on floor 1 whose first enemy the party robs
 	/// (as a steal skill records it), then gives up: the server adds the stolen drop, over the slots.</summary>

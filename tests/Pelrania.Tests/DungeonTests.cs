@@ -103,6 +103,21 @@ public abstract class DungeonTest : ServerTest
 		return null;
 	}
 
+	/// <summary>A player who has reached floor 1 of the first town's dungeon on a run that spent the given stamina, in town.</summary>
+	protected static string Veteran(int stamina = 0)
+	{
+		string id = RegisterPlayer();
+		Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = stamina.ToString() });
+		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
+		Post("player/exitdungeon", new() { ["id"] = id });
+		Assert.True(StartFromTitle(SEQID.TOWN), Current().ToString());
+		return id;
+	}
+
+	/// <summary>The server stand-in's record of a player (it runs in this process): set-up of what no route sets.</summary>
+	protected static object ServerPlayer(string id) =>
+		typeof(GameServer.Program).Assembly.GetType("GameServer.Store").GetMethod("Find").Invoke(null, new object[] { id });
+
 	/// <summary>The tap area of the town's dungeon spot.</summary>
 	protected static string DungeonSpot()
 	{
@@ -251,11 +266,7 @@ public class DungeonTests : DungeonTest
 	/// <summary>A player who has reached floor 1 and spent all stamina on a run.</summary>
 	static void TiredVeteran()
 	{
-		string id = RegisterPlayer();
-		Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "60" });
-		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
-		Post("player/exitdungeon", new() { ["id"] = id });
-		Assert.True(StartFromTitle(SEQID.TOWN), Current().ToString());
+		Veteran(60);
 		Assert.True(StaminaData.GetCurrentStamina() < 60, "stamina " + StaminaData.GetCurrentStamina());
 		// Auto battle up to floor 1, then the stamina shortage dialog.
 		OpenDungeonConfig();

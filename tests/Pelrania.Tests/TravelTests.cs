@@ -45,14 +45,11 @@ public class TravelTests : DungeonTest
 	}
 
 	/// <summary>Set-up on the in-process server: the player's job at the top level, so its party wins the trip's battles.</summary>
-	static void Veteran(string me)
+	static void ToTopLevel(string me)
 	{
 		object player = ServerPlayer(me);
 		player.GetType().GetMethod("AddExp").Invoke(player, new object[] { "Warrior", 1000000 });
 	}
-
-	/// <summary>The in-process server's record of the player.</summary>
-	static object ServerPlayer(string me) => typeof(GameServer.Program).Assembly.GetType("GameServer.Store").GetMethod("Find").Invoke(null, new object[] { me });
 
 	/// <summary>A saved player in a town: logs in and waits until the town takes input (a first visit's share offer declined).</summary>
 	static void EnterTown(string me, string town)
@@ -96,7 +93,7 @@ public class TravelTests : DungeonTest
 	public void TravelToAnotherTownArrivesThereOffersTheShareAndTravelsBack()
 	{
 		string me = RegisterPlayer();
-		Veteran(me);
+		ToTopLevel(me);
 		EnterTown(me, "town_Nappar");
 		SetOff(me, "WinAtBt_1", "travel_Nappar_Canah");
 
