@@ -230,10 +230,10 @@ namespace UnityEngine
 		private readonly AssetFolder folder_;
 		internal AssetBundle(string dir) { folder_ = new AssetFolder(dir); }
 
-		/// <summary>A bundle is a folder of the same plain files as Resources, or a zip of such a folder.</summary>
+		/// <summary>A bundle is a folder of the same plain files as Resources, or a zip of such a folder, unpacked under this run's own persistent data path.</summary>
 		internal static AssetBundle FromBytes(byte[] bytes)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "pelrania_bundles", Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(bytes)));
+			string dir = Path.Combine(Application.persistentDataPath, "bundles", Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(bytes)));
 			if (!Directory.Exists(dir))
 				using (var zip = new ZipArchive(new MemoryStream(bytes)))
 					zip.ExtractToDirectory(dir, true);
