@@ -1,9 +1,10 @@
 using System.Reflection;
+using System.Text.Json;
 using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>Job 28: the battle rules (hit, damage, status effects, escape, drops and steals) inside floor 1's first battle, reached by taps.</summary>
+/// <summary>Jobs 27 and 28: the manual turn (the chosen skill on the chosen enemy) and the battle rules (hit, damage, status effects, escape, drops and steals) inside floor 1's first battle, reached by taps.</summary>
 public class BattleRuleTests : DungeonTest
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
@@ -59,6 +60,15 @@ public class BattleRuleTests : DungeonTest
 		b.Attack = attack; b.Defense = defense; b.Magic = magic; b.Agility = agility;
 	}
 
+	/// <summary>Taps the avatar, then the skill row that reads so, as a player chooses a skill for the turn.</summary>
+	static void ChooseSkill(string skill)
+	{
+		Assert.True(TapUntilDone(() => CharacterControl(0, 0), () => (bool)Call(Battle(), "IsSkillSelecting")));
+		Assert.True(Run(() => Texts("MsgBtSIN_").Contains(skill), 5), string.Join(",", Texts("MsgBtSIN_")));
+		string row = ShownNamed("MsgBtSIN_")[Texts("MsgBtSIN_").IndexOf(skill)];
+		Assert.True(TapUntilDone("WinBtSI_" + row.Substring("MsgBtSIN_".Length), () => (int)Field(Battle(), "phaseStep_") != 1));
+	}
+
 	/// <summary>The party's next choice waits: the turn before it has run through the action and end phases.</summary>
 	static bool NextTurn(int turn) => DungeonMng.GetInstance().GetCurrentTurnIndex() > turn
 		&& BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select && (int)Field(Battle(), "phaseStep_") == 1;
@@ -67,6 +77,9 @@ public class BattleRuleTests : DungeonTest
 	public void HitAndDamageFollowAgilityAttackDefenceSkillPowerElementAndEssence()
 	{
 		StartManualBattle();
+		JsonElement dungeon = Server("player/getcurrentdungeon").GetProperty("dungeon");
+		Assert.Equal("dungeon_Nappar_SeasideGrotto", dungeon.GetProperty("id").GetString());
+		Assert.Equal(0, dungeon.GetProperty("stamina").GetInt32());
 		IBattleActor me = Actor(0, 0), foe = Actor(1, 0);
 		Powers(me, 100, 10, 80, 80);
 		Powers(foe, 10, 50, 10, 100);
@@ -122,12 +135,12 @@ public class BattleRuleTests : DungeonTest
 		me.GetBattlePower().Agility = 50;
 		Act(0, 0, "skill_Slash", 1, 0);
 		int expected = (int)Rule("CalcAttackDamage"), hp = foe.GetBattlePower().Hp;
-		Assert.True(TapUntilDone(() => CharacterControl(0, 0), () => (bool)Call(Battle(), "IsSkillSelecting")));
-		Assert.True(Run(() => Texts("MsgBtSIN_").Contains("Slash"), 5));
-		string row = ShownNamed("MsgBtSIN_")[Texts("MsgBtSIN_").IndexOf("Slash")];
-		Assert.True(TapUntilDone("WinBtSI_" + row.Substring("MsgBtSIN_".Length), () => (int)Field(Battle(), "phaseStep_") != 1));
+		ChooseSkill("Slash");
 		if (EnemyNum() > 1) Assert.True(TapUntilDone(() => CharacterControl(1, 0), () => (int)Field(Battle(), "phaseStep_") != 3));
 		Assert.True(Run(() => LocalRecords().Any(r => (string)r["type"] == "EnemyDamage"), 30));
+		var used = (Dictionary<string, object>)LocalRecords().First(r => (string)r["type"] == "AllySkillActivate")["parameters"];
+		Assert.Equal("skill_Slash", used["SkillName"]);
+		Assert.Equal(new[] { foe.GetActorID() }, ((IEnumerable<string>)used["TargetIds"]).ToArray());
 		var hit = (Dictionary<string, object>)LocalRecords().First(r => (string)r["type"] == "EnemyDamage")["parameters"];
 		Assert.Equal(foe.GetActorID(), hit["ActorId"]);
 		Assert.Equal(expected, hit["Damage"]);
@@ -238,10 +251,7 @@ public class BattleRuleTests : DungeonTest
 		// The run skill in a real turn: the avatar flees, which ends the battle as won with the flee log.
 		Actor(0, 0).GetActionStatus().ActionInfos[0].SkillID = "skill_Run";
 		Actor(0, 0).GetBattlePower().Agility = 100;
-		Assert.True(TapUntilDone(() => CharacterControl(0, 0), () => (bool)Call(Battle(), "IsSkillSelecting")));
-		Assert.True(Run(() => Texts("MsgBtSIN_").Contains("Run"), 5), string.Join(",", Texts("MsgBtSIN_")));
-		string row = ShownNamed("MsgBtSIN_")[Texts("MsgBtSIN_").IndexOf("Run")];
-		Assert.True(TapUntilDone("WinBtSI_" + row.Substring("MsgBtSIN_".Length), () => (int)Field(Battle(), "phaseStep_") != 1));
+		ChooseSkill("Run");
 		Assert.True(Run(() => Actor(0, 0).GetBattleStatus().AliveState == BattleAliveState.Flee, 30));
 		Assert.True(Run(() => LocalRecords().Any(r => (string)r["type"] == "EndBattleWin"), 30));
 		Assert.Equal(BattleResult.Win, Call(Battle(), "GetBattleResult"));

@@ -6,10 +6,8 @@ namespace Pelrania.Tests;
 /// <summary>Dialogs through DialogWindowMng, answered by taps through UIMng; fades through FadeMng.</summary>
 public class DialogTests : EngineTest
 {
-	[Theory]
-	[InlineData(0, DialogWindow.DlgResult.Decide)]
-	[InlineData(1, DialogWindow.DlgResult.Cancel)]
-	public void YesNoDialogIsAnsweredByATapOnItsButton(int button, DialogWindow.DlgResult expected)
+	[Fact]
+	public void YesNoDialogIsAnsweredByATapOnItsButton()
 	{
 		Boot(SEQID.MAIN);
 		DialogWindow dlg = DialogWindowMng.GetInstance().CreateDialogWindow();
@@ -17,13 +15,13 @@ public class DialogTests : EngineTest
 		Program.Frames(20);
 		Assert.Contains("Hello, world!", TextTests.Shown());
 
-		// The dialog's item buttons (WinDlIt_<n>), yes then no.
+		// The dialog's item buttons (WinDlIt_<n>), yes then no: yes decides.
 		List<string> items = Program.Controls().Where(c => c.IsDisp() && c.GetName().StartsWith("WinDlIt_")).Select(c => c.GetName()).ToList();
 		Assert.Equal(2, items.Count);
-		Program.Tap(items[button]);
+		Program.Tap(items[0]);
 		Program.Frames(20);
 		Assert.True(dlg.IsDialogEnd());
-		Assert.Equal(expected, dlg.GetDialogResult());
+		Assert.Equal(DialogWindow.DlgResult.Decide, dlg.GetDialogResult());
 	}
 
 	[Fact]

@@ -177,29 +177,6 @@ public abstract class DungeonTest : ServerTest
 public class DungeonTests : DungeonTest
 {
 	[Fact]
-	public void ManualTurnUsesTheChosenSkillOnTheChosenEnemy()
-	{
-		StartManualBattle();
-		JsonElement dungeon = Server("player/getcurrentdungeon").GetProperty("dungeon");
-		Assert.Equal("dungeon_Nappar_SeasideGrotto", dungeon.GetProperty("id").GetString());
-		Assert.Equal(0, dungeon.GetProperty("stamina").GetInt32());
-
-		Assert.True(TapUntilDone(() => CharacterControl(0, 0), () => (bool)Call(Battle(), "IsSkillSelecting")));
-		// The skill rows: pick the one that reads "Slash".
-		Assert.True(Run(() => Texts("MsgBtSIN_").Contains("Slash"), 5), string.Join(",", Texts("MsgBtSIN_")));
-		string row = ShownNamed("MsgBtSIN_")[Texts("MsgBtSIN_").IndexOf("Slash")];
-		Assert.True(TapUntilDone("WinBtSI_" + row.Substring("MsgBtSIN_".Length), () => (int)Field(Battle(), "phaseStep_") != 1));
-		int enemies = (int)Field(Battle(), "enemyNum_"), target = enemies - 1;
-		if (enemies > 1)
-			Assert.True(TapUntilDone(() => CharacterControl(1, target), () => (int)Field(Battle(), "phaseStep_") != 3));
-		string enemyId = ((IBattleActor)Field(((Array)Field(Battle(), "enemyInfoes_")).GetValue(target), "actor")).GetActorID();
-		Assert.True(Run(() => LocalRecords().Any(r => (string)r["type"] == "AllySkillActivate"), 30));
-		var used = (Dictionary<string, object>)LocalRecords().First(r => (string)r["type"] == "AllySkillActivate")["parameters"];
-		Assert.Equal("skill_Slash", used["SkillName"]);
-		Assert.Equal(new[] { enemyId }, ((IEnumerable<string>)used["TargetIds"]).ToArray());
-	}
-
-	[Fact]
 	public void SkippingTheChoiceRunsTheTurnWithoutTheParty()
 	{
 		StartManualBattle();

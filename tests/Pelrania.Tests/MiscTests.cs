@@ -60,7 +60,7 @@ static class Tabs
 	}
 }
 
-/// <summary>The settings tab (MiscScene) and the bank's gold packs.</summary>
+/// <summary>The settings tab (MiscScene).</summary>
 public class MiscTests : ServerTest
 {
 	static MiscMenu Menu()
@@ -188,47 +188,5 @@ public class MiscTests : ServerTest
 			Assert.Equal("fb" + other, LinkedFacebookID(other));
 		}
 		finally { SPFacebook.TestLoginUserId = null; }
-	}
-
-	/// <summary>The spot button of the town's spot of that type.</summary>
-	static string Spot(SpotType type)
-	{
-		TownBg bg = Tabs.Get<TownBg>(Tabs.Town().GetTownScene(), "bg_");
-		for (int i = 0; i < bg.GetAtariNum(); i++)
-			if (bg.GetAtari(i).GetSpotType() == type) return Tabs.Get<UICtrl>(bg.GetAtari(i), "winCtrl_").GetName();
-		return null;
-	}
-
-	[Fact]
-	public void AGoldPackBoughtInTheBankAnswersUnpaid()
-	{
-		RegisterPlayer();
-		Assert.True(StartFromTitle());
-		Assert.True(RunUntil(() => Tabs.Town().IsInTown() && Shown("WinTwMAtt")));
-		Assert.True(Tabs.Press(Spot(SpotType.Bank), () => Tabs.Shown("MsgDlTI_") != null));
-		Assert.True(Tabs.AnswerYes(() => Tabs.Town().IsInShop()));
-		string Step() => Tabs.Get<object>(Tabs.Town().GetShopScene(), "step_").ToString();
-		Assert.True(RunUntil(() => Step() == "Bank_GoldQuantity" && Tabs.Shown("WinSSIB_") != null));
-		int gold = InventoryData.Inventory.Gold;
-
-		// A pack row asks first; Yes sends the purchase to the store, which answers unpaid.
-		var log = new StringWriter();
-		TextWriter stderr = Console.Error;
-		Console.SetError(log);
-		UnityEngine.Debug.enabled = true;
-		try
-		{
-			Assert.True(Tabs.Press(Tabs.Shown("WinSSIB_"), () => Step() == "Bank_GoldBuyConfirm"));
-			Assert.True(Tabs.AnswerYes(() => Step() == "Bank_GoldQuantity"));
-			Program.Frames(10);
-		}
-		finally
-		{
-			UnityEngine.Debug.enabled = false;
-			Console.SetError(stderr);
-		}
-		Assert.Contains("Purchase response: -1005", log.ToString());
-		Assert.Empty(AndroidInAppPurchaseManager.instance.inventory.purchases);
-		Assert.Equal(gold, InventoryData.Inventory.Gold);
 	}
 }

@@ -183,14 +183,35 @@ public class ShopTests : ServerTest
 		Assert.Equal(PlayerJob.Mage, PlayerMng.GetInstance().MyPlayer.Job);
 	}
 
+	static int ServerGold(string id) => Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("gold").GetInt32();
+
 	[Fact]
 	public void BankPurchaseLeftUnpaidKeepsTheGold()
 	{
-		RegisterPlayer();
+		string id = RegisterPlayer();
 		EnterSpot(SpotType.Bank);
 		Assert.True(TapText("gold_100", () => ShowsText("Buy gold_100?")), Screen());
 		Assert.True(TapChoice("Yes", () => !ShowsText("Buy gold_100?") && ShowsText("Choose a gold pack.")), Screen());
-		Assert.Equal(1000, InventoryData.Inventory.Gold);
+		Assert.True(ShowsText("Lv.1 1000 G"), Screen());
+		Assert.Equal((1000, 1000), (InventoryData.Inventory.Gold, ServerGold(id)));
+	}
+
+	[Fact]
+	public void BankPurchasePaidInTheStoreIsRefusedByTheServerAndKeptForARetry()
+	{
+		string id = RegisterPlayer();
+		EnterSpot(SpotType.Bank);
+		AndroidInAppPurchaseManager.TestPurchaseSucceeds = true;
+		try
+		{
+			Assert.True(TapText("gold_100", () => ShowsText("Buy gold_100?")), Screen());
+			// The store pays; the client sends the receipt to the server, which cannot verify it.
+			Assert.True(TapChoice("Yes", () => ShowsText("The purchase could not be verified."), 30), Screen());
+		}
+		finally { AndroidInAppPurchaseManager.TestPurchaseSucceeds = false; }
+		Assert.Equal((1000, 1000), (InventoryData.Inventory.Gold, ServerGold(id)));
+		// Not consumed: the purchase stays with the store, to be sent again at the next launch.
+		Assert.Equal(new[] { "gold_100" }, AndroidInAppPurchaseManager.instance.inventory.purchases.Select(p => p.SKU));
 	}
 
 	[Fact]
