@@ -175,7 +175,8 @@ namespace GameServer
 					if (Master.L(m, "Recipe").Count == 0) throw new ApiError("error_UnknownType", itemId);
 					Recipe(Master.L(m, "Recipe"), qty);
 					fee = Math.Max(1, Master.Price(itemId) * qty);
-					minutes = 10 * Master.Rarity(itemId);
+					// As the client shows: equipment takes rarity × quantity hours, other items rarity × 10 min × quantity.
+					minutes = (Master.Equipment.ContainsKey(itemId) ? 60 : 10) * Master.Rarity(itemId) * qty;
 					if (Master.Equipment.ContainsKey(itemId)) for (int i = 0; i < qty; i++) results.Add(new Equip { Id = itemId, Key = p.NewKey() });
 					break;
 				}
@@ -186,7 +187,7 @@ namespace GameServer
 					qty = Math.Min(qty, max - e.Level);
 					Recipe(Master.L(Master.Equipment.GetValueOrDefault(e.Id), "LevelUpRecipe"), qty);
 					fee = Math.Max(1, (int)(EquipPrice(e) * qty * 0.1));
-					minutes = 10 * qty;
+					minutes = 60 * qty;
 					taken.Add(e);
 					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level + qty, DowngradeCount = e.DowngradeCount, Element = e.Element, Skills = e.Skills });
 					break;

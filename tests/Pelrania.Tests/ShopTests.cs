@@ -130,18 +130,19 @@ public class ShopTests : ServerTest
 	public void AlchemistCraftsShortensTheTimeAndCollects()
 	{
 		string id = RegisterPlayer();
-		Buy(id, "{\"ingredient_Herb\":2}");
+		Buy(id, "{\"ingredient_Herb\":4}");
 		EnterSpot(SpotType.Alchemist);
 		Assert.True(TapText("Alchemy", () => ShowsText("Choose what to make.")), Screen());
 		Assert.True(TapText("Stamina Potion", () => ShowsText("How many?")), Screen());
-		Assert.True(TapText("x1", () => ShowsText("Make Stamina Potion?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy (working)") && ShowsText("Lv.1 960 G"), 30), Screen());
+		Assert.True(TapText("x2\n20 min", () => ShowsText("Make Stamina Potion x2?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy (working)") && ShowsText("Lv.1 920 G"), 30), Screen());
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
-		Assert.True(TapText("Alchemy (working)", () => ShowsText("min left")), Screen());
+		// The server's end time is the one the quantity row showed: rarity × 10 min × quantity.
+		Assert.True(TapText("Alchemy (working)", () => ShowsText("19 min left")), Screen());
 		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
 		Assert.True(Shorten(), Screen());
-		Assert.True(RunUntil(() => ShowsText("Lv.1 910 G")), Screen());
-		Assert.True(TapText("Receive", () => InventoryData.Inventory.GetPossessNum("consumable_StaminaPotion") == 1, 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Lv.1 870 G")), Screen());
+		Assert.True(TapText("Receive", () => InventoryData.Inventory.GetPossessNum("consumable_StaminaPotion") == 2, 30), Screen());
 	}
 
 	[Fact]
@@ -155,10 +156,23 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("+1->Bronze Sword +2", () => ShowsText("Check the cost.")), Screen());
 		Assert.True(TapChoice("Yes", () => ShowsText("(working)"), 30), Screen());
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_CopperOre"));
-		Assert.True(TapText("(working)", () => ShowsText("left")), Screen());
+		// The hour a level the row showed.
+		Assert.True(TapText("(working)", () => ShowsText("59 min left")), Screen());
 		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
 		Assert.True(Shorten() && ShowsText("Bronze Sword +2"), Screen());
 		Assert.True(TapText("Receive", () => InventoryData.Inventory.EquipmentItems.Values.Any(e => e.EquipmentID == "weapon_BronzeSword" && e.Level == 2), 30), Screen());
+	}
+
+	[Fact]
+	public void BlacksmithMakesAnItemInTheHoursShown()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"ingredient_CopperOre\":2,\"ingredient_Coal\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Make", () => ShowsText("Choose what to make.")), Screen());
+		Assert.True(TapText("Bronze Sword", () => ShowsText("Make Bronze Sword?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Make (working)"), 30), Screen());
+		Assert.True(TapText("Make (working)", () => ShowsText("59 min left")), Screen());
 	}
 
 	[Fact]
