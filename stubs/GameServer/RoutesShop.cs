@@ -42,6 +42,7 @@ namespace GameServer
 			foreach (var kv in eq) p.Equipped[kv.Key] = kv.Value;
 		}
 		static int EquipPrice(Equip e) => (int)e.ToJson()["price"];
+		static int EquipRarity(Equip e) => (int)e.ToJson()["rarity"];
 		static string Category(string id) => id.Split('_')[0];
 
 		/// <summary>The fused piece: the first item's kind at the higher level, with the skills of both (at most 3).</summary>
@@ -194,12 +195,13 @@ namespace GameServer
 				}
 				case "Downgrade": {
 					var e = Owned(p, itemId, q.Str("key"));
-					if (e.Level <= 1) throw new ApiError("error_CannotDowngradeItem", e.Id);
+					// As the client offers it: rarity 2 or more, for an hour; the piece comes back a rarity lower.
+					if (EquipRarity(e) <= 1) throw new ApiError("error_CannotDowngradeItem", e.Id);
 					qty = 1;
 					fee = Math.Max(1, EquipPrice(e) / 2);
-					minutes = 10;
+					minutes = 60;
 					taken.Add(e);
-					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level - 1, DowngradeCount = e.DowngradeCount + 1, Element = e.Element, Skills = e.Skills });
+					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level, DowngradeCount = e.DowngradeCount + 1, Element = e.Element, Skills = e.Skills });
 					break;
 				}
 				case "Fusion": {

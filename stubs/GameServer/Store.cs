@@ -27,7 +27,7 @@ namespace GameServer
 			return new JsonObject {
 				["id"] = Id, ["key"] = Key, ["type"] = Master.E(m, "Type", "Type"), ["level"] = Level,
 				["maxLevel"] = Math.Max(1, Master.I(m, "MaxLevel")), ["element"] = Element ?? Master.E(m, "Essence", "Essence"),
-				["rarity"] = Master.I(m, "Rarity"), ["twoHanded"] = Master.B(m, "TwoHanded"), ["price"] = price + price * up / 2,
+				["rarity"] = Master.I(m, "Rarity") - DowngradeCount, ["twoHanded"] = Master.B(m, "TwoHanded"), ["price"] = price + price * up / 2,
 				["downgradeCount"] = DowngradeCount, ["resourceName"] = Master.S(m, "ResourceName") ?? "",
 				["hp"] = Master.I(bp, "Hp") + Master.I(gp, "Hp") * up, ["attack"] = Master.I(bp, "Attack") + Master.I(gp, "Attack") * up,
 				["defense"] = Master.I(bp, "Defense") + Master.I(gp, "Defense") * up, ["magic"] = Master.I(bp, "Magic") + Master.I(gp, "Magic") * up,

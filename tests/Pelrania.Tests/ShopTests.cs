@@ -176,6 +176,22 @@ public class ShopTests : ServerTest
 	}
 
 	[Fact]
+	public void BlacksmithDowngradesAnItemOfRarityTwoToRarityOne()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"shield_Buckler\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Downgrade", () => ShowsText("Choose an item to downgrade.")), Screen());
+		Assert.True(TapText("** Buckler +1", () => ShowsText("Downgrade Buckler +1?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Downgrade (working)") && ShowsText("Lv.1 640 G"), 30), Screen());
+		Assert.True(TapText("Downgrade (working)", () => ShowsText("59 min left")), Screen());
+		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
+		// The piece comes back a rarity lower (one mark).
+		Assert.True(Shorten() && Texts().Any(t => t.StartsWith("* Buckler +1")), Screen());
+		Assert.True(TapText("Receive", () => InventoryData.Inventory.EquipmentItems.Values.Any(e => e.EquipmentID == "shield_Buckler" && e.Rarity == 1), 30), Screen());
+	}
+
+	[Fact]
 	public void GuildRewardIsClaimed()
 	{
 		string id = RegisterPlayer();
