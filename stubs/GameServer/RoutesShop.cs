@@ -208,10 +208,13 @@ namespace GameServer
 					var a = Owned(p, q.Str("itemid1"), q.Str("key1"));
 					var b = Owned(p, q.Str("itemid2"), q.Str("key2"));
 					if (a == b || Category(a.Id) != Category(b.Id)) throw new ApiError("error_IncompatibleFusionTypes", a.Id, b.Id);
-					if (Master.Rarity(a.Id) + Master.Rarity(b.Id) > 10) throw new ApiError("error_RarityTooHigh", a.Id, b.Id);
+					int rarity = EquipRarity(a) + EquipRarity(b);
+					if (rarity > 10) throw new ApiError("error_RarityTooHigh", a.Id, b.Id);
+					// As the client asks: the Philosopher's Stone of the summed rarity, both prices, an hour per rarity.
+					Recipe(new[] { "ingredient_PhilosStone_" + rarity }, 1);
 					qty = 1;
-					fee = Math.Max(1, (EquipPrice(a) + EquipPrice(b)) / 2);
-					minutes = 10 * (Master.Rarity(a.Id) + Master.Rarity(b.Id));
+					fee = Math.Max(1, EquipPrice(a) + EquipPrice(b));
+					minutes = 60 * rarity;
 					taken.Add(a); taken.Add(b);
 					results.Add(Fuse(a, b, p.NewKey()));
 					itemId = a.Id;

@@ -192,6 +192,25 @@ public class ShopTests : ServerTest
 	}
 
 	[Fact]
+	public void BlacksmithSynthesizesWithTheStoneTheFeeAndTheTimeItAsks()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"weapon_BronzeSword\":1,\"weapon_BronzeKnife\":1,\"ingredient_PhilosStone_2\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Synthesize", () => ShowsText("Choose base item")), Screen());
+		Assert.True(TapText("Choose base item", () => ShowsText("Weapons")), Screen());
+		Assert.True(TapText("* Bronze Sword +1", () => ShowsText("Choose material")), Screen());
+		Assert.True(TapText("Choose material", () => ShowsText("Bronze Knife")), Screen());
+		Assert.True(TapText("* Bronze Knife +1", () => ShowsText("Needs Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
+		Assert.True(TapText("Preview", () => ShowsText("Used Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
+		Assert.True(TapText("Start", () => ShowsText("Synthesize Bronze Sword +1?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Synthesize (working)") && ShowsText("Lv.1 570 G"), 30), Screen());
+		Assert.True(TapText("Synthesize (working)", () => ShowsText("1 h 59 min left")), Screen());
+		// The server took the stone, as the client counts it off.
+		Assert.False(Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("ingredients").TryGetProperty("ingredient_PhilosStone_2", out _));
+	}
+
+	[Fact]
 	public void GuildRewardIsClaimed()
 	{
 		string id = RegisterPlayer();
