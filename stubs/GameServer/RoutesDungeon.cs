@@ -184,6 +184,9 @@ namespace GameServer
 				int before = p.Level();
 				p.AddExp(p.Job, exp);
 				foreach (var kv in items) p.AddItem(kv.Key, kv.Value);
+				// The consumables picked for the run are used up, as the client counts them off after this answer.
+				foreach (var used in p.Selected.Where(x => p.Possess(x) > 0)) p.RemoveItem(used, 1);
+				p.Selected.Clear();
 				p.HighestFloors[id] = Math.Max(p.HighestFloors.TryGetValue(id, out var h) ? h : 0, floorsDone);
 				if (clear) p.DungeonClears[id] = (p.DungeonClears.TryGetValue(id, out var cl) ? cl : 0) + 1;
 				p.AddStaminaExp(floorsDone);

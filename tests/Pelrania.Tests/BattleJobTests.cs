@@ -111,6 +111,25 @@ public class BattleJobTests : DungeonTest
 		Assert.Equal(battle, DungeonMng.GetInstance().GetCurrentBattleIndex());
 	}
 
+	[Fact]
+	public void ConsumablesPickedForARunAreUsedUpOnTheServerToo()
+	{
+		string me = RegisterPlayer();
+		Post("player/additems", new() { ["id"] = me, ["shopid"] = "shop_ItemShopNappar", ["items"] = "{\"consumable_StrengthPotion\":2}" });
+		Post("player/setselectedconsumables", new() { ["id"] = me, ["consumables"] = "[\"consumable_StrengthPotion\"]" });
+		Assert.True(StartFromTitle(SEQID.TOWN));
+		OpenDungeonConfig();
+		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
+		Assert.True(TapUntilDone("WinNGiv", () => ShownNamed("WinDlIt_").Count == 2, 0, 30));
+		Assert.True(TapUntilDone("WinDlIt_", () => (bool)Field(Battle(), "isGiveUp_")));
+		// The client counts the picked potion off once the server has ended the run; the next log-in brings back neither it nor the pick.
+		Assert.True(Run(() => InventoryData.Inventory.GetPossessNum("consumable_StrengthPotion") == 1, 30), BattleState());
+		Restart();
+		Assert.True(StartFromTitle(SEQID.TOWN));
+		Assert.Equal(1, InventoryData.Inventory.GetPossessNum("consumable_StrengthPotion"));
+		Assert.Empty(InventoryData.Inventory.SelectedConsumableItems);
+	}
+
 	/// <summary>Taps the dialog item that reads the text, until the condition holds.</summary>
 	static bool TapItem(string text, Func<bool> done) =>
 		TapUntilDone(() => ShownNamed("MsgDlIt_").Zip(Texts("MsgDlIt_")).Where(x => x.Second == text).Select(x => "WinDlIt_" + x.First.Substring(8)).FirstOrDefault(), done);
