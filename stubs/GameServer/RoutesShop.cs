@@ -42,6 +42,7 @@ namespace GameServer
 			foreach (var kv in eq) p.Equipped[kv.Key] = kv.Value;
 		}
 		static int EquipPrice(Equip e) => (int)e.ToJson()["price"];
+		static int EquipRarity(Equip e) => (int)e.ToJson()["rarity"];
 		static string Category(string id) => id.Split('_')[0];
 
 		/// <summary>The fused piece: the first item's kind at the higher level, with the skills of both (at most 3).</summary>
@@ -175,7 +176,8 @@ namespace GameServer
 					if (Master.L(m, "Recipe").Count == 0) throw new ApiError("error_UnknownType", itemId);
 					Recipe(Master.L(m, "Recipe"), qty);
 					fee = Math.Max(1, Master.Price(itemId) * qty);
-					minutes = 10 * Master.Rarity(itemId);
+					// As the client shows: equipment takes rarity × quantity hours, other items rarity × 10 min × quantity.
+					minutes = (Master.Equipment.ContainsKey(itemId) ? 60 : 10) * Master.Rarity(itemId) * qty;
 					if (Master.Equipment.ContainsKey(itemId)) for (int i = 0; i < qty; i++) results.Add(new Equip { Id = itemId, Key = p.NewKey() });
 					break;
 				}
@@ -186,29 +188,33 @@ namespace GameServer
 					qty = Math.Min(qty, max - e.Level);
 					Recipe(Master.L(Master.Equipment.GetValueOrDefault(e.Id), "LevelUpRecipe"), qty);
 					fee = Math.Max(1, (int)(EquipPrice(e) * qty * 0.1));
-					minutes = 10 * qty;
+					minutes = 60 * qty;
 					taken.Add(e);
 					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level + qty, DowngradeCount = e.DowngradeCount, Element = e.Element, Skills = e.Skills });
 					break;
 				}
 				case "Downgrade": {
 					var e = Owned(p, itemId, q.Str("key"));
-					if (e.Level <= 1) throw new ApiError("error_CannotDowngradeItem", e.Id);
+					// As the client offers it: rarity 2 or more, for an hour; the piece comes back a rarity lower.
+					if (EquipRarity(e) <= 1) throw new ApiError("error_CannotDowngradeItem", e.Id);
 					qty = 1;
 					fee = Math.Max(1, EquipPrice(e) / 2);
-					minutes = 10;
+					minutes = 60;
 					taken.Add(e);
-					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level - 1, DowngradeCount = e.DowngradeCount + 1, Element = e.Element, Skills = e.Skills });
+					results.Add(new Equip { Id = e.Id, Key = e.Key, Level = e.Level, DowngradeCount = e.DowngradeCount + 1, Element = e.Element, Skills = e.Skills });
 					break;
 				}
 				case "Fusion": {
 					var a = Owned(p, q.Str("itemid1"), q.Str("key1"));
 					var b = Owned(p, q.Str("itemid2"), q.Str("key2"));
 					if (a == b || Category(a.Id) != Category(b.Id)) throw new ApiError("error_IncompatibleFusionTypes", a.Id, b.Id);
-					if (Master.Rarity(a.Id) + Master.Rarity(b.Id) > 10) throw new ApiError("error_RarityTooHigh", a.Id, b.Id);
+					int rarity = EquipRarity(a) + EquipRarity(b);
+					if (rarity > 10) throw new ApiError("error_RarityTooHigh", a.Id, b.Id);
+					// As the client asks: the Philosopher's Stone of the summed rarity, both prices, an hour per rarity.
+					Recipe(new[] { "ingredient_PhilosStone_" + rarity }, 1);
 					qty = 1;
-					fee = Math.Max(1, (EquipPrice(a) + EquipPrice(b)) / 2);
-					minutes = 10 * (Master.Rarity(a.Id) + Master.Rarity(b.Id));
+					fee = Math.Max(1, EquipPrice(a) + EquipPrice(b));
+					minutes = 60 * rarity;
 					taken.Add(a); taken.Add(b);
 					results.Add(Fuse(a, b, p.NewKey()));
 					itemId = a.Id;

@@ -130,18 +130,19 @@ public class ShopTests : ServerTest
 	public void AlchemistCraftsShortensTheTimeAndCollects()
 	{
 		string id = RegisterPlayer();
-		Buy(id, "{\"ingredient_Herb\":2}");
+		Buy(id, "{\"ingredient_Herb\":4}");
 		EnterSpot(SpotType.Alchemist);
 		Assert.True(TapText("Alchemy", () => ShowsText("Choose what to make.")), Screen());
 		Assert.True(TapText("Stamina Potion", () => ShowsText("How many?")), Screen());
-		Assert.True(TapText("x1", () => ShowsText("Make Stamina Potion?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy (working)") && ShowsText("Lv.1 960 G"), 30), Screen());
+		Assert.True(TapText("x2\n20 min", () => ShowsText("Make Stamina Potion x2?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy (working)") && ShowsText("Lv.1 920 G"), 30), Screen());
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
-		Assert.True(TapText("Alchemy (working)", () => ShowsText("min left")), Screen());
+		// The server's end time is the one the quantity row showed: rarity × 10 min × quantity.
+		Assert.True(TapText("Alchemy (working)", () => ShowsText("19 min left")), Screen());
 		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
 		Assert.True(Shorten(), Screen());
-		Assert.True(RunUntil(() => ShowsText("Lv.1 910 G")), Screen());
-		Assert.True(TapText("Receive", () => InventoryData.Inventory.GetPossessNum("consumable_StaminaPotion") == 1, 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Lv.1 870 G")), Screen());
+		Assert.True(TapText("Receive", () => InventoryData.Inventory.GetPossessNum("consumable_StaminaPotion") == 2, 30), Screen());
 	}
 
 	[Fact]
@@ -155,10 +156,58 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("+1->Bronze Sword +2", () => ShowsText("Check the cost.")), Screen());
 		Assert.True(TapChoice("Yes", () => ShowsText("(working)"), 30), Screen());
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_CopperOre"));
-		Assert.True(TapText("(working)", () => ShowsText("left")), Screen());
+		// The hour a level the row showed.
+		Assert.True(TapText("(working)", () => ShowsText("59 min left")), Screen());
 		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
 		Assert.True(Shorten() && ShowsText("Bronze Sword +2"), Screen());
 		Assert.True(TapText("Receive", () => InventoryData.Inventory.EquipmentItems.Values.Any(e => e.EquipmentID == "weapon_BronzeSword" && e.Level == 2), 30), Screen());
+	}
+
+	[Fact]
+	public void BlacksmithMakesAnItemInTheHoursShown()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"ingredient_CopperOre\":2,\"ingredient_Coal\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Make", () => ShowsText("Choose what to make.")), Screen());
+		Assert.True(TapText("Bronze Sword", () => ShowsText("Make Bronze Sword?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Make (working)"), 30), Screen());
+		Assert.True(TapText("Make (working)", () => ShowsText("59 min left")), Screen());
+	}
+
+	[Fact]
+	public void BlacksmithDowngradesAnItemOfRarityTwoToRarityOne()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"shield_Buckler\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Downgrade", () => ShowsText("Choose an item to downgrade.")), Screen());
+		Assert.True(TapText("** Buckler +1", () => ShowsText("Downgrade Buckler +1?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Downgrade (working)") && ShowsText("Lv.1 640 G"), 30), Screen());
+		Assert.True(TapText("Downgrade (working)", () => ShowsText("59 min left")), Screen());
+		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
+		// The piece comes back a rarity lower (one mark).
+		Assert.True(Shorten() && Texts().Any(t => t.StartsWith("* Buckler +1")), Screen());
+		Assert.True(TapText("Receive", () => InventoryData.Inventory.EquipmentItems.Values.Any(e => e.EquipmentID == "shield_Buckler" && e.Rarity == 1), 30), Screen());
+	}
+
+	[Fact]
+	public void BlacksmithSynthesizesWithTheStoneTheFeeAndTheTimeItAsks()
+	{
+		string id = RegisterPlayer();
+		Buy(id, "{\"weapon_BronzeSword\":1,\"weapon_BronzeKnife\":1,\"ingredient_PhilosStone_2\":1}");
+		EnterSpot(SpotType.Blacksmith);
+		Assert.True(TapText("Synthesize", () => ShowsText("Choose base item")), Screen());
+		Assert.True(TapText("Choose base item", () => ShowsText("Weapons")), Screen());
+		Assert.True(TapText("* Bronze Sword +1", () => ShowsText("Choose material")), Screen());
+		Assert.True(TapText("Choose material", () => ShowsText("Bronze Knife")), Screen());
+		Assert.True(TapText("* Bronze Knife +1", () => ShowsText("Needs Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
+		Assert.True(TapText("Preview", () => ShowsText("Used Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
+		Assert.True(TapText("Start", () => ShowsText("Synthesize Bronze Sword +1?")), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Synthesize (working)") && ShowsText("Lv.1 570 G"), 30), Screen());
+		Assert.True(TapText("Synthesize (working)", () => ShowsText("1 h 59 min left")), Screen());
+		// The server took the stone, as the client counts it off.
+		Assert.False(Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("ingredients").TryGetProperty("ingredient_PhilosStone_2", out _));
 	}
 
 	[Fact]
