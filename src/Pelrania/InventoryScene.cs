@@ -306,7 +306,7 @@ public class InventoryScene
         switch( state_ )
         {
         case InventoryScene.State.Inventory:
-            if( id == HomeNaviBar.BTN_ID.TO_TOWN )
+            if( id == HomeNaviBar.BTN_ID.RETURN )
             {
                 // Only the confirm steps are cancelled; the execute and notify steps are allowed
                 // to finish even when the player leaves.
@@ -322,19 +322,19 @@ public class InventoryScene
             }
             break;
         case InventoryScene.State.Snapshot:
-            if( id == HomeNaviBar.BTN_ID.TO_TOWN )
+            if( id == HomeNaviBar.BTN_ID.RETURN )
             {
                 nextState_ = InventoryScene.State.Inventory;
             }
             break;
         case InventoryScene.State.Equipment:
-            if( id == HomeNaviBar.BTN_ID.TO_TOWN )
+            if( id == HomeNaviBar.BTN_ID.RETURN )
             {
                 nextState_ = InventoryScene.State.Snapshot;
             }
             break;
         case InventoryScene.State.ItemDetail:
-            if( id == HomeNaviBar.BTN_ID.TO_TOWN )
+            if( id == HomeNaviBar.BTN_ID.RETURN )
             {
                 // Returns to whichever screen opened the detail view, Inventory, Snapshot or
                 // Equipment.

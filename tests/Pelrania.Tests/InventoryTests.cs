@@ -76,4 +76,19 @@ public class InventoryTests : ServerTest
 		Assert.True(TapText("OK", () => ShowsText("Items 3/35") && ShowsText("Lv.1 900 G"), "MsgDlIt"), Screen());
 		Assert.Equal((35, 900), (InventoryData.Inventory.SlotNum, InventoryData.Inventory.Gold));
 	}
+
+	[Fact]
+	public void ReturnGoesBackOneScreenFromTheItemDetailTheEquipmentListAndTheSnapshot()
+	{
+		RegisterPlayer();
+		OpenInventory();
+		InventoryScene inv = Seq().GetInventoryScene();
+		// An item's icon in the list opens its detail.
+		Assert.True(TapPrefix("WinSSII", () => inv.IsItemDetailViewing()), Screen());
+		Assert.True(TapPrefix("WinNRet", () => inv.IsInventoryViewing()), Screen());
+		Assert.True(TapPrefix("WinNEqu", () => inv.IsSnapshotViewing()), Screen());
+		Assert.True(TapPrefix("WinTSSLH", () => inv.IsEquipmentViewing()), Screen());
+		Assert.True(TapPrefix("WinNRet", () => inv.IsSnapshotViewing()), Screen());
+		Assert.True(TapPrefix("WinNRet", () => inv.IsInventoryViewing()), Screen());
+	}
 }
