@@ -597,14 +597,14 @@ namespace Pelrania
 		{
 			DestroyBg();
 
-			// A debug config value other than Default overrides the dungeon's background.
+			// A debug config value other than None overrides the dungeon's background.
 			BattleBgType bgType = DebugConfigService.GetConfig().BattleBgType;
 
 			if( bgType == BattleBgType.None )
 			{
 				// コードから指定されたBG以外
 				BattleDataHelper.BattleBgInfo info = BattleDataHelper.SearchBattleBgInfoByDungeonID( dungeonID_ );
-				// Only the Default setting falls back to the background registered for the
+				// Only the None setting falls back to the background registered for the
 				// dungeon.
 				bgType = info.bgType;
 			}

@@ -157,8 +157,8 @@ public class EnemyViewScene {
 			{
 				newAnim--;
 				if(newAnim < 0){
-					// Stepping back from the first type wraps to Attack and stepping forward wraps
-					// to Wait, so the range the user cycles through depends on the AnimType order.
+					// Stepping back from Wait wraps to Status, the last type, and stepping forward
+					// past Status wraps to Wait.
 					newAnim = (int)(EnemyModel.AnimType.Status);
 				}
 			}

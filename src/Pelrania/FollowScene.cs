@@ -1621,8 +1621,8 @@ namespace Pelrania
 					if (tData != null) {
 						SoundManager.Play("KET01");
 						int k = tList.GetResultItemIndex();
-						// ENTERED entries open the stamp flow rather than a sub-list, so they get
-						// no highlight.
+						// Entries of event type None open the stamp flow rather than a sub-list, so
+						// they get no highlight.
 						if (tData.EventType != TimelineEventType.None) {
 							tList.SetHighlightItemIndex(k);
 						}
@@ -1647,7 +1647,7 @@ namespace Pelrania
 									TimelineDataHelper.CompleteTimelinesForFollow(tList.GetTimelines());
 								}
 								else {
-									// With no local event, a lone ENTERED sub-event is taken to
+									// With no local event, a lone sub-event of type None is taken to
 									// mean the sub-events were not yet fetched; the blocking
 									// request fills them in and rebuilds the completed timelines.
 									if (tData.SubEventNum == 1 && tData.SubEvents[0].EventType == TimelineEventType.None) {
@@ -2578,7 +2578,7 @@ namespace Pelrania
 					tList.ResetAddButtonDecide();
 					SoundManager.Play("KET02");
 					TimelineData tData = tList.GetResultItemTimeline();
-					// Stamps can be sent only from an ENTERED entry.
+					// Stamps can be sent only from an entry of event type None.
 					if (tData != null && tData.EventType == TimelineEventType.None) {
 						stampList_.ResetHighlightItemIndex();
 						ChangeStep(STEP_TIMELINE_SELECT_STAMP);
