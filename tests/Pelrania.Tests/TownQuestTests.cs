@@ -24,6 +24,19 @@ public class TownQuestTests : DungeonTest
 		Assert.True(Run(() => TownState() == "Main" && Drawn("WinTwMAtt"), 20));
 	}
 
+	/// <summary>Taps a part of the guild spot that no one covers until the town's enter dialog shows, then enters.</summary>
+	static void EnterGuild()
+	{
+		string spot = ((UICtrl)Field(((AtariButton[])Field(Field(Town(), "bg_"), "ataris_")).First(a => a != null && a.GetSpotType() == SpotType.Guild), "winCtrl_")).GetName();
+		Assert.True(Run(() =>
+		{
+			if (((DialogWindow)Field(Town(), "dlgWin_")).GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && ShownNamed("WinDlIt_").Count > 0) return true;
+			if (Operable(spot) && FreePoint(spot) is string p) { Program.Tap(p); Run(() => ShownNamed("WinDlIt_").Count > 0, 1); }
+			return false;
+		}, 15));
+		Assert.True(TapUntilDone("WinDlIt_", () => Seq().IsInShop()));
+	}
+
 	[Fact]
 	public void AConsumablePickedForTheSecondSlotIsSentWithTheDungeonStart()
 	{
@@ -48,22 +61,34 @@ public class TownQuestTests : DungeonTest
 	}
 
 	[Fact]
-	public void TheQuestListOpensAQuestsDetailAndMarksADoneOne()
+	public void EnteringTheGuildShowsTheQuestButtonWhoseListMarksADoneQuestWhoseRewardTheGuildGives()
 	{
 		string me = RegisterPlayer();
-		// Visiting the guild (an event no script of the game sets here) starts its quest chains; the first quest's flag completes it.
-		Post("player/updateeventflags", new() { ["id"] = me, ["flagChanges"] = "{\"VisitedGuild\":true,\"quest_Acquisition_01\":true}" });
+		// The first guide quest's own condition (its flag), met before its chain starts.
+		Post("player/updateeventflags", new() { ["id"] = me, ["flagChanges"] = "{\"quest_Acquisition_01\":true}" });
 		EnterTown();
-		// A done quest puts the new-arrival mark on the button.
-		Assert.True(Shown("WinTwMNQue"));
-		Assert.True(TapDrawn("WinTwMQue", () => Sub().IsFloorListQuestSelectViewing()));
+		Assert.False(Shown("WinTwMQue"));
+		Assert.Empty(PlayerMng.GetInstance().MyPlayer.CurrentQuests);
+		// The first entry into the guild sets the flag and sends it to the server, whose answer starts the guild's quest chains.
+		EnterGuild();
 		string first = TextMng.GetTextObj("MES_quest_Acquisition_01").GetDispText(0);
+		Assert.True(Run(() => Texts("MsgSSIB").Any(t => t.StartsWith(first)), 10));
+		Assert.Equal(2, PlayerMng.GetInstance().MyPlayer.CurrentQuests.Count);
+		Assert.True(TapDrawn("WinNRet", () => Seq().IsInTown()));
+		// A done quest puts the new-arrival mark on the button.
+		Assert.True(Run(() => TownState() == "Main" && Drawn("WinTwMQue") && Shown("WinTwMNQue"), 20));
+		Assert.True(TapDrawn("WinTwMQue", () => Sub().IsFloorListQuestSelectViewing()));
 		Assert.True(Run(() => Texts("MsgSSIB").Any(t => t.StartsWith(first)), 5));
 		Assert.True(TapUntilDone("WinSSIB_", () => Sub().IsFloorListQuestDetailViewing(), Texts("MsgSSIB").FindIndex(t => t.StartsWith(first))));
 		Assert.True(Run(() => Texts("Msg").Any(t => t.StartsWith(first) && t.Contains("Complete") && t.Contains("Reward ready to claim!")), 5));
 		// Back: the list, then the town.
 		Assert.True(TapDrawn("WinNRet", () => Sub().IsFloorListQuestSelectViewing()));
 		Assert.True(TapDrawn("WinNRet", () => !Sub().IsFloorListViewing()));
+		// The guild gives the reward.
+		EnterGuild();
+		Assert.True(Run(() => Texts("MsgSSIB").Any(t => t.StartsWith(first)), 10));
+		Assert.True(TapUntilDone("WinSSIB_", () => ShownNamed("WinTQDCR").Count > 0, Texts("MsgSSIB").FindIndex(t => t.StartsWith(first))));
+		Assert.True(TapUntilDone("WinTQDCR", () => InventoryData.Inventory.GetPossessNum("consumable_StaminaPotion") == 2, 0, 30));
 	}
 
 	[Fact]
@@ -97,19 +122,6 @@ public class TownQuestTests : DungeonTest
 		item.Terminate();
 		Assert.Equal(1, InventoryData.Inventory.ConsumableItems["consumable_HealingWater"]);
 		Assert.Equal(gold + 100, InventoryData.Inventory.Gold);
-	}
-
-	[Fact]
-	public void AFlagSetInTownGoesToTheServerWhoseQuestsShowTheQuestButton()
-	{
-		RegisterPlayer();
-		EnterTown();
-		Assert.False(Shown("WinTwMQue"));
-		Assert.Empty(PlayerMng.GetInstance().MyPlayer.CurrentQuests);
-		// As the guild's event would: the flag goes to the server, whose answer starts its quests; the quest button shows.
-		EventFlag.Set("VisitedGuild", true);
-		Assert.True(EventFlag.Upload("VisitedGuild"));
-		Assert.True(Run(() => PlayerMng.GetInstance().MyPlayer.CurrentQuests.Count == 2 && Drawn("WinTwMQue"), 10));
 	}
 
 	[Fact]
