@@ -4,6 +4,7 @@
 //   press X Y | release X Y
 //   key escape|return      (Escape is the Android back key; both also end the open text entry)
 //   text STRING            typed text (to the open keyboard or input field, else Input.inputString)
+//   wheel D                the mouse wheel turned by D for one frame (D > 0 zooms the town or world map in)
 //   wait N                 run N frames
 //   screen                 print the texts shown and the UI controls
 //   quit                   (also at the end of the input)
@@ -46,6 +47,7 @@ public static class Program
 				else if (w[0] == "press" || w[0] == "release") { Input.SetMouse(Point(arg), w[0] == "press"); Frames(Step); }
 				else if (w[0] == "key") { Key(arg); Frames(Step); }
 				else if (w[0] == "text") { Text(arg); Frames(Step); }
+				else if (w[0] == "wheel") { Input.SetScrollWheel(float.Parse(arg)); Frames(Step); }
 				else Console.WriteLine("? " + line);
 			}
 			catch (Exception e) when (e is FormatException || e is ArgumentException || e is KeyNotFoundException)
