@@ -118,24 +118,30 @@ public abstract class DungeonTest : ServerTest
 	protected static object ServerPlayer(string id) =>
 		typeof(GameServer.Program).Assembly.GetType("GameServer.Store").GetMethod("Find").Invoke(null, new object[] { id });
 
-	/// <summary>The tap area of the town's dungeon spot.</summary>
-	protected static string DungeonSpot()
+	/// <summary>The tap area of the town's spot of that type.</summary>
+	protected static string SpotButton(SpotType type)
 	{
-		var spot = ((AtariButton[])Field(Field(Town(), "bg_"), "ataris_")).First(a => a != null && a.GetSpotType() == SpotType.Dungeon);
+		var spot = ((AtariButton[])Field(Field(Town(), "bg_"), "ataris_")).First(a => a != null && a.GetSpotType() == type);
 		return ((UICtrl)Field(spot, "winCtrl_")).GetName();
+	}
+
+	/// <summary>Taps the town's spot of that type until its enter dialog shows.</summary>
+	protected static void OpenSpotDialog(SpotType type)
+	{
+		Assert.True(Run(() => TownState() == "Main" && Operable(SpotButton(type)), 20), "town " + TownState());
+		// Players of the town walk about and may stand on the spot: tap a part of it no one covers.
+		Assert.True(Run(() =>
+		{
+			if (((DialogWindow)Field(Town(), "dlgWin_")).GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && ShownNamed("WinDlIt_").Count > 0) return true;
+			if (FreePoint(SpotButton(type)) is string p && Operable(SpotButton(type))) { Program.Tap(p); Run(() => ShownNamed("WinDlIt_").Count > 0, 1); }
+			return false;
+		}, 15));
 	}
 
 	/// <summary>Taps the Seaside Grotto spot of the first town and the floor row, and waits for the confirmation.</summary>
 	protected static void OpenDungeonConfig(int floorRow = 0)
 	{
-		Assert.True(Run(() => TownState() == "Main" && Operable(DungeonSpot()), 20), "town " + TownState());
-		// Players of the town walk about and may stand on the spot: tap a part of it no one covers.
-		Assert.True(Run(() =>
-		{
-			if (((DialogWindow)Field(Town(), "dlgWin_")).GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && ShownNamed("WinDlIt_").Count > 0) return true;
-			if (FreePoint(DungeonSpot()) is string p && Operable(DungeonSpot())) { Program.Tap(p); Run(() => ShownNamed("WinDlIt_").Count > 0, 1); }
-			return false;
-		}, 15));
+		OpenSpotDialog(SpotType.Dungeon);
 		Assert.True(TapUntilDone("WinDlIt_", () => TownState() == "DungeonConfig"), TownState() + " " + Field(Town(), "step_") + " " + string.Join(",", ShownNamed("Win")) + " " + DungeonMng.GetInstance().IsDungeonLoaded);
 		// The rows take taps once the list has slid in.
 		Assert.True(TapUntilDone("WinSSIB_", () => (int)Field(Town(), "step_") > 1, floorRow));

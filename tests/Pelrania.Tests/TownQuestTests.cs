@@ -24,16 +24,10 @@ public class TownQuestTests : DungeonTest
 		Assert.True(Run(() => TownState() == "Main" && Drawn("WinTwMAtt"), 20));
 	}
 
-	/// <summary>Taps a part of the guild spot that no one covers until the town's enter dialog shows, then enters.</summary>
+	/// <summary>Enters the guild through the town's spot dialog.</summary>
 	static void EnterGuild()
 	{
-		string spot = ((UICtrl)Field(((AtariButton[])Field(Field(Town(), "bg_"), "ataris_")).First(a => a != null && a.GetSpotType() == SpotType.Guild), "winCtrl_")).GetName();
-		Assert.True(Run(() =>
-		{
-			if (((DialogWindow)Field(Town(), "dlgWin_")).GetDialogType() == DialogWindow.DlgType.Town_EnterSpot && ShownNamed("WinDlIt_").Count > 0) return true;
-			if (Operable(spot) && FreePoint(spot) is string p) { Program.Tap(p); Run(() => ShownNamed("WinDlIt_").Count > 0, 1); }
-			return false;
-		}, 15));
+		OpenSpotDialog(SpotType.Guild);
 		Assert.True(TapUntilDone("WinDlIt_", () => Seq().IsInShop()));
 	}
 
