@@ -54,6 +54,8 @@ namespace GameServer
 					p.Equipped[slots[i] + "ID"] = e.Id; p.Equipped[slots[i] + "Key"] = e.Key;
 				}
 				p.UpdateQuests();
+				// The arrival at the first town, where the player starts (the client's player/setlocation then moves no one).
+				p.AddEvent("ArriveTown", new JsonObject { ["TownName"] = p.Location });
 				return new JsonObject { ["player"] = new JsonObject { ["id"] = p.Id } };
 			};
 

@@ -34,13 +34,13 @@ public class FollowTests : ServerTest
 		return null;
 	}
 
-	/// <summary>Another player, who has arrived in a town (the follow lists show one row per event, none for a player without any).</summary>
-	static string Other(out string name)
+	/// <summary>Another player, registered as the avatar screens do it: player/createplayer, then player/setlocation to the first town.</summary>
+	internal static string Other(out string name)
 	{
 		name = "Zeph" + string.Concat(Guid.NewGuid().ToString("N").Take(8).Select(c => (char)('a' + c % 26)));
 		string request = "{\"name\":\"" + name + "\",\"job\":\"Mage\",\"gender\":\"Female\",\"deviceID\":\"\",\"facebookID\":\"\",\"avatarParts\":{}}";
 		string id = Post("player/createplayer", new() { ["newPlayerRequest"] = request }).GetProperty("player").GetProperty("id").GetString();
-		Post("player/setlocation", new() { ["id"] = id, ["location"] = "town_Canah" });
+		Post("player/setlocation", new() { ["id"] = id, ["location"] = "town_Nappar" });
 		return id;
 	}
 
@@ -64,7 +64,7 @@ public class FollowTests : ServerTest
 	}
 
 	/// <summary>A drag from the middle of the list 400 pixels down (towards the older events at the top), a step a frame.</summary>
-	static void DragDown()
+	internal static void DragDown()
 	{
 		Input.SetMouse(new Vector3(640, 250, 0), true);
 		Program.Frames(1);
@@ -77,7 +77,7 @@ public class FollowTests : ServerTest
 	public void TheTimelineFetchesOlderEventsWhenDraggedTowardsThem()
 	{
 		string id = RegisterPlayer();
-		for (int i = 0; i < 30; i++) Post("player/setlocation", new() { ["id"] = id, ["location"] = i % 2 == 0 ? "town_Canah" : "town_Nappar" });
+		for (int i = 0; i < 29; i++) Post("player/setlocation", new() { ["id"] = id, ["location"] = i % 2 == 0 ? "town_Canah" : "town_Nappar" });
 		Assert.True(StartFromTitle());
 		TimelineContainer received = TimelineMng.GetInstance().ReceiveTimelines;
 		Assert.True(RunUntil(() => received.GetTimelineNum() == 20));
@@ -90,7 +90,7 @@ public class FollowTests : ServerTest
 		DragDown();
 		Assert.True(scroll.GetScrollPos().y > start);
 		Assert.True(RunUntil(() => { if (received.GetTimelineNum() == 20) DragDown(); return received.GetTimelineNum() == 30; }));
-		// A page shorter than asked for ends the paging.
+		// A page shorter than asked for ends the paging (29 arrivals and the first one, at registration).
 		Assert.True(received.IsTimelineMax());
 		Assert.Equal(30, received.GetTimelineList().Select(t => t.Key).Distinct().Count());
 	}
@@ -142,6 +142,19 @@ public class FollowTests : ServerTest
 		Assert.False(DateTimeManager.IsSendableStamp());
 		Assert.True(RunUntil(() => StampButton() is UICtrl b && b.IsDisp() && !b.IsInput()));
 		Assert.NotEqual(200, Post("player/sendstamp", new() { ["id"] = me, ["recipientid"] = other, ["stampid"] = "stamp_01" }).GetProperty("status").GetInt32());
+	}
+
+	[Fact]
+	public void AFollowerWhoHasDoneNothingElseIsCountedAndListed()
+	{
+		// The follow lists show one row per timeline event (a follow records one only for the followed): a new player's is the arrival at the first town.
+		string other = Other(out _);
+		string me = RegisterPlayer();
+		Post("player/followplayer", new() { ["id"] = other, ["followid"] = me });
+		OpenFollowTab();
+		Assert.True(RunUntil(() => Program.Controls().OfType<UIMessageCtrl>().Any(c => c.IsDisp() && c.GetMessage() != null && Program.ShownText(c.GetMessage()) == "Followers 1")));
+		Assert.True(Tabs.Press("WinFolBFlr", () => State() == "FollowerList"));
+		Assert.True(RunUntil(() => Row("followerList_", other) != null));
 	}
 
 	[Fact]
