@@ -855,6 +855,8 @@ namespace Pelrania {
 				eventParameter.Add("value", dungeonId);
 				eventParameters.Add(eventParameter);
 			}
+			// The text names who set off (MES_Timeline_Event_GoToDungeon), as the server records it.
+			eventParameters.Add(new Dictionary<string, object> { { "type", TimelineParamType.PlayerName.ToString() }, { "value", PlayerMng.GetInstance().MyPlayer.GetActorName() } });
 
 			IList eventSubEvents = new List<object>();
 			ev.Add("subEvents", eventSubEvents);
@@ -900,6 +902,7 @@ namespace Pelrania {
 					eventParameter.Add("type", TimelineParamType.ItemName.ToString());
 					eventParameter.Add("value", used);
 					eventParameters.Add(eventParameter);
+					eventParameters.Add(new Dictionary<string, object> { { "type", TimelineParamType.PlayerName.ToString() }, { "value", PlayerMng.GetInstance().MyPlayer.GetActorName() } });
 				}
 			}
 

@@ -63,7 +63,7 @@ namespace GameServer
 			if (p.Dungeon != null) throw new ApiError("error_AlreadyInDungeon");
 			var inst = Instance(p, id, spent);
 			p.SpendStamina(spent);
-			var ev = p.AddEvent("GoToDungeon", new JsonObject { ["DungeonName"] = id });
+			var ev = p.AddEvent("GoToDungeon", new JsonObject { ["DungeonName"] = id, ["PlayerName"] = p.Name });
 			inst["key"] = ev["key"]?.ToString();
 			p.Dungeon = inst;
 			p.DungeonProgress = null;
@@ -90,6 +90,23 @@ namespace GameServer
 			var e = AsEvent(new JsonObject { ["type"] = type, ["date"] = date, ["parameters"] = pars }, date);
 			if (subs != null) e["subEvents"] = subs;
 			return e;
+		}
+
+		/// <summary>A battle record as the timeline shows it, with the names its text takes that the record holds as ids: a
+		/// player actor's PlayerName, a steal's ItemName (the drop taken); a start status once for each status the actor starts with.</summary>
+		static IEnumerable<JsonObject> Shown(JsonObject rec, string date, Dictionary<int, string> got)
+		{
+			var e = AsEvent(rec, date);
+			var pars = e["parameters"].AsArray();
+			var rp = rec["parameters"] as JsonObject;
+			if (Store.Find(rp?["ActorId"]?.ToString()) is Player actor) pars.Add(new JsonObject { ["type"] = "PlayerName", ["value"] = actor.Name });
+			if (e["type"]?.ToString() == "Steal" && got.TryGetValue(Master.I(rp, "EnemyIndex"), out var item)) pars.Add(new JsonObject { ["type"] = "ItemName", ["value"] = item });
+			if (e["type"]?.ToString() != "BattleStartStatus") return new[] { e };
+			return (rp?["StatusList"] as JsonArray ?? new JsonArray()).Select(x => {
+				var c = (JsonObject)e.DeepClone();
+				c["parameters"].AsArray().Add(new JsonObject { ["type"] = "StatusName", ["value"] = x?.ToString() });
+				return c;
+			});
 		}
 
 		static bool Flag(JsonObject rec, string name) => string.Equals(rec["parameters"]?[name]?.ToString(), "true", StringComparison.OrdinalIgnoreCase);
@@ -153,20 +170,21 @@ namespace GameServer
 						floorWon &= won;
 						lastWon = won;
 						var opps = floorPlan[b].AsArray().OfType<JsonObject>().ToList();
-						sub.Add(Sub("StartBattle", date, new JsonObject { ["EnemyName"] = opps.FirstOrDefault()?["id"]?.ToString() ?? "", ["Num"] = opps.Count },
-							new JsonArray(recs.Select(x => (JsonNode)AsEvent(x, date)).ToArray())));
 						// The drops taken: the client sends no collect records, but marks a defeated enemy Collected (its
 						// drop, overkill or not) and records a steal; the plan says whether that drop is rare.
 						var stolen = recs.Where(x => x["type"]?.ToString() == "Steal").Select(x => Master.I(x["parameters"] as JsonObject, "EnemyIndex")).ToHashSet();
 						var taken = new Dictionary<int, bool>();
 						foreach (var x in recs.Where(x => x["type"]?.ToString() == "EnemyDefeat" && Flag(x, "Collected"))) taken[Master.I(x["parameters"] as JsonObject, "EnemyIndex")] = Flag(x, "Overkill");
 						foreach (int i in stolen) taken.TryAdd(i, false);
+						var got = new Dictionary<int, string>();
 						foreach (var kv in taken) {
 							if (kv.Key < 0 || kv.Key >= opps.Count || !Master.Monsters.TryGetValue(opps[kv.Key]["id"]?.ToString() ?? "", out var mon)) continue;
 							bool rare = opps[kv.Key][stolen.Contains(kv.Key) ? "steal" : "drop"]?.ToString() == "Rare";
 							string item = Master.S(mon, (kv.Value ? "Overkill" : "Regular") + (rare ? "RareDrop" : "CommonDrop"));
-							if (item != null && Master.Item(item) != null) items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1;
+							if (item != null && Master.Item(item) != null) { items[item] = (items.TryGetValue(item, out var c) ? c : 0) + 1; got[kv.Key] = item; }
 						}
+						sub.Add(Sub("StartBattle", date, new JsonObject { ["EnemyName"] = opps.FirstOrDefault()?["id"]?.ToString() ?? "", ["Num"] = opps.Count },
+							new JsonArray(recs.SelectMany(x => Shown(x, date, got)).Select(x => (JsonNode)x).ToArray())));
 						foreach (var rec in recs) {
 							string type = rec["type"]?.ToString();
 							// As the client counts: a monster's experience when it is knocked out, and again when a

@@ -2,8 +2,8 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>The timeline tab (TimelineScene): the player's past events from the server, their details and sub-events.</summary>
-public class TimelineTests : ServerTest
+/// <summary>The timeline tab (TimelineScene): the player's past events from the server, their texts, details and sub-events.</summary>
+public class TimelineTests : DungeonTest
 {
 	static TimelineScene Scene() => Tabs.Town().GetTimelineScene();
 
@@ -20,19 +20,38 @@ public class TimelineTests : ServerTest
 		return null;
 	}
 
-	static string RowOf(TimelineEventType type)
+	static string RowOf(TimelineEventType type, int level = 0, string key = null)
 	{
-		TimelineList list = Tabs.Get<TimelineList[]>(Scene(), "lists_")[0];
+		TimelineList list = Tabs.Get<TimelineList[]>(Scene(), "lists_")[level];
 		foreach (TimelineItem item in Tabs.Get<TimelineItem[]>(list, "items_"))
 		{
 			TimelineData data = Tabs.Get<TimelineData>(item, "tlData_");
 			UICtrl row = Tabs.Get<UICtrl>(item, "winCtrl_");
-			if (data != null && data.EventType == type && row.IsDisp() && row.IsInput()) return row.GetName();
+			if (data != null && data.EventType == type && (key == null || data.Key == key) && row.IsDisp() && row.IsInput()) return row.GetName();
 		}
 		return null;
 	}
 
 	static string State() => Tabs.Get<object>(Scene(), "state_").ToString();
+
+	/// <summary>The event types of the shown rows of that level of the list and the texts the rows draw.</summary>
+	static List<(TimelineEventType, string)> Drawn(int level) => Tabs.Get<TimelineItem[]>(Tabs.Get<TimelineList[]>(Scene(), "lists_")[level], "items_")
+		.Select(item => (Tabs.Get<TimelineData>(item, "tlData_"), Tabs.Get<UICtrl>(item, "msgCtrl_") as UIMessageCtrl))
+		.Where(x => x.Item1 != null && x.Item1.EventType != TimelineEventType.None && x.Item2 != null && x.Item2.IsDisp())
+		.Select(x => (x.Item1.EventType, Program.ShownText(x.Item2.GetMessage()))).ToList();
+
+	/// <summary>That the rows of that level show (dragged towards the older ones until all have shown) events of just those types, with texts free of tags.</summary>
+	static void ShowsWithoutTags(int level, params TimelineEventType[] types)
+	{
+		var seen = new Dictionary<TimelineEventType, string>();
+		RunUntil(() =>
+		{
+			foreach (var (type, text) in Drawn(level).Where(x => x.Item2.Length > 0)) seen[type] = seen.TryGetValue(type, out var t) && t.Contains('{') ? t : text;
+			if (seen.Count < types.Distinct().Count()) FollowTests.DragDown();
+			return seen.Count >= types.Distinct().Count();
+		});
+		Assert.True(seen.Keys.OrderBy(t => t).SequenceEqual(types.Distinct().OrderBy(t => t)) && seen.Values.All(t => !t.Contains('{')), string.Join(" | ", seen));
+	}
 
 	[Fact]
 	public void TimelineShowsPastPurchaseAndBattleAndOpensTheirDetails()
@@ -45,7 +64,7 @@ public class TimelineTests : ServerTest
 		Assert.True(Tabs.Press("BtnTTim", () => IconOf(TimelineEventType.BuyItem) != null));
 
 		var types = TimelineMng.GetInstance().ReceiveTimelines.Select(t => t.EventType).ToList();
-		Assert.Equal(new[] { TimelineEventType.DungeonResult, TimelineEventType.GoToDungeon, TimelineEventType.BuyItem }, types);
+		Assert.Equal(new[] { TimelineEventType.DungeonResult, TimelineEventType.GoToDungeon, TimelineEventType.BuyItem, TimelineEventType.ArriveTown }, types);
 
 		// The bought item's icon opens its detail; Back returns to the list.
 		Assert.True(Tabs.RunTapping(() => IconOf(TimelineEventType.BuyItem), () => State() == "ItemDetail"));
@@ -55,5 +74,47 @@ public class TimelineTests : ServerTest
 		// The dungeon row opens the next level, its sub-events asked of the server.
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon), () => !Scene().IsTopLevel()));
 		Assert.True(Tabs.Press("WinNRet", () => Scene().IsTopLevel()));
+	}
+
+	[Fact]
+	public void RecordedEventsShowTheirTextsWithoutTags()
+	{
+		string mate = FollowTests.Other(out _);
+		string id = RegisterPlayer();
+		Post("player/followplayer", new() { ["id"] = mate, ["followid"] = id });
+		Post("player/sendstamp", new() { ["id"] = mate, ["recipientid"] = id, ["stampid"] = "stamp_01" });
+		Post("player/setparty", new() { ["id"] = id, ["party"] = "[\"" + mate + "\"]" });
+		var run = Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "3" });
+		string enemy = run.GetProperty("dungeon").GetProperty("battles")[0][0][0].GetProperty("id").GetString();
+		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
+		// The battle's records as the client sends them (the ones its recorder keeps while it skips the rest): the party's
+		// statuses at the start, a steal, the defeats, a continue and the end.
+		string hp = "\"CurrentHp\": 40, \"MaxHp\": 40";
+		string log = $$$"""
+			[[[[{"type": "BattleStartStatus", "parameters": {"ActorId": "{{{id}}}", {{{hp}}}, "StatusList": ["Regen"]}},
+				{"type": "BattleStartStatus", "parameters": {"ActorId": "{{{mate}}}", {{{hp}}}, "StatusList": []}}],
+			[{"type": "Steal", "parameters": {"SkillName": "skill_Mug", "ActorId": "{{{id}}}", "TargetId": "{{{enemy}}}", "EnemyIndex": 0, {{{hp}}}, "StatusList": []}},
+				{"type": "EnemyDefeat", "parameters": {"ActorId": "{{{enemy}}}", "EnemyIndex": 0, "Collected": true, "Overkill": false, "Finished": false, {{{hp}}}}},
+				{"type": "AllyDefeat", "parameters": {"ActorId": "{{{mate}}}", "EnemyIndex": -1, "Collected": false, "Overkill": false, "Finished": false, {{{hp}}}}},
+				{"type": "Continue", "parameters": {}}, {"type": "EndBattleWin"}]]]]
+			""";
+		Post("player/exitdungeon", new() { ["id"] = id, ["log"] = log });
+		Post("player/setparty", new() { ["id"] = id, ["party"] = "[]" });
+		// A second run, set off from the town: the client makes the run's row of its own (from its records, as it shows a running dungeon).
+		Assert.True(StartFromTitle());
+		OpenDungeonConfig();
+		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
+		Assert.True(Run(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().GetTimelineKey() != "", 30));
+		Assert.True(Tabs.Press("BtnTTim", () => Drawn(0).Count > 0));
+
+		// The timeline (with a level reached when the defeated enemy gave enough experience), the first run's events, its battle's.
+		var levelUp = TimelineMng.GetInstance().ReceiveTimelines.Where(t => t.EventType == TimelineEventType.LevelUp).Select(t => t.EventType);
+		ShowsWithoutTags(0, new[] { TimelineEventType.GoToDungeon, TimelineEventType.PartyMemberLeave, TimelineEventType.GetExp, TimelineEventType.DungeonResult,
+			TimelineEventType.NextFloor, TimelineEventType.PartyMemberJoin, TimelineEventType.StampReceived, TimelineEventType.Followed, TimelineEventType.ArriveTown }.Concat(levelUp).ToArray());
+		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon, 0, run.GetProperty("key").GetString()), () => !Scene().IsTopLevel()));
+		ShowsWithoutTags(1, TimelineEventType.PartyMemberJoin, TimelineEventType.NextFloor, TimelineEventType.StartBattle);
+		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.StartBattle, 1), () => Drawn(2).Count > 0));
+		ShowsWithoutTags(2, TimelineEventType.BattleStartStatus, TimelineEventType.Steal, TimelineEventType.EnemyDefeat, TimelineEventType.AllyDefeat,
+			TimelineEventType.Continue, TimelineEventType.EndBattleWin);
 	}
 }
