@@ -52,18 +52,25 @@ public class InventoryTests : ServerTest
 	[Fact]
 	public void EquipsATwoHandedWeaponAndUnequips()
 	{
-		string id = RegisterPlayer("Priest");
-		Post("player/additems", new() { ["id"] = id, ["shopid"] = "shop_ItemShopNappar", ["items"] = "{\"weapon_LongStaff\":1}" });
+		string id = RegisterPlayer("Warrior");
+		// The two-handed sword bought at the goods shop, the starting sword given up (three items, as the inventory opens with).
+		Post("player/additems", new() { ["id"] = id, ["shopid"] = "shop_ItemShopNappar", ["items"] = "{\"weapon_Greatsword\":1}" });
+		string sword = Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("equipped").GetProperty("rightHandKey").GetString();
+		Post("player/removeitems", new() { ["id"] = id, ["equipment"] = "{\"weapon_BronzeSword\":\"" + sword + "\"}" });
 		OpenInventory();
-		Assert.True(RunUntil(() => ShowsText("** Long Staff +1")) && ShowsText("* Equipped (Right hand)Bronze Staff +1"), Screen());
-		Assert.True(TapPrefix("WinNEqu", () => ShowsEquipped("Bronze Staff +1", "None", "Monk's Armor +1")), Screen());
-		// The two-handed staff taken into the left hand takes the right hand's staff off.
+		Assert.True(RunUntil(() => ShowsText("** Greatsword +1") && ShowsText("* Equipped (Left hand)Wooden Shield +1")), Screen());
+		Assert.True(TapPrefix("WinNEqu", () => ShowsEquipped("None", "Wooden Shield +1", "Adventurer's Armor +1")), Screen());
+		// The two-handed sword taken into the right hand takes the shield off the left.
+		Assert.True(TapPrefix("WinTSSRH", () => ShowsText("Unequip")), Screen());
+		Assert.True(TapText("Greatsword", () => ShowsEquipped("Greatsword +1", "None", "Adventurer's Armor +1")), Screen());
+		Assert.True(RunUntil(() => Stored(id, "rightHand") == "weapon_Greatsword" && Stored(id, "leftHand") == ""), Screen());
+		// The shield taken into the left hand takes the two-handed sword off the right.
 		Assert.True(TapPrefix("WinTSSLH", () => ShowsText("Unequip")), Screen());
-		Assert.True(TapText("Long Staff", () => ShowsEquipped("None", "Long Staff +1", "Monk's Armor +1")), Screen());
-		Assert.True(RunUntil(() => Stored(id, "leftHand") == "weapon_LongStaff" && Stored(id, "rightHand") == ""), Screen());
+		Assert.True(TapText("Wooden Shield", () => ShowsEquipped("None", "Wooden Shield +1", "Adventurer's Armor +1")), Screen());
+		Assert.True(RunUntil(() => Stored(id, "leftHand") == "shield_WoodenShield" && Stored(id, "rightHand") == ""), Screen());
 		Assert.True(TapPrefix("WinTSSLH", () => ShowsText("Unequip")), Screen());
-		Assert.True(TapText("Unequip", () => ShowsEquipped("None", "None", "Monk's Armor +1")), Screen());
-		Assert.True(RunUntil(() => Stored(id, "leftHand") == "" && Stored(id, "body") == "armor_MonksArmor"), Screen());
+		Assert.True(TapText("Unequip", () => ShowsEquipped("None", "None", "Adventurer's Armor +1")), Screen());
+		Assert.True(RunUntil(() => Stored(id, "leftHand") == "" && Stored(id, "body") == "armor_AdventurersArmor"), Screen());
 	}
 
 	[Fact]
