@@ -428,13 +428,13 @@ namespace Pelrania
 					} else {
 						SetupInvalidSkillLog( is_ally );
 						DungeonMng.GetInstance().LocalRecorder.UseSkill( is_ally, skillID, GetActor(), new List<IBattleActor>() );
-						DungeonMng.GetInstance().LocalRecorder.InvalidSkill( is_ally, GetActor() );
+						DungeonMng.GetInstance().LocalRecorder.InvalidSkill( is_ally, GetActor(), skillID );
 						stepNext = STEP_POST;
 					}
 				} else {
 					SetupInvalidSkillLog( is_ally );
 						DungeonMng.GetInstance().LocalRecorder.UseSkill( is_ally, skillID, GetActor(), new List<IBattleActor>() );
-						DungeonMng.GetInstance().LocalRecorder.InvalidSkill( is_ally, GetActor() );
+						DungeonMng.GetInstance().LocalRecorder.InvalidSkill( is_ally, GetActor(), skillID );
 					stepNext = STEP_POST;
 				}
 

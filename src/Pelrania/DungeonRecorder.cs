@@ -420,10 +420,11 @@ namespace Pelrania
             currentTurn_.Add(record);
         }
 
-        public void InvalidSkill(bool ally, IBattleActor actor)
+        public void InvalidSkill(bool ally, IBattleActor actor, string skillID)
         {
             var record = NewRecord(ally ? TimelineEventType.AllySkillNotActivate : TimelineEventType.EnemySkillNotActivate);
             var parameters = new Dictionary<string, object>();
+            parameters.Add(TimelineParamType.SkillName.ToString(), skillID);
             parameters.Add(TimelineParamType.ActorId.ToString(), actor.GetActorID());
             parameters.Add(TimelineParamType.CurrentHp.ToString(), actor.GetBattlePower().Hp);
             parameters.Add(TimelineParamType.MaxHp.ToString(), actor.GetBattlePower().MaxHp);

@@ -1027,9 +1027,9 @@ namespace Pelrania {
 					}
 
 					// Each battle record is nested as turns, then actions.
-					// Every action is copied as it is. Its parameters dictionary is turned into a
-					// list of type and value entries, and parameters that are not in dictionary
-					// form are dropped.
+					// Every action is copied with the names its text takes. Its parameters dictionary is
+					// turned into a list of type and value entries, and parameters that are not in
+					// dictionary form are dropped.
 					foreach(IList actionList in (battle as IList)) {
 						{
 							foreach(IDictionary actionEvent in actionList) {
@@ -1053,7 +1053,22 @@ namespace Pelrania {
 												eventParameter.Add("value", pair2.Value);
 												eventParameters.Add(eventParameter);
 											}
+											// The texts name a party player that acts, whom the record holds by id.
+											object actorID;
+											PlayerData actor = parameters3.TryGetValue(TimelineParamType.ActorId.ToString(), out actorID) && actorID != null ? PlayerMng.GetInstance().PartyPlayers.SearchPlayerByPlayerID(actorID.ToString()) : null;
+											if(actor != null) {
+												eventParameters.Add(new Dictionary<string, object> { { "type", TimelineParamType.PlayerName.ToString() }, { "value", actor.GetActorName() } });
+											}
 										}
+									}
+								}
+								// A start status is told once for each status the player starts with (so not at all without one).
+								if(TimelineEventType.BattleStartStatus.ToString().Equals(battleSubEvent["type"])) {
+									battleSubEvents.Remove(battleSubEvent);
+									foreach(object status in (actionDic["parameters"] as IDictionary<string, object>)[TimelineParamType.StatusList.ToString()] as IList) {
+										List<object> statusParameters = new List<object>(battleSubEvent["parameters"] as IList<object>);
+										statusParameters.Add(new Dictionary<string, object> { { "type", TimelineParamType.StatusName.ToString() }, { "value", status is IDictionary ? (status as IDictionary)["effect"] : status } });
+										battleSubEvents.Add(new Dictionary<string, object> { { "type", battleSubEvent["type"] }, { "date", battleSubEvent["date"] }, { "parameters", statusParameters } });
 									}
 								}
 							}

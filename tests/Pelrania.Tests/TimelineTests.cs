@@ -40,9 +40,12 @@ public class TimelineTests : DungeonTest
 		.Where(x => x.Item1 != null && x.Item1.EventType != TimelineEventType.None && x.Item2 != null && x.Item2.IsDisp())
 		.Select(x => (x.Item1.EventType, Program.ShownText(x.Item2.GetMessage()))).ToList();
 
-	/// <summary>That the rows of that level show (dragged towards the older ones until all have shown) events of just those types, with texts free of tags.</summary>
+	/// <summary>That the rows of that level show (dragged towards the older ones until all have shown) events of just those types (without
+	/// any: of the events the level lists), with texts free of tags.</summary>
 	static void ShowsWithoutTags(int level, params TimelineEventType[] types)
 	{
+		if (types.Length == 0) types = Tabs.Get<List<TimelineData>>(Tabs.Get<TimelineList[]>(Scene(), "lists_")[level], "itemTimelines_")
+			.Where(t => t != null && t.EventType != TimelineEventType.None).Select(t => t.EventType).ToArray();
 		var seen = new Dictionary<TimelineEventType, string>();
 		RunUntil(() =>
 		{
@@ -86,9 +89,8 @@ public class TimelineTests : DungeonTest
 		Post("player/setparty", new() { ["id"] = id, ["party"] = "[\"" + mate + "\"]" });
 		var run = Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "3" });
 		string enemy = run.GetProperty("dungeon").GetProperty("battles")[0][0][0].GetProperty("id").GetString();
-		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
 		// The battle's records as the client sends them (the ones its recorder keeps while it skips the rest): the party's
-		// statuses at the start, a steal, the defeats, a continue and the end.
+		// statuses at the start, a steal, the defeats, a continue and the end (a loss, so floor 1 is still to be played).
 		string hp = "\"CurrentHp\": 40, \"MaxHp\": 40";
 		string log = $$$"""
 			[[[[{"type": "BattleStartStatus", "parameters": {"ActorId": "{{{id}}}", {{{hp}}}, "StatusList": ["Regen"]}},
@@ -96,25 +98,30 @@ public class TimelineTests : DungeonTest
 			[{"type": "Steal", "parameters": {"SkillName": "skill_Mug", "ActorId": "{{{id}}}", "TargetId": "{{{enemy}}}", "EnemyIndex": 0, {{{hp}}}, "StatusList": []}},
 				{"type": "EnemyDefeat", "parameters": {"ActorId": "{{{enemy}}}", "EnemyIndex": 0, "Collected": true, "Overkill": false, "Finished": false, {{{hp}}}}},
 				{"type": "AllyDefeat", "parameters": {"ActorId": "{{{mate}}}", "EnemyIndex": -1, "Collected": false, "Overkill": false, "Finished": false, {{{hp}}}}},
-				{"type": "Continue", "parameters": {}}, {"type": "EndBattleWin"}]]]]
+				{"type": "Continue", "parameters": {}}, {"type": "EndBattleLose"}]]]]
 			""";
 		Post("player/exitdungeon", new() { ["id"] = id, ["log"] = log });
 		Post("player/setparty", new() { ["id"] = id, ["party"] = "[]" });
-		// A second run, set off from the town: the client makes the run's row of its own (from its records, as it shows a running dungeon).
+		// A run set off from the town by hand: while it runs, the client shows its row and its events of its own making.
 		Assert.True(StartFromTitle());
 		OpenDungeonConfig();
 		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
-		Assert.True(Run(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().GetTimelineKey() != "", 30));
+		Assert.True(Run(() => BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select, 30));
 		Assert.True(Tabs.Press("BtnTTim", () => Drawn(0).Count > 0));
+		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon, 0, DungeonMng.GetInstance().GetTimelineKey()), () => !Scene().IsTopLevel()));
+		ShowsWithoutTags(1);
+		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.StartBattle, 1), () => Drawn(2).Count > 0));
+		ShowsWithoutTags(2);
+		Assert.True(Tabs.Press("WinNRet", () => Scene().IsTopLevel()));
 
 		// The timeline (with a level reached when the defeated enemy gave enough experience), the first run's events, its battle's.
 		var levelUp = TimelineMng.GetInstance().ReceiveTimelines.Where(t => t.EventType == TimelineEventType.LevelUp).Select(t => t.EventType);
 		ShowsWithoutTags(0, new[] { TimelineEventType.GoToDungeon, TimelineEventType.PartyMemberLeave, TimelineEventType.GetExp, TimelineEventType.DungeonResult,
-			TimelineEventType.NextFloor, TimelineEventType.PartyMemberJoin, TimelineEventType.StampReceived, TimelineEventType.Followed, TimelineEventType.ArriveTown }.Concat(levelUp).ToArray());
+			TimelineEventType.PartyMemberJoin, TimelineEventType.StampReceived, TimelineEventType.Followed, TimelineEventType.ArriveTown }.Concat(levelUp).ToArray());
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon, 0, run.GetProperty("key").GetString()), () => !Scene().IsTopLevel()));
 		ShowsWithoutTags(1, TimelineEventType.PartyMemberJoin, TimelineEventType.NextFloor, TimelineEventType.StartBattle);
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.StartBattle, 1), () => Drawn(2).Count > 0));
 		ShowsWithoutTags(2, TimelineEventType.BattleStartStatus, TimelineEventType.Steal, TimelineEventType.EnemyDefeat, TimelineEventType.AllyDefeat,
-			TimelineEventType.Continue, TimelineEventType.EndBattleWin);
+			TimelineEventType.Continue, TimelineEventType.EndBattleLose);
 	}
 }
