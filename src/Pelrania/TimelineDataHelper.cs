@@ -1027,9 +1027,9 @@ namespace Pelrania {
 					}
 
 					// Each battle record is nested as turns, then actions.
-					// Every action is copied with the names its text takes. Its parameters dictionary is
-					// turned into a list of type and value entries, and parameters that are not in
-					// dictionary form are dropped.
+					// Every action is copied as it is. Its parameters dictionary is turned into a
+					// list of type and value entries, and parameters that are not in dictionary
+					// form are dropped.
 					foreach(IList actionList in (battle as IList)) {
 						{
 							foreach(IDictionary actionEvent in actionList) {
@@ -1052,12 +1052,6 @@ namespace Pelrania {
 												eventParameter.Add("type", pair2.Key);
 												eventParameter.Add("value", pair2.Value);
 												eventParameters.Add(eventParameter);
-											}
-											// The texts name a party player that acts, whom the record holds by id.
-											object actorID;
-											PlayerData actor = parameters3.TryGetValue(TimelineParamType.ActorId.ToString(), out actorID) && actorID != null ? PlayerMng.GetInstance().PartyPlayers.SearchPlayerByPlayerID(actorID.ToString()) : null;
-											if(actor != null) {
-												eventParameters.Add(new Dictionary<string, object> { { "type", TimelineParamType.PlayerName.ToString() }, { "value", actor.GetActorName() } });
 											}
 										}
 									}

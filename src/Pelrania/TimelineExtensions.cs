@@ -10,8 +10,8 @@ namespace Pelrania
         /// </summary>
         public static bool IsActorAlly(this TimelineEventType type)
         {
-            // Ally types plus FleeBattle and Steal, which carry no Ally prefix but still count as
-            // ally-side events.
+            // Ally types plus FleeBattle, Steal and BattleStartStatus, which carry no Ally prefix but
+            // still count as ally-side events.
             switch (type)
             {
                 // A new ally event type must be added here or it will fall through to false.
@@ -36,6 +36,15 @@ namespace Pelrania
                 case TimelineEventType.AllyFleeMiss:
                 case TimelineEventType.AllyCutOff:
                 case TimelineEventType.AllyDefeat:
+                case TimelineEventType.AllySkillActivate:
+                case TimelineEventType.AllySkillNotActivate:
+                case TimelineEventType.AllyLifeRecover:
+                case TimelineEventType.AllyStatusRecover:
+                case TimelineEventType.AllyCollectExperience:
+                case TimelineEventType.AllyCollectExperienceAdditinal:
+                case TimelineEventType.AllyCollectMissDropNone:
+                case TimelineEventType.AllyItemActivate:
+                case TimelineEventType.BattleStartStatus:
                 case TimelineEventType.FleeBattle:
                 case TimelineEventType.Steal:
                     return true;

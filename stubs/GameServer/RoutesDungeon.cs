@@ -99,7 +99,8 @@ namespace GameServer
 			var e = AsEvent(rec, date);
 			var pars = e["parameters"].AsArray();
 			var rp = rec["parameters"] as JsonObject;
-			if (Store.Find(rp?["ActorId"]?.ToString()) is Player actor) pars.Add(new JsonObject { ["type"] = "PlayerName", ["value"] = actor.Name });
+			// The name goes first: the client fills {PlayerName} from the first parameter that names it (an ActorId only from the players it has loaded).
+			if (Store.Find(rp?["ActorId"]?.ToString()) is Player actor) pars.Insert(0, new JsonObject { ["type"] = "PlayerName", ["value"] = actor.Name });
 			if (e["type"]?.ToString() == "Steal" && got.TryGetValue(Master.I(rp, "EnemyIndex"), out var item)) pars.Add(new JsonObject { ["type"] = "ItemName", ["value"] = item });
 			if (e["type"]?.ToString() != "BattleStartStatus") return new[] { e };
 			return (rp?["StatusList"] as JsonArray ?? new JsonArray()).Select(x => {

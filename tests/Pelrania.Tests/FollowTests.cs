@@ -63,13 +63,14 @@ public class FollowTests : ServerTest
 		Program.Frames(2);
 	}
 
-	/// <summary>A drag from the middle of the list 400 pixels down (towards the older events at the top), a step a frame.</summary>
-	internal static void DragDown()
+	/// <summary>A drag from the middle of the list 400 pixels down (towards the older events at the top), or up, a step a frame.</summary>
+	internal static void DragDown(bool up = false)
 	{
+		int dir = up ? -1 : 1;
 		Input.SetMouse(new Vector3(640, 250, 0), true);
 		Program.Frames(1);
-		for (int k = 1; k <= 20; k++) { Input.SetMouse(new Vector3(640, 250 - 20 * k, 0), true); Program.Frames(1); }
-		Input.SetMouse(new Vector3(640, -150, 0), false);
+		for (int k = 1; k <= 20; k++) { Input.SetMouse(new Vector3(640, 250 - 20 * k * dir, 0), true); Program.Frames(1); }
+		Input.SetMouse(new Vector3(640, 250 - 400 * dir, 0), false);
 		Program.Frames(2);
 	}
 

@@ -40,17 +40,18 @@ public class TimelineTests : DungeonTest
 		.Where(x => x.Item1 != null && x.Item1.EventType != TimelineEventType.None && x.Item2 != null && x.Item2.IsDisp())
 		.Select(x => (x.Item1.EventType, Program.ShownText(x.Item2.GetMessage()))).ToList();
 
-	/// <summary>That the rows of that level show (dragged towards the older ones until all have shown) events of just those types (without
+	/// <summary>That the rows of that level show (dragged either way until all have shown) events of just those types (without
 	/// any: of the events the level lists), with texts free of tags.</summary>
 	static void ShowsWithoutTags(int level, params TimelineEventType[] types)
 	{
 		if (types.Length == 0) types = Tabs.Get<List<TimelineData>>(Tabs.Get<TimelineList[]>(Scene(), "lists_")[level], "itemTimelines_")
 			.Where(t => t != null && t.EventType != TimelineEventType.None).Select(t => t.EventType).ToArray();
 		var seen = new Dictionary<TimelineEventType, string>();
+		int drags = 0;
 		RunUntil(() =>
 		{
 			foreach (var (type, text) in Drawn(level).Where(x => x.Item2.Length > 0)) seen[type] = seen.TryGetValue(type, out var t) && t.Contains('{') ? t : text;
-			if (seen.Count < types.Distinct().Count()) FollowTests.DragDown();
+			if (seen.Count < types.Distinct().Count()) FollowTests.DragDown(drags++ % 4 >= 2);
 			return seen.Count >= types.Distinct().Count();
 		});
 		Assert.True(seen.Keys.OrderBy(t => t).SequenceEqual(types.Distinct().OrderBy(t => t)) && seen.Values.All(t => !t.Contains('{')), string.Join(" | ", seen));
@@ -87,6 +88,7 @@ public class TimelineTests : DungeonTest
 		Post("player/followplayer", new() { ["id"] = mate, ["followid"] = id });
 		Post("player/sendstamp", new() { ["id"] = mate, ["recipientid"] = id, ["stampid"] = "stamp_01" });
 		Post("player/setparty", new() { ["id"] = id, ["party"] = "[\"" + mate + "\"]" });
+		foreach (string job in new[] { "Mage", "Warrior" }) Post("player/changejob", new() { ["id"] = id, ["job"] = job });
 		var run = Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = "3" });
 		string enemy = run.GetProperty("dungeon").GetProperty("battles")[0][0][0].GetProperty("id").GetString();
 		// The battle's records as the client sends them (the ones its recorder keeps while it skips the rest): the party's
@@ -107,6 +109,9 @@ public class TimelineTests : DungeonTest
 		OpenDungeonConfig();
 		Assert.True(TapUntilDone("WinDlIt_", () => TownState() != "DungeonConfig"));
 		Assert.True(Run(() => BattleMng.GetInstance()?.GetPhase() == BattleMng.Phase.Select, 30));
+		// One turn of the party's AI, so the run holds the party's own records.
+		Assert.True(TapUntilDone("WinBMAI", () => BattleMng.GetInstance().GetPhase() != BattleMng.Phase.Select));
+		Assert.True(Run(() => LocalRecords().Any(r => (string)r["type"] == "AllySkillActivate") && BattleMng.GetInstance().GetPhase() == BattleMng.Phase.Select, 30));
 		Assert.True(Tabs.Press("BtnTTim", () => Drawn(0).Count > 0));
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon, 0, DungeonMng.GetInstance().GetTimelineKey()), () => !Scene().IsTopLevel()));
 		ShowsWithoutTags(1);
@@ -117,7 +122,7 @@ public class TimelineTests : DungeonTest
 		// The timeline (with a level reached when the defeated enemy gave enough experience), the first run's events, its battle's.
 		var levelUp = TimelineMng.GetInstance().ReceiveTimelines.Where(t => t.EventType == TimelineEventType.LevelUp).Select(t => t.EventType);
 		ShowsWithoutTags(0, new[] { TimelineEventType.GoToDungeon, TimelineEventType.PartyMemberLeave, TimelineEventType.GetExp, TimelineEventType.DungeonResult,
-			TimelineEventType.PartyMemberJoin, TimelineEventType.StampReceived, TimelineEventType.Followed, TimelineEventType.ArriveTown }.Concat(levelUp).ToArray());
+			TimelineEventType.PartyMemberJoin, TimelineEventType.StampReceived, TimelineEventType.Followed, TimelineEventType.ChangeJob, TimelineEventType.ArriveTown }.Concat(levelUp).ToArray());
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.GoToDungeon, 0, run.GetProperty("key").GetString()), () => !Scene().IsTopLevel()));
 		ShowsWithoutTags(1, TimelineEventType.PartyMemberJoin, TimelineEventType.NextFloor, TimelineEventType.StartBattle);
 		Assert.True(Tabs.RunTapping(() => RowOf(TimelineEventType.StartBattle, 1), () => Drawn(2).Count > 0));
