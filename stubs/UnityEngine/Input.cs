@@ -34,7 +34,6 @@ namespace UnityEngine
 		public static void PressKey(KeyCode key) { pendingKeys_.Add(key); }
 		/// <summary>Stand-in hook: typed text for the next frame only.</summary>
 		public static void SetInputString(string s) { pendingString_ = s ?? ""; }
-		/// <summary>Stand-in hook: IME text being composed (kept until changed).</summary>
 		/// <summary>Stand-in hook: wheel movement for the next frame only.</summary>
 		public static void SetScrollWheel(float delta) { pendingWheel_ = delta; }
 
