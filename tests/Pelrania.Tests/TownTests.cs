@@ -27,12 +27,18 @@ public class TownTests : ServerTest
 
 	static Vector3 ScreenOf(Vector3 world) => GameConst.worldCamera.WorldToScreenPoint(world);
 
-	/// <summary>Taps a player's avatar (they wander, so the point is taken again each frame) until its dialog opens; a first test in a process waits on the cold start.</summary>
+	/// <summary>
+	/// Taps a player's avatar (they wander, so the point is taken again each frame) until its dialog opens; a first test in a
+	/// process waits on the cold start. One placed out of view (the town places them at random) is first put beside mine.
+	/// </summary>
 	static bool TapPlayer(string id)
 	{
 		return RunUntil(() => {
 			AvatarController ac = AvatarController.FindWithPlayerID(id);
 			if (ac == null) return false;
+			Vector3 at = ScreenOf(ac.GetPos());
+			if (at.x < 50 || at.x > Screen.width - 50 || at.y < 50 || at.y > Screen.height - 100)
+				typeof(AvatarController).GetMethod("Warp", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(ac, new object[] { AvatarController.myAvatar.GetPos() + new Vector3(200, 0, 0) });
 			Input.SetMouse(ScreenOf(ac.GetPos()) + new Vector3(0, 40, 0), true);
 			Program.Frames(1);
 			Input.SetMouse(ScreenOf(ac.GetPos()) + new Vector3(0, 40, 0), false);
