@@ -55,7 +55,7 @@ namespace GameServer
 			return new Equip { Id = a.Id, Key = key, Level = Math.Max(a.Level, b.Level), Element = ea == "None" ? eb : ea, Skills = skills };
 		}
 
-		static JsonObject Public(JsonObject slot)
+		internal static JsonObject Public(JsonObject slot)
 		{
 			var c = (JsonObject)slot.DeepClone();
 			c["equipment"] = new JsonArray(slot["equipment"].AsArray().Select(x => (JsonNode)EquipFrom(x).ToJson()).ToArray());

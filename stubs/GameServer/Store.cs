@@ -176,7 +176,7 @@ namespace GameServer
 			var eq = new JsonObject();
 			foreach (var e in Equipment.Values) eq[e.Key] = e.ToJson();
 			var syn = new JsonObject();
-			foreach (var kv in Synthesis) syn[kv.Key] = kv.Value.DeepClone();
+			foreach (var kv in Synthesis) syn[kv.Key] = RoutesShop.Public(kv.Value);
 			return new JsonObject {
 				["gold"] = Gold, ["size"] = Slots, ["consumables"] = Dict(Consumables), ["ingredients"] = Dict(Ingredients),
 				["equipment"] = eq, ["equipped"] = Dict(Equipped), ["synthesisResults"] = syn,

@@ -64,15 +64,6 @@ public abstract class DungeonTest : ServerTest
 			return false;
 		}, seconds);
 
-	/// <summary>As a restart of the app: the engine and the statics it would lose (the battle manager, the save data, read back from the save folder).</summary>
-	protected static void Restart()
-	{
-		Engine.Reset();
-		BattleMng.Destroy();
-		GameSave.Clear();
-		typeof(EngineTest).GetMethod("RenewServiceLocators", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
-	}
-
 	/// <summary>The tap area of a battle character's body (party 0 the avatars, 1 the enemies).</summary>
 	protected static string CharacterControl(int party, int index)
 	{

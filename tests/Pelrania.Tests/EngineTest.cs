@@ -38,6 +38,15 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	/// <summary>As a restart of the app: the engine and the statics it would lose (the battle manager, the save data, read back from the save folder).</summary>
+	protected static void Restart()
+	{
+		Engine.Reset();
+		BattleMng.Destroy();
+		GameSave.Clear();
+		RenewServiceLocators();
+	}
+
 	/// <summary>Points Resources at a folder of the test's own and writes one file there.</summary>
 	protected void WriteResource(string path, byte[] bytes)
 	{

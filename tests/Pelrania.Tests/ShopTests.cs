@@ -184,7 +184,11 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("Downgrade", () => ShowsText("Choose an item to downgrade.")), Screen());
 		Assert.True(TapText("** Buckler +1", () => ShowsText("Downgrade Buckler +1?")), Screen());
 		Assert.True(TapChoice("Yes", () => ShowsText("Downgrade (working)") && ShowsText("Lv.1 640 G"), 30), Screen());
+		// After a new login the piece in progress is read with its rarity (one mark), as the server's reply gave it.
+		Restart();
+		EnterSpot(SpotType.Blacksmith);
 		Assert.True(TapText("Downgrade (working)", () => ShowsText("59 min left")), Screen());
+		Assert.True(Texts().Any(t => t.StartsWith("* Buckler +1")), Screen());
 		Assert.True(TapText("Shorten by 1h", () => ShowsText("Shorten the remaining time?")), Screen());
 		// The piece comes back a rarity lower (one mark).
 		Assert.True(Shorten() && Texts().Any(t => t.StartsWith("* Buckler +1")), Screen());
