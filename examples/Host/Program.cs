@@ -48,6 +48,7 @@ public static class Program
 				else if (w[0] == "key") { Key(arg); Frames(Step); }
 				else if (w[0] == "text") { Text(arg); Frames(Step); }
 				else if (w[0] == "wheel") { Input.SetScrollWheel(float.Parse(arg)); Frames(Step); }
+				else if (w[0] == "network") { Application.internetReachability = arg == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; Frames(Step); }
 				else Console.WriteLine("? " + line);
 			}
 			catch (Exception e) when (e is FormatException || e is ArgumentException || e is KeyNotFoundException)

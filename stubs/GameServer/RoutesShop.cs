@@ -387,7 +387,7 @@ namespace GameServer
 				var o = new JsonObject();
 				bool changed = p.Job != job;
 				p.Job = job;
-				if (changed) o["event"] = p.AddEvent("ChangeJob", new JsonObject { ["JobName"] = job, ["PlayerName"] = p.Name });
+				if (changed) o["event"] = p.AddEvent("ChangeJob", new JsonObject { ["JobName"] = job });
 				return o;
 			};
 			r["player/setequippeditems"] = q => { SetEquipped(Store.Get(q.Need("id")), q.Json("equipment")); return null; };

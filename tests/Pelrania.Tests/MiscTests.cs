@@ -98,7 +98,9 @@ public class MiscTests : ServerTest
 	{
 		OpenSettings();
 		int start = SoundManager.GetVolume();
-		Assert.True(Tabs.Press("WinMMVolumeDown", () => SoundManager.GetVolume() == start - 1));
+		Func<int, bool> label = n => ShopTests.Texts().Contains("Volume " + n);
+		Assert.True(label(start), string.Join(" | ", ShopTests.Texts()));
+		Assert.True(Tabs.Press("WinMMVolumeDown", () => SoundManager.GetVolume() == start - 1 && label(start - 1)));
 		Assert.True(Tabs.Press("WinMMVolumeUp", () => SoundManager.GetVolume() == start));
 		// At the top the level stays where it is.
 		Program.Tap("WinMMVolumeUp");

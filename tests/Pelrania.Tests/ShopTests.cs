@@ -6,7 +6,7 @@ namespace Pelrania.Tests;
 public class ShopTests : ServerTest
 {
 	/// <summary>The texts shown now.</summary>
-	protected static List<string> Texts()
+	internal static List<string> Texts()
 	{
 		var list = new List<string>();
 		MessageMng msgs = MessageMng.GetInstance();
@@ -135,7 +135,9 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("Alchemy", () => ShowsText("Choose what to make.")), Screen());
 		Assert.True(TapText("Stamina Potion", () => ShowsText("How many?")), Screen());
 		Assert.True(TapText("x2\n20 min", () => ShowsText("Make Stamina Potion x2?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy (working)") && ShowsText("Lv.1 920 G"), 30), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Alchemy started: 2 Stamina Potions."), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Alchemy (working)") && ShowsText("Lv.1 920 G")), Screen());
+		Assert.Contains(AndroidNotificationManager.instance.scheduled, n => n.Message == "Your Alchemy of Stamina Potion in Nappar is finished.");
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_Herb"));
 		// The server's end time is the one the quantity row showed: rarity × 10 min × quantity.
 		Assert.True(TapText("Alchemy (working)", () => ShowsText("19 min left")), Screen());
@@ -154,7 +156,8 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("Enhance", () => ShowsText("Choose an item to enhance.")), Screen());
 		Assert.True(TapText("* Bronze Sword +1", () => ShowsText("How many levels?")), Screen());
 		Assert.True(TapText("+1->Bronze Sword +2", () => ShowsText("Check the cost.")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("(working)"), 30), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Enhancement started: Bronze Sword, levels +1."), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("(working)")), Screen());
 		Assert.Equal(0, InventoryData.Inventory.GetPossessNum("ingredient_CopperOre"));
 		// The hour a level the row showed.
 		Assert.True(TapText("(working)", () => ShowsText("59 min left")), Screen());
@@ -171,7 +174,8 @@ public class ShopTests : ServerTest
 		EnterSpot(SpotType.Blacksmith);
 		Assert.True(TapText("Make", () => ShowsText("Choose what to make.")), Screen());
 		Assert.True(TapText("Bronze Sword", () => ShowsText("Make Bronze Sword?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Make (working)"), 30), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Crafting started: 1 Bronze Sword."), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Make (working)")), Screen());
 		Assert.True(TapText("Make (working)", () => ShowsText("59 min left")), Screen());
 	}
 
@@ -183,7 +187,8 @@ public class ShopTests : ServerTest
 		EnterSpot(SpotType.Blacksmith);
 		Assert.True(TapText("Downgrade", () => ShowsText("Choose an item to downgrade.")), Screen());
 		Assert.True(TapText("** Buckler +1", () => ShowsText("Downgrade Buckler +1?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Downgrade (working)") && ShowsText("Lv.1 640 G"), 30), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Downgrade started: Buckler x1."), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Downgrade (working)") && ShowsText("Lv.1 640 G")), Screen());
 		// After a new login the piece in progress is read with its rarity (one mark), as the server's reply gave it.
 		Restart();
 		EnterSpot(SpotType.Blacksmith);
@@ -208,7 +213,8 @@ public class ShopTests : ServerTest
 		Assert.True(TapText("* Bronze Knife +1", () => ShowsText("Needs Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
 		Assert.True(TapText("Preview", () => ShowsText("Used Philosopher's Stone II and 190 G. Takes 2 h.")), Screen());
 		Assert.True(TapText("Start", () => ShowsText("Synthesize Bronze Sword +1?")), Screen());
-		Assert.True(TapChoice("Yes", () => ShowsText("Synthesize (working)") && ShowsText("Lv.1 570 G"), 30), Screen());
+		Assert.True(TapChoice("Yes", () => ShowsText("Synthesis started: Bronze Sword x1."), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Synthesize (working)") && ShowsText("Lv.1 570 G")), Screen());
 		Assert.True(TapText("Synthesize (working)", () => ShowsText("1 h 59 min left")), Screen());
 		// The server took the stone, as the client counts it off.
 		Assert.False(Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("ingredients").TryGetProperty("ingredient_PhilosStone_2", out _));
@@ -233,6 +239,7 @@ public class ShopTests : ServerTest
 		EnterSpot(SpotType.Church);
 		Assert.True(TapText("Mage Lv.1", () => ShowsText("Change your job to Mage?")), Screen());
 		Assert.True(TapChoice("Yes", () => ShowsText("Mage Lv.1 1000 G"), 30), Screen());
+		Assert.True(RunUntil(() => ShowsText("Became a Mage.")), Screen());
 		Assert.Equal(PlayerJob.Mage, PlayerMng.GetInstance().MyPlayer.Job);
 	}
 

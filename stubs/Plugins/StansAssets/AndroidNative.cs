@@ -83,6 +83,7 @@ public class AndroidNotificationManager : SA_Singleton<AndroidNotificationManage
 	public int ScheduleLocalNotification(AndroidNotificationBuilder builder)
 	{
 		scheduled.Add(builder);
+		Debug.Log("AndroidNotification in " + builder.Time + " s: " + builder.Title + ": " + builder.Message);
 		return builder.Id;
 	}
 
