@@ -18,7 +18,8 @@ public class BattleJobTests : DungeonTest
 	[Fact]
 	public void AutoExplorationRunsInTheBackgroundWhileThePlayerStaysInTown()
 	{
-		Veteran();
+		// A level-1 party at times loses the floor's random battles.
+		Veteran(topLevel: true);
 		OpenDungeonConfig();
 		Assert.True(TapUntilDone("WinDlIt_", () => (int)Field(Town(), "step_") != 3));
 		Assert.True(Run(() => DungeonMng.GetInstance().IsDungeonLoaded, 20), TownState() + " " + Field(Town(), "step_"));
@@ -42,7 +43,7 @@ public class BattleJobTests : DungeonTest
 		JsonElement timeline = Post("timeline/gettimeline", new() { ["id"] = GameSave.PlayerID }).GetProperty("timeline");
 		Assert.Contains(timeline.EnumerateArray(), e => e.GetProperty("type").GetString() == "DungeonResult" && e.GetProperty("parameters").EnumerateArray().Any(p => p.GetProperty("type").GetString() == "Num" && p.GetProperty("value").ToString() == "1"));
 		PlayerData me = PlayerMng.GetInstance().MyPlayer;
-		Assert.True(Run(() => me.GetCurrentJobTotalExp() == exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
+		Assert.True(Run(() => me.GetCurrentJobTotalExp() == TopLevelExp + exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
 	}
 
 	/// <summary>A new player whose inventory fills its slots, in a manual battle on floor 1 whose first enemy the party robs

@@ -94,10 +94,19 @@ public abstract class DungeonTest : ServerTest
 		return null;
 	}
 
+	/// <summary>Set-up on the in-process server: the player's job at the top level, so its party wins its battles.</summary>
+	protected static void ToTopLevel(string me)
+	{
+		object player = ServerPlayer(me);
+		player.GetType().GetMethod("AddExp").Invoke(player, new object[] { "Warrior", TopLevelExp });
+	}
+	protected const int TopLevelExp = 1000000;
+
 	/// <summary>A player who has reached floor 1 of the first town's dungeon on a run that spent the given stamina, in town.</summary>
-	protected static string Veteran(int stamina = 0)
+	protected static string Veteran(int stamina = 0, bool topLevel = false)
 	{
 		string id = RegisterPlayer();
+		if (topLevel) ToTopLevel(id);
 		Post("world/getdungeoninstance", new() { ["id"] = id, ["dungeonid"] = "dungeon_Nappar_SeasideGrotto", ["stamina"] = stamina.ToString() });
 		Post("player/exitfloor", new() { ["id"] = id, ["floorNum"] = "1" });
 		Post("player/exitdungeon", new() { ["id"] = id });
@@ -140,10 +149,11 @@ public abstract class DungeonTest : ServerTest
 	}
 
 	/// <summary>A new warrior in town (with a followed player of the mate's job in the party) who heads for floor 1 by hand; true once the first turn waits for a choice.</summary>
-	protected static void StartManualBattle(string mate = null)
+	protected static void StartManualBattle(string mate = null, bool topLevel = false)
 	{
 		string friend = mate == null ? null : RegisterPlayer(mate);
 		string me = RegisterPlayer();
+		if (topLevel) ToTopLevel(me);
 		// The client keeps a party member only if the town lists it; the town lists the followed first.
 		if (friend != null)
 		{
@@ -201,7 +211,7 @@ public class DungeonTests : DungeonTest
 	public void WinningTheTargetFloorReportsItAndShowsTheServersExperienceAndDrops()
 	{
 		// A thief in the party brings Collect, which takes a downed enemy's drop.
-		StartManualBattle("Thief");
+		StartManualBattle("Thief", topLevel: true);
 		Assert.Equal(2, (int)Field(Battle(), "avatarNum_"));
 		// The AI button plays each turn for the party; floor 1's battles run to its end. Set-up: every enemy has a drop
 		// (the server rolls none for some); a collect then always takes it.
@@ -231,7 +241,7 @@ public class DungeonTests : DungeonTest
 		Assert.Contains(timeline.EnumerateArray(), e => e.GetProperty("type").GetString() == "NextFloor");
 		// The server adds the experience the client counted (its answer sets the player's level and experience) and the drops taken.
 		PlayerData me = PlayerMng.GetInstance().MyPlayer;
-		Assert.True(Run(() => me.GetCurrentJobTotalExp() == exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
+		Assert.True(Run(() => me.GetCurrentJobTotalExp() == TopLevelExp + exp, 10), me.GetCurrentJobTotalExp() + " " + exp);
 		JsonElement inv = Post("player/getinventory", new() { ["id"] = GameSave.PlayerID }).GetProperty("inventory");
 		var held = inv.GetProperty("consumables").EnumerateObject().Concat(inv.GetProperty("ingredients").EnumerateObject()).ToDictionary(x => x.Name, x => x.Value.GetInt32());
 		Assert.Equal(drops.GroupBy(d => d).ToDictionary(g => g.Key, g => g.Count()), held);

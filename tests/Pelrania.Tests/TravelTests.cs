@@ -44,13 +44,6 @@ public class TravelTests : DungeonTest
 		return Run(() => DungeonMng.GetInstance().IsDungeonLoaded && DungeonMng.GetInstance().GetDungeonID() == trip && DungeonMng.GetInstance().IsFinish(), 20);
 	}
 
-	/// <summary>Set-up on the in-process server: the player's job at the top level, so its party wins the trip's battles.</summary>
-	static void ToTopLevel(string me)
-	{
-		object player = ServerPlayer(me);
-		player.GetType().GetMethod("AddExp").Invoke(player, new object[] { "Warrior", 1000000 });
-	}
-
 	/// <summary>A saved player in a town: logs in and waits until the town takes input (a first visit's share offer declined).</summary>
 	static void EnterTown(string me, string town)
 	{
