@@ -58,7 +58,7 @@ public class InventoryTests : ServerTest
 		string sword = Post("player/getinventory", new() { ["id"] = id }).GetProperty("inventory").GetProperty("equipped").GetProperty("rightHandKey").GetString();
 		Post("player/removeitems", new() { ["id"] = id, ["equipment"] = "{\"weapon_BronzeSword\":\"" + sword + "\"}" });
 		OpenInventory();
-		Assert.True(RunUntil(() => ShowsText("** Greatsword +1") && ShowsText("* Equipped (Left hand)Wooden Shield +1")), Screen());
+		Assert.True(RunUntil(() => ShowsText("** Greatsword +1") && ShowsText("* Equipped (Left hand) Wooden Shield +1")), Screen());
 		Assert.True(TapPrefix("WinNEqu", () => ShowsEquipped("None", "Wooden Shield +1", "Adventurer's Armor +1")), Screen());
 		// The two-handed sword taken into the right hand takes the shield off the left.
 		Assert.True(TapPrefix("WinTSSRH", () => ShowsText("Unequip")), Screen());
