@@ -63,7 +63,7 @@ public class DebugFpsCounter : MonoBehaviour
 	void OnDestroy()
 	{
 		Term();
-		instance_ = null;
+		if (instance_ == this) instance_ = null;
 	}
 	
 	/// <summary>
