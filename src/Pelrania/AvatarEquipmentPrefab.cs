@@ -131,6 +131,7 @@ namespace Pelrania
 		private Vector3 weaponBasePos_;
 		private float intervalPerPrio_;
 		private float alpha_;
+		private GameObject parentObj_;
 
 		public AvatarEquipmentPrefab( PlayerData player, solritor.Sprite parentSpr )
 		{
@@ -149,16 +150,19 @@ namespace Pelrania
 
 		public AvatarEquipmentPrefab( PlayerData player, GameObject parentObj )
 		{
+			parentObj_ = parentObj;
 			Init( player, null, null, null );
 		}
 
 		public AvatarEquipmentPrefab( PlayerData player, GameObject parentObj, AvatarEquipmentPrefab shareEquip )
 		{
+			parentObj_ = parentObj;
 			Init( player, null, shareEquip, null);
 		}
 
 		public AvatarEquipmentPrefab( PlayerData player, GameObject parentObj, solritor.Sprite shareSpr )
 		{
+			parentObj_ = parentObj;
 			Init( player, null, null, shareSpr);
 		}
 
@@ -242,6 +246,12 @@ namespace Pelrania
 			DestroyParts();
 		}
 
+		private static GameObject FindRootObject( GameObject obj )
+		{
+			Transform t = obj.transform.Find("root");
+			return t != null ? t.gameObject : null;
+		}
+
 		/// <summary>
 		/// パーツのインスタンス化
 		/// </summary>
@@ -254,8 +264,8 @@ namespace Pelrania
 			spriteRootTransform_ = null;
 			parentRootTransform_ = null;
 
-			if( parentSpr != null ){
-				GameObject objParent = parentSpr.FindGameObject("root");
+			if( parentSpr != null || parentObj_ != null ){
+				GameObject objParent = parentSpr != null ? parentSpr.FindGameObject("root") : FindRootObject( parentObj_ );
 				if( objParent != null ){
 					// parentが抜けているので注意。スプライトの親を一つ上げる
 					spriteRootTransform_ = objParent.transform;
