@@ -233,6 +233,7 @@ public class BackdropBg : CommonPartsBase
 
     private void Term()
     {
+        DestroyBg();
     }
 
     //ボタン生成
