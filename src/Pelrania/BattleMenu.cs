@@ -308,7 +308,7 @@ public class BattleMenu : BattlePartsBase
 			}
 		}
 
-		// The turn message list is registered here but not removed in Term.
+		// The turn message list is registered here and removed in Term.
 		uiMng.AddMessageList(g_turnMsgInfoList);
 		msgCtrl_ = (UIMessageCtrl)uiMng.SearchControlByName(g_turnMsgInfoList[0].name_);
 		if (msgCtrl_ != null)
@@ -332,6 +332,7 @@ public class BattleMenu : BattlePartsBase
 		DestroyTagParser();
 
 		UIMng					uiMng = UIMng.GetInstance();
+		uiMng.DeleteMessageList(g_turnMsgInfoList);
 		uiMng.DeleteMessageList(g_msgInfoList);
 		uiMng.DeleteWindowButtonList(g_infoList);
 
