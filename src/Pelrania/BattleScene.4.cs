@@ -268,8 +268,7 @@ namespace Pelrania
 						NetRequest request = NetRequestFactory.BuildContinueDungeonRequest( GameSave.PlayerID );
 						request.Block                 = true;
 						// This callback runs when the continue response arrives, while step 72
-						// idles. It is the only exit from that wait, because the request sets no
-						// error callback.
+						// idles. Together with the error callback it is an exit from that wait.
 						request.Callback             += delegate( IDictionary<string, System.Object> response )
 						{
 							if( response.ContainsKey( "gold" ) && response[ "gold" ] != null )
@@ -321,6 +320,11 @@ namespace Pelrania
 							InitPartyAnim();
 							InitEnemyAnim();
 							ChangeState( State.FinishCheck );
+						};
+						// On error the lose screen is shown again and the continue offer repeats.
+						request.ErrorCallback         += delegate( IDictionary<string, System.Object> response )
+						{
+							ChangeTertiaryStep( 30 );
 						};
 						NetServiceLocator.GetService().SendRequest( request );
 						ChangeTertiaryStep( terStep_ + 1 );

@@ -192,4 +192,17 @@ public class BattleJobTests : DungeonTest
 		Assert.Equal(me.GetBattlePower().MaxHp, me.GetBattlePower().Hp);
 		Assert.Equal(200, Server("player/getcurrentdungeon").GetProperty("status").GetInt32());
 	}
+
+	[Fact]
+	public void AContinueTheServerRefusesOffersItAgain()
+	{
+		LostBattle();
+		// Set-up: the gold went elsewhere, so the server refuses the fee the client thinks it has.
+		object me = ServerPlayer(GameSave.PlayerID);
+		me.GetType().GetField("Gold").SetValue(me, 0);
+		Assert.True(TapUntilDone("WinDlIt_", () => TextTests.Shown().Contains("Not enough gold."), 0));
+		// The refusal shows over the loss, which offers to go on again.
+		Assert.True(Run(() => (int)Field(Battle(), "terStep_") == 41, 30), Field(Battle(), "terStep_").ToString());
+		Assert.Contains(TextTests.Shown(), t => t.StartsWith("Continue the battle"));
+	}
 }
