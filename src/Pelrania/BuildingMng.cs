@@ -119,8 +119,8 @@ namespace Pelrania
 		}
 		
 		/// <summary>
-		/// asset_ is unloaded but not set to null, so IsDataLoaded still returns true afterwards
-		/// and LoadData will not reload.
+		/// asset_ is unloaded and set to null, so IsDataLoaded returns false afterwards
+		/// and LoadData can reload.
 		/// </summary>
 		public void UnloadData()
 		{
@@ -128,6 +128,7 @@ namespace Pelrania
 
 			if( asset_ != null )
 				Resources.UnloadAsset( asset_ );
+			asset_ = null;
 		}
 		
 		public bool IsDataLoaded()
