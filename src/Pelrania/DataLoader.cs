@@ -301,7 +301,7 @@ namespace Pelrania
 				// Loaded bundles are keyed without the extension, so a bundle already in memory is
 				// not downloaded again.
 				string assetID = fileToDownload.Replace(".unity3d", string.Empty);
-				if (!downloads.ContainsKey(fileToDownload) && !assetBundles.ContainsKey(assetID))
+				if (!downloads.ContainsKey(GetAssetBundleURL(fileToDownload)) && !assetBundles.ContainsKey(assetID))
 				{
 					UnityEngine.WWW www = new UnityEngine.WWW(GetAssetBundleURL(fileToDownload));
 					// Keyed by URL, and DownloadAssetBundleToDisk removes the entry by the same
@@ -326,7 +326,10 @@ namespace Pelrania
 			yield return www;
 			if (www.error != null)
 			{
-				throw new Exception("WWW download:" + www.error);
+				string error = www.error;
+				downloads.Remove(www.url);
+				www.Dispose();
+				throw new Exception("WWW download:" + error);
 			}
 			File.WriteAllBytes(localFilePath, www.bytes);
 			// The bundle is only written to disk here, so its in-memory copy is released at once.
