@@ -191,7 +191,7 @@ namespace Pelrania {
 			float calledSeconds = (float)(offsetSeconds * 60);
 
 			// 次のチェックインが実行できるまでのタイマー
-			calledSeconds += (float)TimeZoneInfo.ConvertTimeToUtc(DateTime.Today).AddDays(1).Subtract(timestamp).TotalSeconds;
+			calledSeconds += (float)TimeZoneInfo.ConvertTimeToUtc(DateTime.Today).AddDays(1).Subtract(timestamp.Add(DateTime.Now.Subtract(timestampNow))).TotalSeconds;
 			
 			// スケジュールへ
 			StartCoroutine(CheckinCoroutine(calledSeconds));
