@@ -540,6 +540,7 @@ public enum EnterType
     private object           dlgSubParam_;      // ダイアログサブパラメータ
 
     private DlgResult        dlgResult_;        // ダイアログ結果
+    private bool             isResultNotified_; // ダイアログ結果通知済みフラグ
 
     /// <summary>
     /// True from StartDialog until a result is set or CancelDialog runs. Every element is shown and
@@ -1209,6 +1210,7 @@ public enum EnterType
      dlgSubParam_  = dlgSubParam;
 
      dlgResult_    = DlgResult.None;
+     isResultNotified_ = false;
      // The dialog counts as running right away, even before it is shown, so IsDialogEnd is false
      // from here on.
      isDlgDoing_   = true;
@@ -2518,6 +2520,7 @@ public enum EnterType
   public void CancelDialog()
   {
     dlgResult_  = DlgResult.Cancel;
+    isResultNotified_ = false;
     isDlgDoing_ = false;
   }
 
@@ -2548,6 +2551,7 @@ public enum EnterType
     dlgSubParam_  = 0;
 
     dlgResult_    = DlgResult.None;
+    isResultNotified_ = false;
     isDlgDoing_   = false;
     pageNo_       = 0;
     pageNum_      = 0;
@@ -2850,8 +2854,9 @@ public enum EnterType
    }
 
       // 結果があれば通知
-      if( DlgResult.None != dlgResult_ )
+      if( (DlgResult.None != dlgResult_) && !isResultNotified_ )
       {
+       isResultNotified_ = true;
        if( Async )
        {
          if( Callback != null )
