@@ -86,8 +86,8 @@ namespace Pelrania
 		//---------------------------------------------------------
 		public void PreDestroy()
 		{
-			// Only the shadow and sprite are released here; a hit area or item icon made by
-			// AddAtari or AddItemIcon is not touched by this call.
+			// Releases the shadow and sprite, and any hit area or item icon made by AddAtari or
+			// AddItemIcon.
 			Term();
 		}
 
@@ -440,6 +440,8 @@ namespace Pelrania
 		{
 			DestroyShadow();												// 影.
 			// The shadow is released first because it is built on an object inside the sprite.
+			DestroyAtari();													// あたり.
+			DestroyItemIcon();												// アイテムアイコン.
 			DestroySprite();												// スプライト.
 		}
 
