@@ -246,9 +246,10 @@ namespace Pelrania {
 			// 表示オブジェクトに表示用ゲームオブジェクトのトランスフォームを設定.
 			dispObj_.SetTransform(gameObj.transform);
 
-			// The "_0" suffix gives this list's scroll bar its own window name; a second list
-			// passes this one as shareList so its bar shares this window's resources by name.
-			winModifiedName_ = g_winInfoList[0].name_ + "_" + "0";
+			// The "_0" suffix ("_1" for a sharing list) gives this list's scroll bar its own window
+			// name; a second list passes this one as shareList so its bar shares this window's
+			// resources by name.
+			winModifiedName_ = g_winInfoList[0].name_ + "_" + (shareList == null ? "0" : "1");
 
 			UIWindowBuildInfo addInfo = g_winInfoList[0].Clone();
 			addInfo.name_ = winModifiedName_;
