@@ -248,6 +248,7 @@ namespace Pelrania
             retBox.equipmentItemData_ = equipmentItemData_;
             retBox.equipmentKey_ = equipmentKey_;
             retBox.level_ = level_;
+            retBox.downgradeCount_ = downgradeCount_;
             retBox.articleKey_ = articleKey_;
             retBox.fee_ = fee_;
             retBox.forSale_ = forSale_;
