@@ -118,11 +118,15 @@ namespace Pelrania
 		{
 			LaunchScenario_AttendantOnly();
 		}
+		// The greeting waits until Setup has found the attendant.
+		if (myAttendant_ == null)
+		{
+			return;
+		}
 		// シナリオが始まっていなかったら、繰り返しのメッセージを開始
 		if(isGreeted_ == false && scenarioStart_ == false)
 		{
-			// myAttendant_ may still be null here if Setup did not find it, and this dereferences
-			// it.
+			// myAttendant_ is set here, since Update returns above while it is null.
 			BuBuTips bubuTips = myAttendant_.GetComponent<BuBuTips>();
 			if(bubuTips != null)
 			{
