@@ -2794,6 +2794,9 @@ namespace Pelrania
 			for (int i = 0; i < TIMELINE_LIST_LEVEL_MAX; ++i) {
 				timelineLists_[i].ResetHighlightItemIndex();
 			}
+			moveStep_ = 0;
+			SetCurrentLevel(0);
+			SetDispLevel(0.0f);
 			context.SetTimelineList(timelineLists_[0]);
 			context.StartNet();
 			return context;
@@ -2808,6 +2811,7 @@ namespace Pelrania
 			FollowStockContext context = new FollowStockContext(FollowStockContext.Mode.Search, GameSave.PlayerID);
 			solritor.Debug.Assert(context != null);
 			searchList_.ClearList();
+			lastSearchName_ = null;
 			context.SetStockList(searchList_);
 			return context;
 		}

@@ -178,5 +178,11 @@ public class FollowTests : ServerTest
 		Search(name.Substring(0, 9).ToUpperInvariant());
 		Assert.True(RunUntil(() => Row("searchList_", other) != null));
 		Assert.Equal(new[] { other }, results.GetPlayerIDs());
+
+		// Going back and searching again for the name the field keeps finds the player again.
+		Assert.True(Tabs.Press("WinNRet", () => State() == "FollowList"));
+		Assert.True(Tabs.RunTapping(() => Row("followList_", null), () => State() == "Search"));
+		Search("");
+		Assert.True(RunUntil(() => Row("searchList_", other) != null));
 	}
 }
