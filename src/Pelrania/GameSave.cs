@@ -704,13 +704,16 @@ public class GameSave
         GZipInputStream zipStream = new GZipInputStream(ms);
 
         StringBuilder sb = new StringBuilder();
+        Decoder decoder = Encoding.UTF8.GetDecoder();
         int cnt = 0;
-        // Reads until Read returns 0; each 4096-byte chunk is decoded separately, so a multi-byte
-        // UTF-8 character split across chunks is not decoded correctly.
+        // Reads until Read returns 0; each 4096-byte chunk goes through one stateful decoder, so a
+        // multi-byte UTF-8 character split across chunks is kept whole.
         do {
             byte[] buffer = new byte[4096];
             cnt = zipStream.Read(buffer, 0, buffer.Length);
-            sb.Append(Encoding.UTF8.GetString(buffer, 0, cnt));
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(cnt)];
+            int charCount = decoder.GetChars(buffer, 0, cnt, chars, 0);
+            sb.Append(chars, 0, charCount);
         }
         while (cnt > 0);
         string serializedText = sb.ToString();
