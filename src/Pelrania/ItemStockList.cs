@@ -51,6 +51,7 @@ public class ItemStockList : CommonPartsBase
 
     string winModifiedName_;
     UIWindowCtrl scrCtrl_;
+    static int g_winNameSerial = 0;
     static UIWindowBuildInfo[] g_winInfoList = new UIWindowBuildInfo[] {
         new UIWindowBuildInfo("WinISLSB", Vector3.zero, Vector2.zero, GameConst.CommonScrollBarUvs, false, "common/scroll_bar_01", string.Empty)
     };
@@ -76,7 +77,7 @@ public class ItemStockList : CommonPartsBase
         {
             // Suffixing the name gives this list its own window entry. shareName_ lets a second
             // list reuse the first list's scroll bar resources.
-            winModifiedName_ = g_winInfoList[0].name_ + "_0";
+            winModifiedName_ = g_winInfoList[0].name_ + "_" + g_winNameSerial++;
             var info = g_winInfoList[0].Clone();
             info.name_ = winModifiedName_;
             if(shareList != null) {
