@@ -71,7 +71,9 @@ namespace Pelrania {
 			return delegate(DialogWindow.DlgResult result, DialogWindow window) {
 				DialogWindowMng.GetInstance().DestroyDialogWindow(window);
 				// After a failure the only way forward is back to the title; input and
-				// ShowingErrorMessage are not reset here.
+				// ShowingErrorMessage are reset here.
+				GameMain.SetOperate(true);
+				ShowingErrorMessage = false;
 				if(result == DialogWindow.DlgResult.Decide) {
 					SequenceMng.GetInstance().JumpSequence(SequenceMng.GetInstance().GetCurrentSequence(), SEQID.TITLE, 0);
 				}
