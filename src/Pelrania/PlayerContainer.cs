@@ -64,6 +64,7 @@ namespace Pelrania
 		public void DeletePlayerAll()
 		{
 			playerList_.Clear();
+			snapshotSet.Clear();
 		}
 
 		/// <summary>
@@ -125,7 +126,7 @@ namespace Pelrania
 								isDeleted = true;
 								isBreak = true;
 								
-								if (string.IsNullOrEmpty(key.Value) == false)
+								if (string.IsNullOrEmpty(key.Value) == false && playerList_.Keys.Any(k => k.Value == key.Value) == false)
 								{
 									snapshotSet.Remove(key.Value);
 								}
@@ -148,7 +149,7 @@ namespace Pelrania
 						playerList_.Remove(kvp);
 						isDeleted = true;
 						
-						if (string.IsNullOrEmpty(kvp.Value) == false)
+						if (string.IsNullOrEmpty(kvp.Value) == false && playerList_.Keys.Any(k => k.Value == kvp.Value) == false)
 						{
 							snapshotSet.Remove(kvp.Value);
 						}
