@@ -1325,9 +1325,9 @@ namespace Pelrania
 				if (ConsumableItemData.IsValidID(consumableItemID))
 				{
 					ConsumableItemData consumableItemData = DataLoader.GetData<ConsumableItemData>(consumableItemID);
-					// GetData may return null for an ID that passes IsValidID, and this line
-					// dereferences the result without a check.
-					StatusInfo statusInfo = consumableItemData.CreateStatusInfo();
+					// GetData may return null for an ID that passes IsValidID, in which case the
+					// item is skipped.
+					StatusInfo statusInfo = consumableItemData != null ? consumableItemData.CreateStatusInfo() : null;
 					if (statusInfo != null)
 					{
 						// Effects are added to the battle status without first removing earlier
