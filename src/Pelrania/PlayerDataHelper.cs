@@ -535,6 +535,9 @@ public class PlayerDataHelper {
 		faceData.BodyHeight     = 63;
 		faceData.BodyBuild      = 63;
 		faceData.AccessoryTypes.Clear();
+		if (faceDic == null) {
+			return;
+		}
 		// パーツ分ループ
 		string netName;
 		int value;
