@@ -59,9 +59,10 @@ public class PlayerPowerMngImpl
         DeletePowerSetDataAll();
         if (asset_ != null)
         {
-            // asset_ is not reset here, so IsDataLoaded still reports true and a later LoadData
-            // will not reload.
+            // asset_ is reset here, so IsDataLoaded reports false and a later LoadData
+            // will reload.
             Resources.UnloadAsset(asset_);
+            asset_ = null;
         }
     }
 
