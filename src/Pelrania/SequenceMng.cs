@@ -224,7 +224,7 @@ public class SequenceMng
 	bool ThrowRequest( REQTYPE reqType, SequenceObj reqSeqObj, SEQID nextSeqID, int param )
 	{
 		// 打ち切り処理以外はリクエストが重なったらエラー
-		if( reqParam_.reqType != REQTYPE.NONE && reqParam_.reqType != REQTYPE.ABORT ){
+		if( reqParam_.reqType != REQTYPE.NONE && reqType != REQTYPE.ABORT ){
 			return( false );	// リクエスト失敗
 		}
 
@@ -253,9 +253,8 @@ public class SequenceMng
 			if( depSeqObj != null && depSeqObj != curSeqObj_ ){
 				int depDepth = GetSequenceDepth( depSeqObj );
 				// If the requester is paused below the top, everything above it is removed first,
-				// so the jump, call or return applies to the requester. Depth 0 is excluded from
-				// this check.
-				if( depDepth > 0 && depDepth < GetCurrentDepth() ){
+				// so the jump, call or return applies to the requester.
+				if( depDepth >= 0 && depDepth < GetCurrentDepth() ){
 					// 依存しているシーケンスの一つ上から消していく
 					DoAbort( depDepth, SEQID.NONE );
 				}

@@ -113,7 +113,7 @@ public class SequenceObj
 	protected void JumpSequence( SEQID seqID, int param )
 	{
 		// Queued only; the jump happens on the manager's next Update and is silently rejected if
-		// another non-abort request is pending.
+		// another request is pending.
 		SequenceMng.GetInstance().JumpSequence( this, seqID, param );
 	}
 
