@@ -514,6 +514,7 @@ namespace Pelrania
                 }
 
                 // ボタンの情報を更新.
+                btnInfoes_[i].synthSlotIndex = 0;
                 btnInfoes_[i].text = str;
             }
         }
@@ -546,6 +547,7 @@ namespace Pelrania
                 }
 
                 // ボタンの情報を更新.
+                btnInfoes_[i].synthSlotIndex = 0;
                 btnInfoes_[i].text = str;
             }
         }
@@ -598,6 +600,7 @@ namespace Pelrania
 
                 // ボタンの情報を更新.
                 btnInfoes_[i].itemID = itemID;
+                btnInfoes_[i].synthSlotIndex = 0;
                 btnInfoes_[i].text = str;
             }
         }
