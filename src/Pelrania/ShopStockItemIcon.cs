@@ -1028,7 +1028,7 @@ namespace Pelrania{
 			if(parentObj_ != null)
 			{
 				// When a parent is set, later local position and scale are relative to parentObj_.
-				faceIconDispObj_.GetTransform().parent = parentObj_.transform;
+				faceIconDispObj_.GetTransform().SetParent(parentObj_.transform, false);
 			}
 
 			// 顔生成.
