@@ -2951,6 +2951,10 @@ namespace Pelrania
         /// <summary>事前にセットアップしたアイテム情報を並び替える</summary>
         void SetupItemOrder()
         {
+            if (this.itemInfoes_ == null)
+            {
+                return;
+            }
             // List.Sort is not stable, so rows that compare equal on every key may change order
             // between setups.
             this.itemInfoes_.Sort(delegate(ItemInfo info1, ItemInfo info2)
