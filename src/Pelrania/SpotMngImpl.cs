@@ -73,9 +73,10 @@ namespace Pelrania
 
             if (asset_ != null)
             {
-                // asset_ keeps its reference after unloading, so IsDataLoaded stays true and a
-                // later LoadData will not reload.
+                // asset_ is cleared after unloading, so IsDataLoaded reports false and a
+                // later LoadData reloads.
                 Resources.UnloadAsset(asset_);
+                asset_ = null;
             }
         }
 
