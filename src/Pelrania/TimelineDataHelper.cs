@@ -517,6 +517,9 @@ namespace Pelrania {
 			// it back, because it calls ToString() before Enum.Parse.
 			ev["type"] = tl.EventType;
 			ev["date"] = GetDateTimeNetString(tl.Date);
+			if(!string.IsNullOrEmpty(tl.SnapshotKey)) {
+				ev["snapshotKey"] = tl.SnapshotKey;
+			}
 
 			if(tl.ParamNum > 0) {
 				IList paramsList = new List<IDictionary>();
