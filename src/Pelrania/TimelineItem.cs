@@ -1480,13 +1480,13 @@ public class TimelineItem
         // The message canvas is rebuilt only once loading has reached PlayerLoading or later
         // (LoadState order matters here) and something it depends on changed: the timeline data,
         // the resolved player, the actor name or the canvas size; isRedraw_ forces a rebuild
-        // regardless. Without this cache the font would be cleared and redrawn every frame.
+        // once timeline data is set. Without this cache the font would be cleared and redrawn every frame.
         if (((loadState_ >= LoadState.PlayerLoading) &&
             ((tlData_ != null && tlData_ != msgTlData_) ||
             (tlData_ != null && player != null && player != msgPlayer_) ||
             (activityName != msgActorName_) ||
             !viewSize.Equals(msgCanvasSize_))) ||
-            isRedraw_) {
+            (isRedraw_ && tlData_ != null)) {
 
             System.Text.StringBuilder strBuf = new System.Text.StringBuilder();
             solritor.Font font = msgCtrl.GetMessage().GetFont();
@@ -1508,7 +1508,7 @@ public class TimelineItem
             // empty at the following check and the tag pair is always drawn.
             strBuf.Append("<size=87.5>");
             if (isDateTimeDisp_) {
-                // tlData_ must be non-null here; the redraw condition does not guarantee that when
+                // tlData_ is non-null here; the redraw condition guarantees that, including when
                 // isRedraw_ is set.
                 strBuf.Append(TimelineDataHelper.GetDateTimeDispString(tlData_.Date));
             } else if (isDispHpMp) {
