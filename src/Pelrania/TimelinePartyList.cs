@@ -30,6 +30,8 @@ namespace Pelrania
 
 		private DispObject dispObj_;
 
+		private static int g_listSerial = 0;
+
 		private static UIWindowBuildInfo[] g_winInfoList =
 		{
 			new UIWindowBuildInfo(
@@ -299,9 +301,9 @@ namespace Pelrania
 			dispObj_.SetGameObject(go_);
 			dispObj_.SetTransform(go_.transform);
 
-			// The "_0" suffix gives each list's window a distinct name. A later list can then pass
+			// A numeric suffix gives each list's window a distinct name. A later list can then pass
 			// that name as shareName_ to share the scroll bar resources.
-			winModifiedName_ = g_winInfoList[0].name_ + "_0";
+			winModifiedName_ = g_winInfoList[0].name_ + "_" + g_listSerial++;
 			UIWindowBuildInfo info = g_winInfoList[0].Clone();
 			info.name_ = winModifiedName_;
 
