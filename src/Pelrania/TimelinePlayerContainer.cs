@@ -59,7 +59,7 @@ namespace Pelrania
                 string snapshotKey = player.SnapshotKey ?? string.Empty;
 
                 // 同じプレイヤーでスナップショットの違うもの
-                if ( playerDictionary.ContainsKey( player.PlayerID ) && playerDictionary[player.PlayerID].Count( x => x.SnapshotKey == snapshotKey ) == 0 )
+                if ( playerDictionary.ContainsKey( player.PlayerID ) && playerDictionary[player.PlayerID].Count( x => (x.SnapshotKey ?? string.Empty) == snapshotKey ) == 0 )
                 {
                     playerDictionary[player.PlayerID].Add(player);
                 }
@@ -101,12 +101,12 @@ namespace Pelrania
                 else if( playerDictionary.ContainsKey ( player.PlayerID ) )
                 {
                     string snapshotKey = player.SnapshotKey ?? string.Empty;
-                    playerDictionary[player.PlayerID].RemoveAll(x => x.SnapshotKey == snapshotKey) ;
+                    playerDictionary[player.PlayerID].RemoveAll(x => (x.SnapshotKey ?? string.Empty) == snapshotKey) ;
                     if(playerDictionary[player.PlayerID].Count == 0)
                     {
                         playerDictionary.Remove(player.PlayerID);
                     }
-                    if(!string.IsNullOrEmpty(snapshotKey))
+                    if(!string.IsNullOrEmpty(snapshotKey) && !playerDictionary.Values.Any(list => list.Any(x => x.SnapshotKey == snapshotKey)))
                     {
                         snapshotSet.Remove(snapshotKey);
                     }
@@ -143,11 +143,11 @@ namespace Pelrania
             snapshotKey = snapshotKey ?? string.Empty;
             if ( playerDictionary.ContainsKey ( playerID ) )
             {
-                if( playerDictionary[playerID].Count( x => x.SnapshotKey == snapshotKey) > 0)
+                if( playerDictionary[playerID].Count( x => (x.SnapshotKey ?? string.Empty) == snapshotKey) > 0)
                 {
-                    return playerDictionary[playerID].First( x => x.SnapshotKey == snapshotKey ) ;
-                }else if (playerDictionary[playerID].Count( x => x.SnapshotKey == string.Empty ) > 0) {
-                    return playerDictionary[playerID].First ( x => x.SnapshotKey == string.Empty );
+                    return playerDictionary[playerID].First( x => (x.SnapshotKey ?? string.Empty) == snapshotKey ) ;
+                }else if (playerDictionary[playerID].Count( x => string.IsNullOrEmpty(x.SnapshotKey) ) > 0) {
+                    return playerDictionary[playerID].First ( x => string.IsNullOrEmpty(x.SnapshotKey) );
                 }
             }
             return null;
