@@ -2624,8 +2624,8 @@ public class TownScene {
 					}
 					else {
 						
-						// ダンジョン設定seqに戻る
-						ChangeStep(STEP_DNGCFG_END);
+						// 自動戦闘階層選定に戻る
+						ChangeStep(STEP_DNGCFG_AUTOPILOT_FLOOR_SELECT);
 					}
 				}
 				break;

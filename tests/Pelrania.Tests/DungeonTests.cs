@@ -259,6 +259,20 @@ public class DungeonTests : DungeonTest
 	}
 
 	[Fact]
+	public void DecliningTheAutoBattlesStaminaGoesBackToItsFloorList()
+	{
+		Veteran();
+		int stamina = StaminaData.GetCurrentStamina();
+		OpenDungeonConfig();
+		// No to the auto battle picks the floors it runs again; a floor, then No to what it costs.
+		Assert.True(TapUntilDone("WinDlIt_", () => (int)Field(Town(), "step_") == 4, 1));
+		Assert.True(TapUntilDone("WinSSIB_", () => (int)Field(Town(), "step_") == 6 && ShownNamed("WinDlIt_").Count == 2, 1));
+		Assert.True(TapUntilDone("WinDlIt_", () => (int)Field(Town(), "step_") != 6, 1));
+		Assert.False(Run(() => DungeonMng.GetInstance().IsDungeonLoaded || (int)Field(Town(), "step_") != 4, 3), TownState());
+		Assert.Equal(stamina, StaminaData.GetCurrentStamina());
+	}
+
+	[Fact]
 	public void StaminaIsRecoveredWithGold()
 	{
 		TiredVeteran();
