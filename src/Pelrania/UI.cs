@@ -246,6 +246,8 @@ namespace Pelrania{
 			// and the first SetupDisp sizes the collider.
 			meshBuf_.Clear();		
 			trsBuf_.Clear();
+			// NaN never compares equal, so the first Update always writes the transform.
+			trsBuf_.pos = trsBuf_.rot = trsBuf_.scale = new Vector3( float.NaN, float.NaN, float.NaN);
 			InitDisp();			
 			AddCollider();
 			// The button always starts in Idle, with no focus.
