@@ -92,9 +92,9 @@ namespace Pelrania {
 		}
 
 		public string text {
-			// Reads the visible Text child, which can differ from inputField_.text, for example
+			// Reads inputField_.text rather than the visible Text child, which can differ, for example
 			// when the field masks its content.
-			get { return dispText_.text; }
+			get { return inputField_.text; }
 			set
 			{
 				inputField_.text = value;
