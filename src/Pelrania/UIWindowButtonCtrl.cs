@@ -631,8 +631,8 @@ namespace Pelrania
 				iL = size_.y * ( texSize_.x * texL ) / ( texSize_.y * ( texT + texM + texB ) );
 				iR = size_.y * ( texSize_.x * texR ) / ( texSize_.y * ( texT + texM + texB ) );
 				iC = size_.x - ( iL + iR );
-				iB = size_.x * ( texSize_.y * texB ) / ( texSize_.x * ( texL + texC + texR ) );
-				iT = size_.x * ( texSize_.y * texT ) / ( texSize_.x * ( texL + texC + texR ) );
+				iB = size_.y * ( texSize_.y * texB ) / ( texSize_.y * ( texT + texM + texB ) );
+				iT = size_.y * ( texSize_.y * texT ) / ( texSize_.y * ( texT + texM + texB ) );
 				iM = size_.y - ( iT + iB );
 			}
 			else
