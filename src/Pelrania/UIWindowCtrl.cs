@@ -129,11 +129,11 @@ namespace Pelrania {
 		public override void SetParentGameObject( GameObject parentObj ) {
 			if( dispObj_ != null ) {
 				if( parentObj != null ) {
-					dispObj_.GetTransform().parent = parentObj.transform;
+					dispObj_.GetTransform().SetParent( parentObj.transform, false );
 					dispObj_.GetGameObject().layer = parentObj.layer;
 				}
 				else {
-					dispObj_.GetTransform().parent = null;
+					dispObj_.GetTransform().SetParent( null, false );
 				}
 			}
 		}
