@@ -765,9 +765,8 @@ namespace solritor {
 						int nextIndex;
 						bool isEndTag;
 						string tagName, tagParam;
-						// A tag that has no closing '>' gets no special handling, and byteIndex is
-						// not moved forward. A '<' written on its own therefore has to appear
-						// inside a proper tag.
+						// A tag that has no closing '>' gets no special handling, and the '<' is
+						// drawn as an ordinary character.
 						if( ReadStringTagSjis(inputStr, byteIndex, out nextIndex, out isEndTag, out tagName, out tagParam) ) {
 							if( tagName == "rotation" ) {
 								if( isEndTag ) {
@@ -845,8 +844,9 @@ namespace solritor {
 								}
 							}
 							byteIndex = nextIndex;
+							continue;
 						}
-						continue;
+						break;
 					}
 					default:
 						break;
@@ -1104,7 +1104,7 @@ namespace solritor {
 			if( rsvStr_ == null ) {
 				return true;
 			}
-			if( rsvByteIndex_ >= rsvStr_.Length ) {
+			if( rsvByteIndex_ >= rsvStr_.Length || rsvStr_[rsvByteIndex_] == 0 ) {
 				return true;
 			}
 			return false;

@@ -45,6 +45,18 @@ public class AvatarTests : ServerTest
 	}
 
 	[Fact]
+	public void ANameWithALessThanSignIsShownAsTyped()
+	{
+		GameSave.Clear();
+		Assert.True(StartFromTitle(SEQID.AVATAR_EDIT));
+		Assert.True(RunUntil(() => Shown("BtnNFrm")));
+		// A '<' that opens no tag is drawn as it stands (the drawing once looped on it for good).
+		Assert.True(Task.Run(() => TypeName("Ari<a")).Wait(TimeSpan.FromSeconds(30)));
+		Assert.True(TapUntil("WinNNex", () => ShownPrefix("WinDlIt_")));
+		Assert.Contains(TextTests.Shown(), t => t.Contains("Ari<a"));
+	}
+
+	[Fact]
 	public void ANewPlayerIsRegisteredWithWhatTheScreensChoseAndLogsInOnTheNextStart()
 	{
 		GameSave.Clear();
