@@ -529,10 +529,10 @@ namespace solritor
 					Vector2 pos0, pos1, pos2, pos3;
 					Vector2 uv0, uv2;
 
-					// transePos is also added to the transform position above, so an animated
-					// offset is applied twice.
-					vpos.x = celOAM.PositionX + transePos.x;
-					vpos.y = celOAM.PositionY + transePos.y;
+					// transePos is applied through the transform position above, so the
+					// vertices use the OAM position alone.
+					vpos.x = celOAM.PositionX;
+					vpos.y = celOAM.PositionY;
 					vsiz.x = celOAM.SizeX;
 					vsiz.y = celOAM.SizeY;
 					cpos.x = celOAM.CharPositionX;
