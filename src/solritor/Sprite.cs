@@ -111,7 +111,7 @@ namespace solritor
       Debug.Assert( clone != null );
 
       clone.layer_             = this.layer_;
-      clone.isByShare_         = this.isByShare_;
+      clone.isByShare_         = true;
 
       clone.asset_             = null;
       clone.assetDataSize_     = 0;
