@@ -212,6 +212,7 @@ namespace Pelrania
         DispObject dispObj_;
         ShopStockTitle[] titles_;
         ShopStockItem[] items_;
+        static int g_winNameSerial = 0;
         static UIWindowBuildInfo[] g_winInfoList = new UIWindowBuildInfo[]
 	{
 		new UIWindowBuildInfo(
@@ -907,9 +908,9 @@ namespace Pelrania
 
             // scroll bar
             {
-                // The window name gets the "_0" suffix, which is the name the control is later
-                // looked up by.
-                this.winModifiedName_ = g_winInfoList[0].name_ + "_0";
+                // The window name gets a numeric suffix of its own, which is the name the control is
+                // later looked up by.
+                this.winModifiedName_ = g_winInfoList[0].name_ + "_" + g_winNameSerial++;
                 UIWindowBuildInfo info = g_winInfoList[0].Clone();
                 info.name_ = this.winModifiedName_;
                 // A shared list's window name is passed as shareName_ so the scroll bar can share
