@@ -850,11 +850,11 @@ public enum EnterType
   {
    if( dispObj_ != null ){
      if( parentObj != null ){
-       dispObj_.GetTransform().parent = parentObj.transform;
+       dispObj_.GetTransform().SetParent( parentObj.transform, false );
        // The child takes the parent's layer so the same camera renders both.
        dispObj_.GetGameObject().layer = parentObj.layer;
      }else{
-       dispObj_.GetTransform().parent = null;
+       dispObj_.GetTransform().SetParent( null, false );
      }
    }
   }

@@ -361,14 +361,14 @@ namespace Pelrania
 			{
 				if( parentObj != null )
 				{
-					dispObj_.GetTransform().parent = parentObj.transform;
+					dispObj_.GetTransform().SetParent( parentObj.transform, false );
 					// The display object takes the parent's layer, which also picks the camera
 					// GameConst.GetCamera uses for the touch ray.
 					dispObj_.GetGameObject().layer = parentObj.layer;
 				}
 				else	// 親オブジェクトが指定されていない.
 				{
-					dispObj_.GetTransform().parent = null;
+					dispObj_.GetTransform().SetParent( null, false );
 				}
 			}
 		}
