@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>Jobs 29-32: auto exploration in the background, inventory overflow after a battle, leaving a battle and coming back, a lost battle and the continue.</summary>
+/// <summary>Auto exploration in the background, inventory overflow after a battle, leaving a battle and coming back, a lost battle and the continue.</summary>
 public class BattleJobTests : DungeonTest
 {
 	/// <summary>Taps the town's peephole on the run at a point no walking character covers (a tap on the attendant starts its tips).</summary>

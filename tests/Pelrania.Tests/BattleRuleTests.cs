@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>Jobs 27 and 28: the manual turn (the chosen skill on the chosen enemy) and the battle rules (hit, damage, status effects, escape, drops and steals) inside floor 1's first battle, reached by taps.</summary>
+/// <summary>The manual turn (the chosen skill on the chosen enemy) and the battle rules (hit, damage, status effects, escape, drops and steals) inside floor 1's first battle, reached by taps.</summary>
 public class BattleRuleTests : DungeonTest
 {
 	const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;

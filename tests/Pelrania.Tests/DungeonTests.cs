@@ -180,7 +180,7 @@ public abstract class DungeonTest : ServerTest
 		DungeonMng.GetInstance().LocalRecorder.Records.SelectMany(f => f).SelectMany(b => b).SelectMany(t => t).ToList();
 }
 
-/// <summary>Jobs 24-34: dungeon set-up in town, the manual battle, results, stamina, resuming.</summary>
+/// <summary>Dungeon set-up in town, the manual battle, results, stamina, resuming.</summary>
 public class DungeonTests : DungeonTest
 {
 	[Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>Jobs 17, 19, 20, 49: the party's consumables, the town's quest list, presents and event flags, the help pop-ups.</summary>
+/// <summary>The party's consumables, the town's quest list, presents and event flags, the help pop-ups.</summary>
 public class TownQuestTests : DungeonTest
 {
 	static TownSeqObj Seq() => (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();

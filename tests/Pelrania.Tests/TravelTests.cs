@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Pelrania.Tests;
 
-/// <summary>Jobs 21 and 23: world-map travel to another town and back, the share offered on arriving, losing on the way, resuming a trip.</summary>
+/// <summary>World-map travel to another town and back, the share offered on arriving, losing on the way, resuming a trip.</summary>
 public class TravelTests : DungeonTest
 {
 	static TownSeqObj Seq() => (TownSeqObj)SequenceMng.GetInstance().GetCurrentSequence();
@@ -104,7 +104,7 @@ public class TravelTests : DungeonTest
 		Assert.Contains(Post("timeline/gettimeline", new() { ["id"] = me }).GetProperty("timeline").EnumerateArray(), e => e.GetProperty("type").GetString() == "ArriveTown"
 			&& e.GetProperty("parameters").EnumerateArray().Any(p => p.GetProperty("value").GetString() == "town_Canah"));
 
-		// The first visit offers to share the arrival (job 21): Yes posts it, as a signed-in user.
+		// The first visit offers to share the arrival: Yes posts it, as a signed-in user.
 		SPFacebook.TestLoginUserId = "fb" + me;
 		try { Assert.True(TapItem(t => t == "Yes", () => SPFacebook.instance.posts.Any(p => p[2].Contains("Canah")))); }
 		finally { SPFacebook.TestLoginUserId = null; }
