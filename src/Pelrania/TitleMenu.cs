@@ -294,14 +294,14 @@ namespace Pelrania
 					// take half a second; the count only advances while the menu is shown, so the
 					// slide waits until display.
 					this.enterCount_ += 60f * Time.deltaTime;
-					if (this.enterCount_ > 30f)
+					if (this.enterCount_ > BTN_ENTER_TIME)
 					{
-						this.enterCount_ = 30f;
+						this.enterCount_ = BTN_ENTER_TIME;
 					}
 				}
 				// Once the count reaches 30 the offset is pinned to exactly 0, so the button rests
 				// without a leftover sine rounding error.
-				if (this.enterCount_ >= 30f)
+				if (this.enterCount_ >= BTN_ENTER_TIME)
 				{
 					this.dispOfsRatio_ = 0f;
 				}
@@ -309,7 +309,7 @@ namespace Pelrania
 				{
 					// The offset eases from 1 to 0 along a quarter sine, fast at first and slowing
 					// at the end; at enterCount_ 15 (half time) it is 1 - sin(45°) ≈ 0.29.
-					this.dispOfsRatio_ = 1f - Mathf.Sin(1.57079637f * this.enterCount_ / 30f);
+					this.dispOfsRatio_ = 1f - Mathf.Sin(1.57079637f * this.enterCount_ / BTN_ENTER_TIME);
 				}
 				break;
 			}
@@ -336,14 +336,14 @@ namespace Pelrania
 				if (!(btnCtrl == null) && !(msgCtrl == null))
 				{
 					// The index check limits display to the first buttonNum_ buttons.
-					bool flag = this.isDisp_ && this.btnInfoes_[i].isDisp && i >= 0 && i < this.buttonNum_;
-					bool flag2 = this.isOperate_ && this.btnInfoes_[i].isOperate;
+					bool isDisp = this.isDisp_ && this.btnInfoes_[i].isDisp && i >= 0 && i < this.buttonNum_;
+					bool isInput = this.isOperate_ && this.btnInfoes_[i].isOperate;
 					// The caption is shown in its highlight colour while the button has focus or
 					// is flagged as pressed.
-					bool flag3 = UIMng.GetInstance().GetFocusControl() == btnCtrl || this.btnInfoes_[i].isPress;
+					bool isSelect = UIMng.GetInstance().GetFocusControl() == btnCtrl || this.btnInfoes_[i].isPress;
 					btnCtrl.SetEnable(true);
-					btnCtrl.SetDisp(flag);
-					btnCtrl.SetInput(flag2);
+					btnCtrl.SetDisp(isDisp);
+					btnCtrl.SetInput(isInput);
 					Vector3 buttonSuitableDispPos = this.GetButtonSuitableDispPos((TitleMenu.BTN_ID)i);
 					Vector2 buttonSuitableDispSize = this.GetButtonSuitableDispSize((TitleMenu.BTN_ID)i);
 					btnCtrl.SetPos(buttonSuitableDispPos);
@@ -353,29 +353,29 @@ namespace Pelrania
 					// Scales the caption so its 56-unit resource height fills the button height;
 					// dividing the size by this scale gives the canvas in unscaled caption units
 					// for fitting the text.
-					float num = messageSuitableDispSize.y / 56f;
-					Vector2 vector = messageSuitableDispSize / num;
+					float msgScale = messageSuitableDispSize.y / MSG_RES_SIZE_Y;
+					Vector2 canvasSize = messageSuitableDispSize / msgScale;
 					msgCtrl.SetEnable(true);
-					msgCtrl.SetDisp(flag);
+					msgCtrl.SetDisp(isDisp);
 					msgCtrl.SetPos(messageSuitableDispPos);
-					msgCtrl.SetScale(new Vector3(num, num, 1f));
-					msgCtrl.SetColor(flag3 ? GameConst.HOME_MSG_COLOR_ON : GameConst.HOME_MSG_COLOR);
+					msgCtrl.SetScale(new Vector3(msgScale, msgScale, 1f));
+					msgCtrl.SetColor(isSelect ? GameConst.HOME_MSG_COLOR_ON : GameConst.HOME_MSG_COLOR);
 					// Text is laid out again only when the source text or the canvas size has
 					// changed, because the shortened string is stored in msgText and never matches
 					// text once it has been cut; hidden buttons are skipped.
-					if (flag && (this.btnInfoes_[i].text != this.btnInfoes_[i].msgText || !vector.Equals(this.btnInfoes_[i].msgCanvasSize)))
+					if (isDisp && (this.btnInfoes_[i].text != this.btnInfoes_[i].msgText || !canvasSize.Equals(this.btnInfoes_[i].msgCanvasSize)))
 					{
 						solritor.Font font = msgCtrl.GetMessage().GetFont();
 						string text = this.btnInfoes_[i].text;
-						Vector2 vector2 = font.GetStringDrawSize(text);
+						Vector2 drawSize = font.GetStringDrawSize(text);
 						// Shortens the caption until it fits the canvas width, then measures it
 						// again so the login button can size itself to the shortened text.
-						text = TimelineDataHelper.GetSizeReducedString(text, vector2.x, vector.x);
-						vector2 = font.GetStringDrawSize(text);
+						text = TimelineDataHelper.GetSizeReducedString(text, drawSize.x, canvasSize.x);
+						drawSize = font.GetStringDrawSize(text);
 						msgCtrl.StartMessage(text);
 						this.btnInfoes_[i].msgText = text;
-						this.btnInfoes_[i].msgCanvasSize = vector;
-						this.btnInfoes_[i].msgDrawSize = vector2;
+						this.btnInfoes_[i].msgCanvasSize = canvasSize;
+						this.btnInfoes_[i].msgDrawSize = drawSize;
 					}
 				}
 			}
@@ -383,7 +383,7 @@ namespace Pelrania
 
 		private Vector3 GetButtonSuitableDispPos(TitleMenu.BTN_ID id)
 		{
-			Vector3 zero = Vector3.zero;
+			Vector3 pos = Vector3.zero;
 			Vector2 buttonSuitableDispSize = this.GetButtonSuitableDispSize(id);
 			Vector2 resolution = GameConst.GetResolution();
 			float resolutionRatio = GameConst.GetResolutionRatio();
@@ -392,28 +392,28 @@ namespace Pelrania
 			case TitleMenu.BTN_ID.START:
 				// The start button is centred horizontally at rest; with dispOfsRatio_ at 1 it
 				// sits a full screen width to the right and slides in as the ratio falls to 0.
-				zero.x = resolution.x * this.dispOfsRatio_ / resolutionRatio;
+				pos.x = resolution.x * this.dispOfsRatio_ / resolutionRatio;
 				// On a landscape screen the downward offset is scaled by height/width, so the
 				// button stays closer to the centre than on a portrait screen.
 				if (resolution.y < resolution.x)
 				{
-					zero.y = resolution.y * -0.14f * resolution.y / resolution.x / resolutionRatio;
+					pos.y = resolution.y * -0.14f * resolution.y / resolution.x / resolutionRatio;
 				}
 				else
 				{
-					zero.y = resolution.y * -0.14f / resolutionRatio;
+					pos.y = resolution.y * -0.14f / resolutionRatio;
 				}
 				break;
 			case TitleMenu.BTN_ID.FACEBOOK_LOGIN:
 				// Anchors the login button's bottom-left corner 4 units in from the screen's
 				// bottom-left corner; half the button size is added because the position is the
 				// button's centre.
-				zero.x = (resolution.x * -0.5f + 4f) / resolutionRatio + buttonSuitableDispSize.x * 0.5f;
-				zero.y = (resolution.y * -0.5f + 4f) / resolutionRatio + buttonSuitableDispSize.y * 0.5f;
+				pos.x = (resolution.x * -0.5f + FBLOG_BTN_OUTSIDE_MARGIN_X) / resolutionRatio + buttonSuitableDispSize.x * 0.5f;
+				pos.y = (resolution.y * -0.5f + FBLOG_BTN_OUTSIDE_MARGIN_Y) / resolutionRatio + buttonSuitableDispSize.y * 0.5f;
 				break;
 			}
-			zero.z = -10.27f;
-			return zero;
+			pos.z = BTN_POS_Z;
+			return pos;
 		}
 
 		private Vector2 GetButtonSuitableDispSize(TitleMenu.BTN_ID id)
@@ -425,19 +425,19 @@ namespace Pelrania
 			switch (id)
 			{
 			case TitleMenu.BTN_ID.START:
-				result.x = resolution.x * 0.75f / resolutionRatio;
-				result.y = 64f / resolutionRatio * dpiRatio;
+				result.x = resolution.x * START_BTN_DISP_RATIO_X / resolutionRatio;
+				result.y = START_BTN_DISP_SIZE_Y / resolutionRatio * dpiRatio;
 				break;
 			case TitleMenu.BTN_ID.FACEBOOK_LOGIN:
 			{
-				result.y = 48f / resolutionRatio * dpiRatio;
+				result.y = FBLOG_BTN_DISP_SIZE_Y / resolutionRatio * dpiRatio;
 				// Caption scale is the button height over the 56-unit caption resource height; the
 				// width is the scaled caption width plus 24 units of margin on each side (48 in
 				// total).
-				float num = result.y / 56f;
+				float msgScale = result.y / MSG_RES_SIZE_Y;
 				// Width follows msgDrawSize, which SetupButtonDisp fills only after the caption is
 				// laid out, so the button has zero text width until its first caption is set.
-				result.x = this.btnInfoes_[(int)id].msgDrawSize.x * num + 48f / resolutionRatio * dpiRatio;
+				result.x = this.btnInfoes_[(int)id].msgDrawSize.x * msgScale + 48f / resolutionRatio * dpiRatio;
 				break;
 			}
 			}
@@ -447,7 +447,7 @@ namespace Pelrania
 		private Vector3 GetMessageSuitableDispPos(TitleMenu.BTN_ID id)
 		{
 			Vector3 buttonSuitableDispPos = this.GetButtonSuitableDispPos(id);
-			return new Vector3(buttonSuitableDispPos.x, buttonSuitableDispPos.y, -10.29f);
+			return new Vector3(buttonSuitableDispPos.x, buttonSuitableDispPos.y, MSG_POS_Z);
 		}
 
 		private Vector2 GetMessageSuitableDispSize(TitleMenu.BTN_ID id)
