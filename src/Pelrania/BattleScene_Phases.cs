@@ -268,7 +268,7 @@ namespace Pelrania
 					break;
 				}
 				ScrollBg scrollBg = this.GetScrollBg();
-				bool flag = false;
+				bool isHandled = false;
 				if (this.avatarInfoes_ != null)
 				{
 					for (int i = 0; i < this.avatarNum_; i++)
@@ -298,7 +298,7 @@ namespace Pelrania
 								v = (v - scrollBg.GetScrollPos()) / scrollBg.GetPinchRatio();
 							}
 							this.skillWin_.SetTailPosY(v.y);
-							flag = true;
+							isHandled = true;
 							if (scrollBg != null)
 							{
 								// Clears the background's scroll and pinch flags. A scroll or
@@ -310,7 +310,7 @@ namespace Pelrania
 						}
 					}
 				}
-				if (flag)
+				if (isHandled)
 				{
 					break;
 				}
@@ -329,7 +329,7 @@ namespace Pelrania
 							// been reset and the step stays at 1.
 							if (this.decidingSkill == null || this.decidingSkill(this.GetSkillSelectingCharacterIndex(), this.skillWin_.GetSkillItemButtonSkillID(j)))
 							{
-								flag = true;
+								isHandled = true;
 								this.SetupAllyActionStatus(this.GetSkillSelectingCharacterIndex(), this.skillWin_.GetSkillItemButtonSkillIndex(j), true);
 							}
 						}
@@ -345,7 +345,7 @@ namespace Pelrania
 							this.isDlgManual_ = true;
 						}
 					}
-					if (flag)
+					if (isHandled)
 					{
 						this.ChangePhaseStep(2);
 					}
@@ -355,10 +355,10 @@ namespace Pelrania
 					{
 						this.skillWin_.ResetSkillItemAllButton();
 						this.SetSkillSelecting(false);
-						flag = true;
+						isHandled = true;
 					}
 				}
-				if (flag)
+				if (isHandled)
 				{
 					break;
 				}
@@ -371,11 +371,11 @@ namespace Pelrania
 						if (this.dlgWin_.GetDialogType() == DialogWindow.DlgType.SkillManual && this.dlgWin_.GetDialogResult() == DialogWindow.DlgResult.Decide && (this.decidingSkill == null || this.decidingSkill(this.GetSkillSelectingCharacterIndex(), this.dlgManualSkillID_)))
 						{
 							this.SetupAllyActionStatus(this.GetSkillSelectingCharacterIndex(), this.dlgManualSkillIndex_, true);
-							flag = true;
+							isHandled = true;
 						}
 						this.isDlgManual_ = false;
 					}
-					if (flag)
+					if (isHandled)
 					{
 						this.ChangePhaseStep(2);
 					}
@@ -385,10 +385,10 @@ namespace Pelrania
 					{
 						this.dlgWin_.CancelDialog();
 						this.isDlgManual_ = false;
-						flag = true;
+						isHandled = true;
 					}
 				}
-				if (flag)
+				if (isHandled)
 				{
 					break;
 				}
@@ -407,10 +407,10 @@ namespace Pelrania
 							this.SetupAllyActionByAI_ForUI();
 						}
 						this.ChangePhaseStep(4);
-						flag = true;
+						isHandled = true;
 					}
 				}
-				if (flag)
+				if (isHandled)
 				{
 					break;
 				}
@@ -428,7 +428,7 @@ namespace Pelrania
 						this.SetBattleEnd(true);
 					}
 					this.SetDialogSelecting(false);
-					flag = true;
+					isHandled = true;
 				}
 				break;
 			case 2:
@@ -469,7 +469,7 @@ namespace Pelrania
 					break;
 				}
 				ScrollBg scrollBg2 = this.GetScrollBg();
-				bool flag2 = false;
+				bool isTargetHandled = false;
 				if (this.avatarInfoes_ != null)
 				{
 					for (int k = 0; k < this.avatarNum_; k++)
@@ -489,7 +489,7 @@ namespace Pelrania
 								actor2.GetActionStatus().SetupActionTargetCharacterCandidates(k);
 								this.actionInfo_.markedPartyIndex = 0;
 								this.actionInfo_.markedCharaIndex = k;
-								flag2 = true;
+								isTargetHandled = true;
 								if (scrollBg2 != null)
 								{
 									scrollBg2.SetScrollDone(false);
@@ -498,12 +498,12 @@ namespace Pelrania
 							}
 						}
 					}
-					if (flag2)
+					if (isTargetHandled)
 					{
 						this.ChangePhaseStep(4);
 					}
 				}
-				if (flag2)
+				if (isTargetHandled)
 				{
 					break;
 				}
@@ -523,7 +523,7 @@ namespace Pelrania
 								actor3.GetActionStatus().SetupActionTargetCharacterCandidates(l);
 								this.actionInfo_.markedPartyIndex = 1;
 								this.actionInfo_.markedCharaIndex = l;
-								flag2 = true;
+								isTargetHandled = true;
 								if (scrollBg2 != null)
 								{
 									scrollBg2.SetScrollDone(false);
@@ -532,12 +532,12 @@ namespace Pelrania
 							}
 						}
 					}
-					if (flag2)
+					if (isTargetHandled)
 					{
 						this.ChangePhaseStep(4);
 					}
 				}
-				if (flag2)
+				if (isTargetHandled)
 				{
 					break;
 				}
@@ -552,7 +552,7 @@ namespace Pelrania
 					this.actionInfo_.matchedPartyIndex = 0;
 					this.actionInfo_.matchedCharaCandidates.Clear();
 					this.ChangePhaseStep(1);
-					flag2 = true;
+					isTargetHandled = true;
 				}
 				break;
 			}
