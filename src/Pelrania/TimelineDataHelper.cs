@@ -1003,13 +1003,13 @@ namespace Pelrania {
 					
 					foreach(KeyValuePair<string, int> pair in changeSet) {
 						string enemyName = pair.Key;
-						int num2 = pair.Value;
+						int enemyCount = pair.Value;
 						IDictionary battleSubEvent = new Dictionary<string, object>();
 						battleSubEvents.Add(battleSubEvent);
 
 						// One meeting event is written per distinct enemy ID, and a count above 1
 						// switches it to the multi form.
-						battleSubEvent.Add("type", num2 > 1 ? TimelineEventType.MeetEnemyMulti.ToString() : TimelineEventType.MeetEnemy.ToString());
+						battleSubEvent.Add("type", enemyCount > 1 ? TimelineEventType.MeetEnemyMulti.ToString() : TimelineEventType.MeetEnemy.ToString());
 						battleSubEvent.Add("date", GetDateTimeNetString(timelineDate));
 						eventParameters = new List<object>();
 						battleSubEvent.Add("parameters", eventParameters);
@@ -1024,7 +1024,7 @@ namespace Pelrania {
 						{
 							IDictionary eventParameter = new Dictionary<string, object>();
 							eventParameter.Add("type", TimelineParamType.Num.ToString());
-							eventParameter.Add("value", num2);
+							eventParameter.Add("value", enemyCount);
 							eventParameters.Add(eventParameter);
 						}
 					}
@@ -1108,7 +1108,7 @@ namespace Pelrania {
 					}
 					foreach(KeyValuePair<string, int> pair in ingredientDic) {
 						string ingredient = pair.Key;
-						int num3 = pair.Value;
+						int ingredientCount = pair.Value;
 						IDictionary resultSubEvent = new Dictionary<string, object>();
 						resultSubEvents.Add(resultSubEvent);
 
@@ -1127,7 +1127,7 @@ namespace Pelrania {
 						{
 							IDictionary eventParameter = new Dictionary<string, object>();
 							eventParameter.Add("type", TimelineParamType.Num.ToString());
-							eventParameter.Add("value", num3);
+							eventParameter.Add("value", ingredientCount);
 							eventParameters.Add(eventParameter);
 						}
 					}
