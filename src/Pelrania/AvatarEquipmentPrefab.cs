@@ -345,10 +345,10 @@ namespace Pelrania
 				leftHandOfs_[1] = leftHandOfs_[0];
 			}
 			if( rightHandTwoHanded ){
-				// A two-handed right item uses its mirrored attach point and depth for both
-				// facings, so it does not jump between hands when the character is mirrored.
-				rightHandRef_[0] = rightHandRef_[1];
-				rightHandOfs_[0] = rightHandOfs_[1];
+				// A two-handed right item likewise keeps its own-side attach point and depth for
+				// both facings, so it does not jump between hands when the character is mirrored.
+				rightHandRef_[1] = rightHandRef_[0];
+				rightHandOfs_[1] = rightHandOfs_[0];
 			}
 		}
 

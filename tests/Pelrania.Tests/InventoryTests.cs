@@ -64,6 +64,10 @@ public class InventoryTests : ServerTest
 		Assert.True(TapPrefix("WinTSSRH", () => ShowsText("Unequip")), Screen());
 		Assert.True(TapText("Greatsword", () => ShowsEquipped("Greatsword +1", "None", "Adventurer's Armor +1")), Screen());
 		Assert.True(RunUntil(() => Stored(id, "rightHand") == "weapon_Greatsword" && Stored(id, "leftHand") == ""), Screen());
+		// The avatar holds it on the right hand's weapon node, facing either way.
+		const System.Reflection.BindingFlags own = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+		var equip = ((AvatarModel)typeof(AvatarController).GetField("avatarModel_", own).GetValue(AvatarController.myAvatar)).GetEquipment();
+		Assert.All((UnityEngine.Transform[])typeof(AvatarEquipmentPrefab).GetField("rightHandRef_", own).GetValue(equip), node => Assert.Equal("R_weapon_attach", node.name));
 		// The shield taken into the left hand takes the two-handed sword off the right.
 		Assert.True(TapPrefix("WinTSSLH", () => ShowsText("Unequip")), Screen());
 		Assert.True(TapText("Wooden Shield", () => ShowsEquipped("None", "Wooden Shield +1", "Adventurer's Armor +1")), Screen());
