@@ -137,8 +137,8 @@ namespace Pelrania {
 				"cure_icon_off"
 			},
 			new string[] {
-				"steal_icon_on",
 				"steal_icon",
+				"steal_icon_on",
 				"steal_icon_off"
 			},
 			new string[] {
