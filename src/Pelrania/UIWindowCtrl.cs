@@ -266,16 +266,16 @@ namespace Pelrania {
 			float dpiRatio = GameConst.GetDpiRatio();
 
 			float leftw, topw, rightw, toph, btmw, bims;
-			// Borders scale with the window so they keep the texture's proportions. Example: a
-			// 96x96 texture in thirds at size (300,150) gives leftw = rightw = 50 and topw = 200.
-			// It also gives toph = bims = 100, so btmw = -50 and the middle row is hidden below.
+			// Borders scale with the window's height so they keep the texture's proportions.
+			// Example: a 96x96 texture in thirds at size (300,150) gives leftw = rightw = 50 and
+			// topw = 200, and toph = bims = 50, so btmw = 50.
 			if( isFixedAspectRatio_ == true ) {
 				leftw = size_.y * ( texSize_.x * tly ) / ( texSize_.y * ( trh + blw + blh ) );
 				rightw = size_.y * ( texSize_.x * tlh ) / ( texSize_.y * ( trh + blw + blh ) );
 				topw = size_.x - ( leftw + rightw );
 
-				toph = size_.x * ( texSize_.y * trh ) / ( texSize_.x * ( tly + tlw + tlh ) );
-				bims = size_.x * ( texSize_.y * blh ) / ( texSize_.x * ( tly + tlw + tlh ) );
+				toph = size_.y * ( texSize_.y * trh ) / ( texSize_.y * ( trh + blw + blh ) );
+				bims = size_.y * ( texSize_.y * blh ) / ( texSize_.y * ( trh + blw + blh ) );
 				btmw = size_.y - ( toph + bims );
 			}
 			else {
